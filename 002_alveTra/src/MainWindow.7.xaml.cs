@@ -1,0 +1,349 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.ServiceModel;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using Microsoft.Windows.Controls.Ribbon;
+using obdaLor.Model;
+using obdaLor.Model.Common;
+using obdaLor.Model.Common.Enums;
+using obdaLor.Model.Contracts;
+using obdaLor.Model.HostService;
+using obdaLor.Models;
+using alveTra.Settings;
+using alveTra.ViewModels.Collections;
+using alveTra.Views;
+using telroLor;
+
+namespace alveTra
+{
+	/// <summary>
+	/// Interaction logic for MainWindow.xaml
+	/// </summary>
+	#pragma warning disable 1591
+
+	public partial class MainWindow : Window, INotifyPropertyChanged, IDocumentServicesNotificationsSubscriberContract
+	{
+        /// <summary>
+        /// Runs on PreviewKeyDown, before the text box applies the key, so each check below works
+        /// on the text as it stands before this key. The search text is at most four characters:
+        /// one leading character, then up to three digits.
+        /// </summary>
+        private async void PageSearchTextBox_OnPreviewKeyDown_(object sender, KeyEventArgs e)
+        {
+            // A selection is cut first so that a typed key replaces it and the length checks count
+            // only the text that remains.
+            if (PageSearchTextBox.SelectedText.Length > 0)
+            {
+                PageSearchTextBox.Cut();
+            }
+
+            string s = PageSearchTextBox.Text.Trim();
+
+            if (HomeTabPricebookViewModel.ActiveContent == null)
+            {
+                // With no active price guide every key is swallowed and nothing can be typed.
+                e.Handled = true;
+            }
+
+            else if (e.Key == Key.Enter)
+            {
+                switch (s.Length >= 3)
+                {
+                    case true:
+
+                        string p;
+
+                        // An empty result means no section matches. Enter is then left unhandled
+                        // and no navigation happens.
+                        if ((p = HomeTabPricebookViewModel.ActiveContent.PageSection(s)) != string.Empty)
+                        {
+                            // Handled has to be set before the first await; once the handler
+                            // yields, the event has already finished routing.
+                            e.Handled = true;
+
+                            PageSearchTextBox.Cursor = Cursors.Wait;
+
+                            await HomeTabPageSelectorViewModel.PageNavigator.LoadAsync(p);
+
+                            await HomeTabPageSelectorViewModel.PageNavigator.GotoPageViewAsync(s);
+
+                            PageSearchTextBox.Cursor = Cursors.Arrow;
+                        }
+
+                        break;
+
+                    default:
+                        // Enter with fewer than three characters is swallowed, so "A1" does
+                        // nothing.
+                        e.Handled = true;
+
+                        break;
+                }
+            }
+
+            else if (!Utils.IsAlphaNumeric(e.Key))
+            {
+                 e.Handled = true;   
+            }
+            
+            else if (s.Length == 0)
+            {
+                switch (HomeTabPricebookViewModel.ActiveContent.eService)
+                {
+                    // The first character depends on the service: a digit for certificates and a
+                    // letter for the listed books. Any other service accepts any alphanumeric key.
+                    case Service.ELCertificate:
+
+                        if (!Utils.IsNumeric(e.Key))
+                        {
+                            e.Handled = true;
+                        }
+
+                        break;
+
+                    case Service.ELBasePrice:
+                    case Service.ELGreenBook:
+                    case Service.ELWaterBook:
+                    case Service.ELCookMold:
+
+                        if (!Utils.IsAlpha(e.Key))
+                        {
+                            e.Handled = true;
+                        }
+
+                        break;
+                }
+            }
+
+            else if (s.Length < 4)
+            {
+                // Characters two to four must be digits, so "B12" accepts "3" but rejects "C".
+                if (!Utils.IsNumeric(e.Key))
+                {
+                    e.Handled = true;
+                }
+            }
+
+            else
+            {
+                // With four characters already present, every further key is rejected.
+                e.Handled = true;
+            }
+        }
+
+        private async void PreviousButton_Click_(object sender, RoutedEventArgs e)
+        {
+            // Set before the await for the same reason as in the search handler.
+            e.Handled = true;
+
+            await HomeTabPageSelectorViewModel.PageNavigator.SkipPreviousPageViewAsync();
+        }
+
+        private async void NextButton_Click_(object sender, RoutedEventArgs e)
+        {
+            e.Handled = true;
+
+            await HomeTabPageSelectorViewModel.PageNavigator.SkipNextPageViewAsync();
+        }
+
+        private async void HistoryPageButtonItem_Click_(object sender, RoutedEventArgs e)
+        {
+            if (sender is Button)
+            {
+                Button b = (Button)sender;
+
+                if (b.DataContext is PageNavigatorItem)
+                {
+                    PageNavigatorItem i = (PageNavigatorItem)b.DataContext;
+                    
+                    HistoryButton.IsDropDownOpen = false;
+
+                    // Yields so the closed drop-down is processed before the load starts.
+                    await TaskEx.Yield();
+
+                    // Loads the section first and then goes to the page, the same order the search
+                    // path uses.
+                    await HomeTabPageSelectorViewModel.PageNavigator.LoadAsync(i.Section);
+
+                    await HomeTabPageSelectorViewModel.PageNavigator.GotoPageViewAsync(i.Page);
+                }
+            }
+        }
+
+        private async Task LoadEndpoint__(ConnectionMachineCollectionItem connectionMachine)
+        {
+            // Both buttons are hidden first and only shown again if the new endpoint has something
+            // to list.
+            HomeTabSourceViewModel.IsServicesButtonVisible = false;
+
+            HomeTabSourceViewModel.IsPurchasedButtonVisible = false;
+
+            if (_serviceNotificationsClient != null)
+            {
+                // Drops the old subscription before replacing the client, so callbacks from the
+                // previous machine stop.
+                _serviceNotificationsClient.Unsubscribe();
+            }
+
+            // This window is the callback target, through the subscriber contract it implements.
+            _serviceNotificationsClient = new TcpNotificationClient(new InstanceContext(this), connectionMachine.MachineName);
+
+            _serviceNotificationsClient.Open();
+
+            _serviceNotificationsClient.Subscribe();
+
+            var endPoint = new welderiaEndpoint(connectionMachine.MachineName);
+
+            // The result is ignored; on failure the endpoint keeps its current settings values.
+            await LoadSettingsAsync(endPoint);
+
+            HomeTabSourceViewModel.ActiveEndpoint = endPoint;
+
+            Mouse.OverrideCursor = Cursors.AppStarting;
+
+            await endPoint.LoadPriceGuidesAsync();
+
+            Mouse.OverrideCursor = null;
+
+            if (HomeTabSourceViewModel.ActiveEndpoint.InstalledSubscriptions.Count > 0)
+            {
+                HomeTabSourceViewModel.IsServicesButtonVisible = true;
+
+                HomeTabSourceViewModel.IsVisible = true;
+
+                foreach (welderiaSubscription subscription in HomeTabSourceViewModel.ActiveEndpoint.InstalledSubscriptions)
+                {
+                    if (subscription.IsServiceOrderRefreshed)
+                    {
+                        var tag = new AlertNotificationItem
+                        {
+                            eService = subscription.eService,
+                            ePriceRegion = subscription.eRegion,
+                            OrderNum = subscription.OrderNumber,
+                            MachineName = HomeTabSourceViewModel.ActiveEndpoint.MachineName,
+                            Tag = new AlertNotificationItem.AlertTag
+                            {
+                                AlertID =
+                                    AlertNotificationItem.AlertTag.eAlertID.UpdateAvailable
+                            }
+                        };
+
+                        // Removes an existing UpdateAvailable alert for this order and machine.
+                        // The match relies on how AlertNotificationItem compares.
+                        if (HomeTabProgramViewModel.Alerts.Contains(tag))
+                        {
+                            DeleteAlert(tag);
+                        }
+
+                        subscription.PriceUpdateState = welderiaSubscription.ePriceUpdateState.Available;
+
+                        subscription.Message = Utils.GetResourceString(143);
+
+                        subscription.IsCheckUpdateButtonVisible = false;
+
+                        HomeTabSourceViewModel.ActiveEndpoint.CheckPriceUpdateAvailable(subscription.OrderNumber);
+                    }
+                }
+            }
+            else
+            {
+                ShowNotification(string.Format(Utils.GetResourceString(462), endPoint.MachineName));
+            }
+
+            // Checked whether or not subscriptions were found, so load errors are reported in both
+            // cases.
+            if (endPoint.LastException != null)
+            {
+                var errors = new List<string>();
+
+                Utils.ExpandExceptionMsg(ref errors, endPoint.LastException);
+
+                string e = Utils.GetResourceString(462) + Environment.NewLine + Environment.NewLine;
+
+                e = e + Utils.GetResourceString(476) + Environment.NewLine;
+                
+                foreach (string errorMsg in errors)
+                {
+                    e = e + errorMsg + Environment.NewLine;
+                }
+
+                MessageBox.Show(e, Utils.GetResourceString(8), MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+
+            if (endPoint.eHostType == welderiaEndpoint.HostType.weldeRiaWcf)
+            {
+                if (string.IsNullOrEmpty(Settings.General.Default.License))
+                {
+                    // Clears the wait cursor so it does not hang over the modal licence dialog.
+                    Mouse.OverrideCursor = null;
+
+                    var setup = new SetupWindow();
+                
+                    setup.LicenceTextBox.Focus();
+
+                    setup.ShowDialog();
+                }
+
+                // Re-read after the dialog. If it is still empty, purchased guides are not loaded.
+                endPoint.License = General.Default.License;
+
+                if (endPoint.License != string.Empty)
+                {
+                    Mouse.OverrideCursor = null;
+
+                    await endPoint.LoadPurchasedPriceGuidesAsync();
+
+                    if (HomeTabSourceViewModel.ActiveEndpoint.PurchasedServiceOrders.Count > 0)
+                    {
+                        HomeTabSourceViewModel.ActiveEndpoint.RaisePropertyChanged("PurchasedServiceOrders");
+
+                        HomeTabSourceViewModel.IsPurchasedButtonVisible = true;
+
+                        HomeTabSourceViewModel.IsVisible = true;
+                    }
+                    else
+                    {
+                        HomeTabSourceViewModel.IsPurchasedButtonVisible = false;
+                    }
+                }
+                else
+                {
+                    HomeTabSourceViewModel.IsPurchasedButtonVisible = false;
+                }
+            }
+        }
+
+        private async Task<bool> LoadSettingsAsync(welderiaEndpoint endPoint)
+        {
+            // The WCF calls run off the UI thread. Any exception gives false.
+            return await TaskEx.Run(() =>
+            {
+                IServicesSettingsContract tcpClient = telroLor.ServiceSettingsHostCore.TcpClient(endPoint.MachineName, welderiaEndpoint.WindowsServiceSettingsServicesPort);
+
+                try
+                {
+                    endPoint.RemoteClientsCanRunUpdate = tcpClient.GetRemoteClientsCanRunUpdates();
+
+                    endPoint.RemoteClientsNotifiedOfUpdates = tcpClient.GetRemoteClientsNotifiedOfUpdates();
+
+                    return true;
+                }
+                catch
+                {
+                    return false;
+                }
+                finally
+                {
+                    // Runs on success and failure alike, so the settings client is always
+                    // disconnected.
+                    welderiaEndpoint.DisconnectClient(tcpClient);
+                }
+            });
+        }
+    }
+}

@@ -1,0 +1,90 @@
+using System.ComponentModel;
+using obdaLor.Model.Common.Enums;
+using obdaLor.Model.Common;
+using obdaLor.Model.Common.Helpers;
+
+namespace alveTra.ViewModels
+{
+    /// <summary>
+    /// View model for the archive pricebook ribbon group. It tracks visibility and the price
+    /// content currently shown.
+    /// </summary>
+    public class ArchivePricebookRibbonGroupViewModel : INotifyPropertyChanged
+    {
+        #region IPropertyNotify
+        public event PropertyChangedEventHandler PropertyChanged;
+        #endregion
+
+        #region Properties & Fields
+        public Language eLanguage
+        {
+            get { return ResourceStrings.eLanguage; }
+        }
+
+        /// <summary>
+        /// This one is public, unlike the private copies in sibling view models, so bindings can
+        /// read it.
+        /// </summary>
+        public bool IsInDesignMode
+        {
+            get
+            {
+                return App.IsInDesignMode;
+            }
+        }
+
+        private bool _IsVisible;
+        public bool IsVisible
+        {
+            get { return IsInDesignMode || _IsVisible; }
+            set
+            {
+                if (_IsVisible != value)
+                {
+                    this._IsVisible = value;
+                    this.RaisePropertyChanged("IsVisible");
+                }
+            }
+        }
+
+        private NetworkContentDataSource _ActiveContent;
+        public NetworkContentDataSource ActiveContent
+        {
+            get
+            {
+                // Each read in design mode builds a new sample source for the designer. The stored
+                // value is then ignored for reading, although the setter still stores it and
+                // notifies.
+                if (IsInDesignMode)
+                {
+                    NetworkContentDataSource data = new NetworkContentDataSource(Service.Contents, PriceRegion.LondonCommon, 0, NetworkBrowser.FullComputerName());
+                    return data;
+                }
+                return _ActiveContent;
+                   
+                
+            }
+            set
+            {
+                // A change is raised only when the value differs, so assigning the same source
+                // again causes no rebinding.
+                if( _ActiveContent != value)
+                {
+                    _ActiveContent = value;
+                    this.RaisePropertyChanged("ActiveContent");
+                }
+            }
+        }
+        #endregion
+
+        #region IPropertyNotify
+        public void RaisePropertyChanged(string propertyName)
+        {
+            if (this.PropertyChanged != null)
+            {
+                this.PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
+            }
+        }
+        #endregion
+    }
+}
