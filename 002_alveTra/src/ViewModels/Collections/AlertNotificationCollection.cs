@@ -1,4 +1,5 @@
 using obdaLor.Model.Common;
+using Enums = obdaLor.Model.Common.Enums;
 using System;
 
 namespace alveTra.ViewModels.Collections
@@ -37,7 +38,7 @@ namespace alveTra.ViewModels.Collections
         /// present when it first reads them.
         /// </summary>
         public Enums.Service eService { get; set; }
-        public Enums.PriceRegion garnoRoegion { get; set; }
+        public Enums.PriceRegion ePriceRegion { get; set; }
 
         public int OrderNum { get; set; }
         public string Message { get; set; }
@@ -194,7 +195,7 @@ namespace alveTra.ViewModels.Collections
         public bool Equals(AlertNotificationItem other)
         {
             if (this.eService != other.eService) return false;
-            if (this.garnoRoegion != other.garnoRoegion) return false;
+            if (this.ePriceRegion != other.ePriceRegion) return false;
             // ToUpper uses the current culture, so names that differ only in case are treated as
             // the same machine.
             if (this.MachineName.ToUpper() != other.MachineName.ToUpper()) return false;
