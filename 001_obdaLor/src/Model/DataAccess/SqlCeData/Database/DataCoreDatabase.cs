@@ -1,0 +1,421 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using obdaLor.Model.DataAccess.SqlCeData.Database.Documents;
+
+namespace obdaLor.Model.DataAccess.SqlCeData.Database
+{
+    /// <summary>
+    /// The database of one data core: its pages with their packages, keywords, archived pages and
+    /// sections, held in a DataSet and written to the data core's data.gdb after each change.
+    /// </summary>
+    public class DataCoreDatabase
+    {
+        #region Table and column names
+
+        internal const string CoreTable = "Core";
+        internal const string PagesTable = "Pages";
+        internal const string ArchivePagesTable = "ArchivePages";
+        internal const string KeywordsTable = "Keywords";
+        internal const string SectionsTable = "Sections";
+
+        #endregion
+
+        private readonly object _lock = new object();
+        private readonly DataSet _data;
+
+        /// <summary>
+        /// Opens the database file, or starts an empty one that is written there on its first
+        /// change.
+        /// </summary>
+        public DataCoreDatabase(string dataBasePath)
+        {
+            DataBasePath = dataBasePath;
+            _data = CreateDataSet();
+            if (File.Exists(dataBasePath))
+            {
+                _data.ReadXml(dataBasePath, XmlReadMode.IgnoreSchema);
+            }
+            if (_data.Tables[CoreTable].Rows.Count == 0)
+            {
+                _data.Tables[CoreTable].Rows.Add(0, 0, 0, 0, 0, DateTime.MinValue);
+            }
+        }
+
+        public string DataBasePath { get; private set; }
+
+        #region Schema
+
+        private static DataSet CreateDataSet()
+        {
+            DataSet data = new DataSet("DataCore");
+
+            DataTable core = data.Tables.Add(CoreTable);
+            AddColumns(core, typeof(int), "OrderNumber", "Service", "PriceRegion", "Language", "MaxUsers");
+            AddColumns(core, typeof(DateTime), "LastUpdate");
+
+            foreach (string name in new[] { PagesTable, ArchivePagesTable })
+            {
+                DataTable pages = data.Tables.Add(name);
+                AddColumns(pages, typeof(Guid), "ID");
+                AddColumns(pages, typeof(string), "Number", "Section", "Title", "Mailing", "Comment");
+                AddColumns(pages, typeof(DateTime), "Date", "FileDate", "MailingDate", "EffectiveDate", "ReplacementDate");
+                AddColumns(pages, typeof(int), "Version");
+                AddColumns(pages, typeof(byte[]), "Document", "Image");
+            }
+
+            AddColumns(data.Tables.Add(KeywordsTable), typeof(string), "Page", "Keyword");
+            AddColumns(data.Tables.Add(SectionsTable), typeof(string), "Section", "SectionID");
+            return data;
+        }
+
+        private static void AddColumns(DataTable table, Type type, params string[] names)
+        {
+            foreach (string name in names)
+            {
+                DataColumn column = table.Columns.Add(name, type);
+                if (type == typeof(DateTime))
+                    column.DateTimeMode = DataSetDateTime.Unspecified;
+            }
+        }
+
+        #endregion
+
+        #region Core
+
+        internal object GetCoreValue(string column)
+        {
+            lock (_lock)
+            {
+                return _data.Tables[CoreTable].Rows[0][column];
+            }
+        }
+
+        internal void SetCoreValue(string column, object value)
+        {
+            lock (_lock)
+            {
+                _data.Tables[CoreTable].Rows[0][column] = value;
+                Save();
+            }
+        }
+
+        #endregion
+
+        #region Pages
+
+        /// <summary>
+        /// The description of every page, in the order they were stored.
+        /// </summary>
+        public List<DocumentItem> Pages()
+        {
+            List<DocumentItem> items = new List<DocumentItem>();
+            lock (_lock)
+            {
+                foreach (DataRow row in _data.Tables[PagesTable].Rows)
+                {
+                    items.Add(new DocumentItem()
+                    {
+                        ID = (Guid)row["ID"],
+                        Number = Text(row, "Number"),
+                        Section = Text(row, "Section"),
+                        Title = Text(row, "Title"),
+                        Date = Date(row, "Date"),
+                        FileDate = Date(row, "FileDate"),
+                        MailingNumber = Text(row, "Mailing"),
+                        MailingDate = Date(row, "MailingDate"),
+                        EffectiveDate = Date(row, "EffectiveDate"),
+                        ReplacementDate = Date(row, "ReplacementDate"),
+                        Version = (row["Version"] == DBNull.Value) ? 0 : (int)row["Version"],
+                        Comment = Text(row, "Comment")
+                    });
+                }
+            }
+            return items;
+        }
+
+        /// <summary>
+        /// The stored page with its package; null when the data core has no such page.
+        /// </summary>
+        public PageItem GetPageItem(string pageNumber)
+        {
+            lock (_lock)
+            {
+                DataRow row = FindPage(pageNumber);
+                return (row == null) ? null : ToPageItem(row);
+            }
+        }
+
+        public bool InsertPageItem(PageItem pageItem, byte[] docData)
+        {
+            lock (_lock)
+            {
+                DataRow row = _data.Tables[PagesTable].NewRow();
+                pageItem.DocData = docData;
+                FromPageItem(row, pageItem);
+                _data.Tables[PagesTable].Rows.Add(row);
+                Save();
+                return true;
+            }
+        }
+
+        /// <summary>
+        /// Replaces the stored page of that number, its package included; false when there is
+        /// none.
+        /// </summary>
+        public bool UpdatePageItem(PageItem pageItem)
+        {
+            lock (_lock)
+            {
+                DataRow row = FindPage(pageItem.Page);
+                if (row == null)
+                    return false;
+                FromPageItem(row, pageItem);
+                Save();
+                return true;
+            }
+        }
+
+        public void DeletePage(string pageNumber)
+        {
+            lock (_lock)
+            {
+                DataRow row = FindPage(pageNumber);
+                if (row != null)
+                {
+                    _data.Tables[PagesTable].Rows.Remove(row);
+                    Save();
+                }
+            }
+        }
+
+        /// <summary>
+        /// The stored package of the page; null when the data core has no such page.
+        /// </summary>
+        public byte[] PageDocumentDataBytes(string pageNumber)
+        {
+            lock (_lock)
+            {
+                DataRow row = FindPage(pageNumber);
+                return (row == null) ? null : Bytes(row, "Document");
+            }
+        }
+
+        public void SetPageDocumentDataBytes(byte[] docData, string pageNumber)
+        {
+            lock (_lock)
+            {
+                DataRow row = FindPage(pageNumber);
+                if (row != null)
+                {
+                    row["Document"] = docData;
+                    Save();
+                }
+            }
+        }
+
+        public void InsertPageImage(PageItem pageItem)
+        {
+            UpdatePageImage(pageItem);
+        }
+
+        public void UpdatePageImage(PageItem pageItem)
+        {
+            lock (_lock)
+            {
+                DataRow row = FindPage(pageItem.Page);
+                if (row != null)
+                {
+                    row["Image"] = pageItem.ImageData;
+                    Save();
+                }
+            }
+        }
+
+        #endregion
+
+        #region Archive
+
+        /// <summary>
+        /// The most recent archived version of the page; null when none is archived.
+        /// </summary>
+        public PageItem GetArchivePageItem(string pageNumber)
+        {
+            lock (_lock)
+            {
+                DataRow latest = null;
+                foreach (DataRow row in FindRows(ArchivePagesTable, "Number", pageNumber))
+                {
+                    if (latest == null || Date(row, "FileDate") > Date(latest, "FileDate"))
+                        latest = row;
+                }
+                return (latest == null) ? null : ToPageItem(latest);
+            }
+        }
+
+        /// <summary>
+        /// Archives the page, its package included, as a version of its mailing.
+        /// </summary>
+        public bool InsertArchivePageItem(PageItem pageItem)
+        {
+            lock (_lock)
+            {
+                DataRow row = _data.Tables[ArchivePagesTable].NewRow();
+                FromPageItem(row, pageItem);
+                row["ID"] = Guid.NewGuid();
+                _data.Tables[ArchivePagesTable].Rows.Add(row);
+                Save();
+                return true;
+            }
+        }
+
+        /// <summary>
+        /// The ID of the page's archived version of that mailing; Guid.Empty when there is none.
+        /// </summary>
+        public Guid GetArchivePageMailingPageID(string pageNumber, string mailingNumber)
+        {
+            lock (_lock)
+            {
+                foreach (DataRow row in FindRows(ArchivePagesTable, "Number", pageNumber))
+                {
+                    if (string.Equals(Text(row, "Mailing"), mailingNumber, StringComparison.OrdinalIgnoreCase))
+                        return (Guid)row["ID"];
+                }
+                return Guid.Empty;
+            }
+        }
+
+        #endregion
+
+        #region Keywords
+
+        public void InsertKeyword(string pageNumber, string keyword)
+        {
+            lock (_lock)
+            {
+                _data.Tables[KeywordsTable].Rows.Add(pageNumber, keyword);
+                Save();
+            }
+        }
+
+        public void DeleteKeywords(string pageNumber)
+        {
+            lock (_lock)
+            {
+                List<DataRow> rows = FindRows(KeywordsTable, "Page", pageNumber);
+                foreach (DataRow row in rows)
+                {
+                    _data.Tables[KeywordsTable].Rows.Remove(row);
+                }
+                if (rows.Count > 0)
+                    Save();
+            }
+        }
+
+        /// <summary>
+        /// The keywords of the page, in the order they were stored.
+        /// </summary>
+        public List<string> Keywords(string pageNumber)
+        {
+            List<string> keywords = new List<string>();
+            lock (_lock)
+            {
+                foreach (DataRow row in FindRows(KeywordsTable, "Page", pageNumber))
+                {
+                    keywords.Add(Text(row, "Keyword"));
+                }
+            }
+            return keywords;
+        }
+
+        #endregion
+
+        #region Rows
+
+        private DataRow FindPage(string pageNumber)
+        {
+            List<DataRow> rows = FindRows(PagesTable, "Number", pageNumber);
+            return (rows.Count == 0) ? null : rows[0];
+        }
+
+        /// <summary>
+        /// The rows whose column holds the value, compared without regard to case.
+        /// </summary>
+        private List<DataRow> FindRows(string table, string column, string value)
+        {
+            List<DataRow> rows = new List<DataRow>();
+            foreach (DataRow row in _data.Tables[table].Rows)
+            {
+                if (string.Equals(Text(row, column), value, StringComparison.OrdinalIgnoreCase))
+                    rows.Add(row);
+            }
+            return rows;
+        }
+
+        private static PageItem ToPageItem(DataRow row)
+        {
+            return new PageItem()
+            {
+                ID = (Guid)row["ID"],
+                Page = Text(row, "Number"),
+                Section = Text(row, "Section"),
+                Title = Text(row, "Title"),
+                Date = Date(row, "Date"),
+                FileDate = Date(row, "FileDate"),
+                Mailing = Text(row, "Mailing"),
+                MailingDate = Date(row, "MailingDate"),
+                EffectiveDate = Date(row, "EffectiveDate"),
+                ReplacementDate = Date(row, "ReplacementDate"),
+                Version = (row["Version"] == DBNull.Value) ? 0 : (int)row["Version"],
+                Comment = Text(row, "Comment"),
+                DocData = Bytes(row, "Document"),
+                ImageData = Bytes(row, "Image")
+            };
+        }
+
+        private static void FromPageItem(DataRow row, PageItem pageItem)
+        {
+            row["ID"] = pageItem.ID;
+            row["Number"] = pageItem.Page;
+            row["Section"] = pageItem.Section;
+            row["Title"] = pageItem.Title;
+            row["Date"] = pageItem.Date;
+            row["FileDate"] = pageItem.FileDate;
+            row["Mailing"] = pageItem.Mailing;
+            row["MailingDate"] = pageItem.MailingDate;
+            row["EffectiveDate"] = pageItem.EffectiveDate;
+            row["ReplacementDate"] = pageItem.ReplacementDate;
+            row["Version"] = pageItem.Version;
+            row["Comment"] = pageItem.Comment;
+            row["Document"] = (object)pageItem.DocData ?? DBNull.Value;
+            row["Image"] = (object)pageItem.ImageData ?? DBNull.Value;
+        }
+
+        private static string Text(DataRow row, string column)
+        {
+            return (row[column] == DBNull.Value) ? string.Empty : (string)row[column];
+        }
+
+        private static DateTime Date(DataRow row, string column)
+        {
+            return (row[column] == DBNull.Value) ? DateTime.MinValue : (DateTime)row[column];
+        }
+
+        private static byte[] Bytes(DataRow row, string column)
+        {
+            return (row[column] == DBNull.Value) ? new byte[0] : (byte[])row[column];
+        }
+
+        #endregion
+
+        /// <summary>
+        /// Writes every table to the database file.
+        /// </summary>
+        private void Save()
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(DataBasePath));
+            _data.WriteXml(DataBasePath, XmlWriteMode.IgnoreSchema);
+        }
+    }
+}
