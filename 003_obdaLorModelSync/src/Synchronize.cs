@@ -14,10 +14,10 @@ using obdaLor.Model.DataAccess;
 using obdaLor.Model.DataAccess.SqlCeData.Database;
 using obdaLor.Model.DataAccess.SqlCeData.Database.SyncLog;
 using obdaLor.Model.DataAccess.SqlCeData.Database.Documents;
-using obdaLor.Model.Documents.xpsPage;
+using static obdaLor.Model.Documents.xpsPage;
 using obdaLor.Model.Documents;
 
-using obdaLor.Model.Common.Helpers;
+using static obdaLor.Model.Common.Helpers;
 
 namespace obdaLor.Model.Sync
 {
@@ -520,9 +520,8 @@ namespace obdaLor.Model.Sync
             finally
             {
                 // This clears the downloaded bytes after every attempt, successful or not, so the
-                // queued items do not keep whole documents in memory. For a Delete item whose
-                // PageItem was never set, this line depends on PageItem being non-null.
-                runItem.PageItem.DocData = new byte[0];
+                // queued items do not keep whole documents in memory. A Delete item has no PageItem.
+                if (runItem.PageItem != null) { runItem.PageItem.DocData = new byte[0]; }
             }
         }
 

@@ -110,29 +110,7 @@ namespace obdaLor.Model.DataAccess.SqlCeData.Database
         /// </summary>
         public List<DocumentItem> Pages()
         {
-            List<DocumentItem> items = new List<DocumentItem>();
-            lock (_lock)
-            {
-                foreach (DataRow row in _data.Tables[PagesTable].Rows)
-                {
-                    items.Add(new DocumentItem()
-                    {
-                        ID = (Guid)row["ID"],
-                        Number = Text(row, "Number"),
-                        Section = Text(row, "Section"),
-                        Title = Text(row, "Title"),
-                        Date = Date(row, "Date"),
-                        FileDate = Date(row, "FileDate"),
-                        MailingNumber = Text(row, "Mailing"),
-                        MailingDate = Date(row, "MailingDate"),
-                        EffectiveDate = Date(row, "EffectiveDate"),
-                        ReplacementDate = Date(row, "ReplacementDate"),
-                        Version = (row["Version"] == DBNull.Value) ? 0 : (int)row["Version"],
-                        Comment = Text(row, "Comment")
-                    });
-                }
-            }
-            return items;
+            return DocumentItems(PagesTable);
         }
 
         /// <summary>
@@ -236,6 +214,14 @@ namespace obdaLor.Model.DataAccess.SqlCeData.Database
         #endregion
 
         #region Archive
+
+        /// <summary>
+        /// The description of every archived page version, in the order they were archived.
+        /// </summary>
+        public List<DocumentItem> ArchivePages()
+        {
+            return DocumentItems(ArchivePagesTable);
+        }
 
         /// <summary>
         /// The most recent archived version of the page; null when none is archived.
@@ -351,6 +337,33 @@ namespace obdaLor.Model.DataAccess.SqlCeData.Database
                     rows.Add(row);
             }
             return rows;
+        }
+
+        private List<DocumentItem> DocumentItems(string table)
+        {
+            List<DocumentItem> items = new List<DocumentItem>();
+            lock (_lock)
+            {
+                foreach (DataRow row in _data.Tables[table].Rows)
+                {
+                    items.Add(new DocumentItem()
+                    {
+                        ID = (Guid)row["ID"],
+                        Number = Text(row, "Number"),
+                        Section = Text(row, "Section"),
+                        Title = Text(row, "Title"),
+                        Date = Date(row, "Date"),
+                        FileDate = Date(row, "FileDate"),
+                        MailingNumber = Text(row, "Mailing"),
+                        MailingDate = Date(row, "MailingDate"),
+                        EffectiveDate = Date(row, "EffectiveDate"),
+                        ReplacementDate = Date(row, "ReplacementDate"),
+                        Version = (row["Version"] == DBNull.Value) ? 0 : (int)row["Version"],
+                        Comment = Text(row, "Comment")
+                    });
+                }
+            }
+            return items;
         }
 
         private static PageItem ToPageItem(DataRow row)
