@@ -6,7 +6,8 @@ namespace obdaLor.Model.DataAccess
     /// <summary>
     /// The addresses of a service and region's files on the vendor's content server, under the
     /// base address of the ContentServerAddress setting: {base}{service}/{region}/checklist.xml,
-    /// and {base}{service}/{region}/{section}/{page}.xps for each page.
+    /// {base}{service}/{region}/{section}/{page}.xps for each page, and
+    /// {base}{service}/{region}/{order}/data.gdb.zip for the data core of an order.
     /// </summary>
     public class RemoteFileManager
     {
@@ -26,6 +27,14 @@ namespace obdaLor.Model.DataAccess
         public Uri CheckListUri
         {
             get { return new Uri(_serviceUri, "checklist.xml"); }
+        }
+
+        /// <summary>
+        /// The address of the archive that holds the order's data core database.
+        /// </summary>
+        public Uri DataCoreUri(int orderNum)
+        {
+            return new Uri(_serviceUri, orderNum + "/" + DataCore.DataBaseFileName + ".zip");
         }
 
         /// <summary>

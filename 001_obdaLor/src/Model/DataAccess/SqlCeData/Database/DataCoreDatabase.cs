@@ -257,6 +257,22 @@ namespace obdaLor.Model.DataAccess.SqlCeData.Database
         }
 
         /// <summary>
+        /// The package of the page's archived version of that mailing; empty when there is none.
+        /// </summary>
+        public byte[] ArchivePageDocumentDataBytes(string pageNumber, string mailingNumber)
+        {
+            lock (_lock)
+            {
+                foreach (DataRow row in FindRows(ArchivePagesTable, "Number", pageNumber))
+                {
+                    if (string.Equals(Text(row, "Mailing"), mailingNumber, StringComparison.OrdinalIgnoreCase))
+                        return Bytes(row, "Document");
+                }
+                return new byte[0];
+            }
+        }
+
+        /// <summary>
         /// The ID of the page's archived version of that mailing; Guid.Empty when there is none.
         /// </summary>
         public Guid GetArchivePageMailingPageID(string pageNumber, string mailingNumber)
@@ -313,6 +329,44 @@ namespace obdaLor.Model.DataAccess.SqlCeData.Database
                 }
             }
             return keywords;
+        }
+
+        /// <summary>
+        /// The numbers of the pages with a keyword that holds the text, whatever its case.
+        /// </summary>
+        public List<string> KeywordPages(string text)
+        {
+            List<string> pages = new List<string>();
+            lock (_lock)
+            {
+                foreach (DataRow row in _data.Tables[KeywordsTable].Rows)
+                {
+                    string page = Text(row, "Page");
+                    if (Text(row, "Keyword").IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0 && !pages.Contains(page))
+                        pages.Add(page);
+                }
+            }
+            return pages;
+        }
+
+        #endregion
+
+        #region Sections
+
+        /// <summary>
+        /// The ID of each section that has one, by section name.
+        /// </summary>
+        public Dictionary<string, string> SectionIDs()
+        {
+            Dictionary<string, string> sectionIDs = new Dictionary<string, string>();
+            lock (_lock)
+            {
+                foreach (DataRow row in _data.Tables[SectionsTable].Rows)
+                {
+                    sectionIDs[Text(row, "Section")] = Text(row, "SectionID");
+                }
+            }
+            return sectionIDs;
         }
 
         #endregion
