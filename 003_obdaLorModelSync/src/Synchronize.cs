@@ -135,10 +135,9 @@ namespace obdaLor.Model.Sync
                 List<PageItem> remoteContentPages = checklist.Pages;
 
 
-                // if no remote pages were found.
+                // if no remote pages were found. The finally block tells the listeners.
                 if (remoteContentPages.Count == 0)
                 {
-                    RaiseOnPendingUpdateLoaded();
                     return;
                 }
 

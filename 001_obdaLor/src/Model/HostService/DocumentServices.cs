@@ -8,6 +8,8 @@ using obdaLor.Model.Common.Enums;
 using obdaLor.Model.DataAccess;
 using obdaLor.Model.DataAccess.SqlCeData.Database.Documents;
 using obdaLor.Model.DataContract;
+using obdaLor.Model.DataAccess.SqlCeData.Database.SyncLog;
+using obdaLor.Model.Sync;
 using obdaLor.Model.welderiaWCFService;
 using static obdaLor.Model.Common.Helpers;
 
@@ -378,6 +380,115 @@ namespace obdaLor.Model.HostService
             };
             return dataCore.Database.Pages().Where(predicate).Select(p => item(p, MailingItem.eContentSource.Archive))
                 .Concat(dataCore.Database.ArchivePages().Where(predicate).Select(p => item(p, MailingItem.eContentSource.OldArchive))).ToList();
+        }
+
+        /// <summary>
+        /// Loads the content server's checklist for the order's data core and tells, through
+        /// OnCheckedPriceUpdateAvailable, how many pages an update would bring.
+        /// </summary>
+        public void CheckPriceUpdateAvailable(int orderNum, string machineName)
+        {
+            LoadPendingUpdate(orderNum, machineName, sync => { });
+        }
+
+        /// <summary>
+        /// Loads the checklist for the order's data core and downloads the pages it brings,
+        /// telling each page through OnPriceUpdateProgress and the end through
+        /// OnPriceUpdateCompleted, or OnPriceUpdateAborted when it was cancelled.
+        /// </summary>
+        public void RunPriceUpdate(int orderNum, string machineName)
+        {
+            LoadPendingUpdate(orderNum, machineName, sync =>
+            {
+                PriceUpdateProgressEventArgs end = new PriceUpdateProgressEventArgs() { MachineName = machineName, OrderNumber = orderNum.ToString(), Error = sync.LastError };
+                sync.OnProgressRunUpdate += e =>
+                {
+                    end.Counter = e.Counter;
+                    end.Count = e.Count;
+                    if (e.Item == null)
+                        return;
+                    if (e.Item.UpdateException != null)
+                        end.Error = e.Item.UpdateException;
+                    RaisePriceUpdateEvent(OnPriceUpdateProgress, new PriceUpdateProgressEventArgs()
+                    {
+                        MachineName = machineName, OrderNumber = end.OrderNumber, Counter = e.Counter, Count = e.Count,
+                        PageNumber = e.Item.PageNumber, Message = e.Item.UpdateResult.ToString(), Error = e.Item.UpdateException
+                    });
+                };
+                sync.OnEndRunUpdate += e =>
+                {
+                    lock (_runningUpdates)
+                    {
+                        _runningUpdates.Remove(orderNum);
+                    }
+                    bool aborted = sync.UpdateBackgroundWorker.CancellationPending;
+                    RaisePriceUpdateEvent(aborted ? OnPriceUpdateAborted : OnPriceUpdateCompleted, end);
+                };
+                if (sync.SyncLogItems.Count == 0)
+                {
+                    RaisePriceUpdateEvent(OnPriceUpdateCompleted, end);
+                    return;
+                }
+                lock (_runningUpdates)
+                {
+                    _runningUpdates[orderNum] = sync;
+                }
+                sync.UpdateBackgroundWorker.RunWorkerAsync();
+            });
+        }
+
+        /// <summary>
+        /// Stops the order's running price update after the page it is on.
+        /// </summary>
+        public void CancelPriceUpdate(int orderNum)
+        {
+            lock (_runningUpdates)
+            {
+                Synchronize sync;
+                if (_runningUpdates.TryGetValue(orderNum, out sync))
+                    sync.UpdateBackgroundWorker.CancelAsync();
+            }
+        }
+
+        private static readonly Dictionary<int, Synchronize> _runningUpdates = new Dictionary<int, Synchronize>();
+
+        /// <summary>
+        /// Queues the pages the checklist brings for the order's data core, tells the result
+        /// through OnCheckedPriceUpdateAvailable, then hands the queue on.
+        /// </summary>
+        private static void LoadPendingUpdate(int orderNum, string machineName, Action<Synchronize> loaded)
+        {
+            DataCore dataCore = DocumentDataCores.GetDataCore(orderNum);
+            if (dataCore == null)
+                return;
+            Synchronize sync = new Synchronize(dataCore);
+            sync.OnPendingUpdateLoaded += () =>
+            {
+                SyncLogItem latest = sync.SyncLogItems.OrderByDescending(i => i.MailingDate).FirstOrDefault();
+                CheckedPriceUpdateAvailableEventHandler handler = OnCheckedPriceUpdateAvailable;
+                if (handler != null)
+                {
+                    handler(new CheckedPriceUpdateAvailableEventArgs()
+                    {
+                        MachineName = machineName,
+                        OrderNumber = orderNum.ToString(),
+                        MailingNumber = (latest == null) ? string.Empty : latest.MailingNumber,
+                        MailingDate = (latest == null) ? string.Empty : latest.MailingDate.ToShortDateString(),
+                        DocumentCount = sync.SyncLogItems.Count,
+                        Error = sync.LastError ?? sync.UpdateChecklist.LastError
+                    });
+                }
+                loaded(sync);
+            };
+            sync.LoadPendingUpdatePages();
+        }
+
+        private static void RaisePriceUpdateEvent(PriceUpdateProgressEventHandler handler, PriceUpdateProgressEventArgs args)
+        {
+            if (handler != null)
+            {
+                handler(args);
+            }
         }
 
         public string LoginUser(int orderNum, string userName, string machineName)

@@ -76,6 +76,19 @@ namespace obdaLor.Model.HostService
 
         #endregion
 
+        #region Price updates
+
+        [OperationContract]
+        void CheckPriceUpdateAvailable(int orderNum, string machineName);
+
+        [OperationContract]
+        void RunPriceUpdate(int orderNum, string machineName);
+
+        [OperationContract]
+        void CancelPriceUpdate(int orderNum);
+
+        #endregion
+
         #region Users
 
         [OperationContract]

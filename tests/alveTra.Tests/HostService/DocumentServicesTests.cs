@@ -1,0 +1,228 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.ServiceModel;
+using System.Threading;
+using alveTra.Tests.Support;
+using obdaLor.Model.Common;
+using obdaLor.Model.Common.Enums;
+using obdaLor.Model.DataAccess;
+using obdaLor.Model.DataContract;
+using obdaLor.Model.HostService;
+using obdaLor.Model.welderiaWCFService;
+using Xunit;
+
+namespace alveTra.Tests.HostService
+{
+    /// <summary>
+    /// The document services hosted on a loopback port, over the data cores of a temporary folder.
+    /// </summary>
+    public class DocumentServicesTests : IDisposable
+    {
+        private readonly ContentServer _server = new ContentServer();
+        private readonly List<IDocumentServicesContract> _clients = new List<IDocumentServicesContract>();
+
+        public DocumentServicesTests()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            HostServiceFactory.TcpServiceHostPort = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            Assert.True(HostServiceFactory.StartHost());
+
+            PageItem brakes = ContentServer.Page("1", 1);
+            brakes.Title = "Brake pads";
+            PageItem calipers = ContentServer.Page("2", 1, "M2", 2);
+            calipers.Title = "Calipers";
+            PageItem wheels = ContentServer.Page("3", 1);
+            wheels.Section = "Wheels";
+            wheels.Title = "Alloy wheels";
+            _server.Store(brakes, "brake pad set");
+            _server.Store(calipers, "caliper rebuild kit");
+            _server.Store(wheels, "alloy rim");
+            ApplicationPaths.DataCoreFolder = Path.Combine(_server.Root, "cores");
+            DocumentDataCores.CloseDataCores();
+            DocumentDataCores.OpenDataCores();
+        }
+
+        public void Dispose()
+        {
+            foreach (var client in _clients)
+                ((ICommunicationObject)client).Abort();
+            HostServiceFactory.Host.Close();
+            DocumentDataCores.CloseDataCores();
+        }
+
+        private IDocumentServicesContract Client()
+        {
+            var client = HostServiceFactory.TcpDocumentServiceClient("localhost", HostServiceFactory.TcpServiceHostPort);
+            _clients.Add(client);
+            return client;
+        }
+
+        [Fact]
+        public void SeatsAreTakenUpToTheMaximumAndFreedByLogout()
+        {
+            var client = Client();
+            string ann = client.LoginUser(7, "ann", "pc1");
+            string bob = client.LoginUser(7, "bob", "pc2");
+
+            Assert.NotEqual(string.Empty, ann);
+            Assert.NotEqual(string.Empty, bob);
+            Assert.True(client.IsAtMaxUsers(7));
+            Assert.Equal(string.Empty, client.LoginUser(7, "carl", "pc3"));
+            Assert.Equal(2, client.UserCount(7));
+            Assert.Equal(2, client.MaxUsers(7));
+
+            Assert.True(client.LogoutUser(7, ann, "ann", "pc1"));
+            Assert.False(client.PingUser("pc1", "ann", 7, ann));
+            Assert.True(client.PingUser("pc2", "bob", 7, bob));
+            Assert.NotEqual(string.Empty, client.LoginUser(7, "carl", "pc3"));
+            Assert.Equal(string.Empty, client.LoginUser(8, "dan", "pc4"));
+        }
+
+        [Fact]
+        public void SectionsPagesPackagesAndIndexComeBack()
+        {
+            var client = Client();
+
+            Assert.Equal(new[] { "Brakes", "Wheels" }, client.Sections(7));
+            Assert.Equal(new Dictionary<string, string> { { "1", "Brake pads" }, { "2", "Calipers" } }, client.SectionPages(7, "Brakes"));
+            Assert.Equal(_server.Core.DocumentBytes("3"), client.PackageRawBytes(7, "3"));
+            Assert.Equal(new[] { "A", "B", "C" }, client.Index(7));
+            Assert.Equal(new[] { "Brake pads" }, client.IndexSubjectList(7, "b"));
+            Assert.Equal(new[] { "Wheels" }, client.SubjectSectionList(7, "Alloy wheels"));
+            Assert.Empty(client.Sections(8));
+        }
+
+        [Fact]
+        public void KeywordSearchFindsThePageThatHoldsTheWord()
+        {
+            var results = Client().Find(7, "CALIPER");
+
+            var result = Assert.Single(results);
+            Assert.Equal("2", result.Page);
+            Assert.Equal("Calipers", result.Title);
+        }
+
+        [Fact]
+        public void PageMailingItemsListTheCurrentPageThenItsArchivedAndImportedVersions()
+        {
+            PageItem older = ContentServer.Page("1", 1, "M0", 1);
+            older.DocData = XpsPages.Page("older brake pads");
+            DocumentDataCores.GetDataCore(7).Database.InsertArchivePageItem(older);
+            var client = Client();
+            byte[] imported = XpsPages.Page("imported brake pads");
+
+            client.ImportArchivePage(7, "1", imported);
+
+            List<MailingItem> items = client.PageMailingItems(7, "1");
+            Assert.Equal("M1 Archive, M0 OldArchive, Imported OldArchive", string.Join(", ", items.Select(i => i.MailingNumber + " " + i.ContentSource)));
+            Assert.Equal(imported, client.ArchivePackageRawBytes(7, "1", "Imported"));
+            Assert.Equal(new[] { "Imported", "M2", "M1", "M0" }, client.MailingList(7).Select(m => m.Number));
+            Assert.Equal(new[] { "2" }, client.MailingItems(7, "M2").Select(i => i.PageNumber));
+        }
+
+        [Fact]
+        public void MachineTestAnswersOnlyWhereDocumentServicesRun()
+        {
+            Assert.True(Client().PingHost());
+
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int closedPort = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            Assert.ThrowsAny<Exception>(() => HostServiceFactory.TcpDocumentServiceClient("localhost", closedPort).PingHost());
+        }
+
+        [Fact]
+        public void DataCoreArchiveInstallsAndIsListed()
+        {
+            string built = Path.Combine(_server.Root, "built");
+            new DataCore(built).Database.InsertPageItem(ContentServer.Page("40", 1), XpsPages.Page("tyre"));
+            string archive = Path.Combine(_server.Root, "content", "eRSR", "ECA", "8", "data.gdb.zip");
+            Directory.CreateDirectory(Path.GetDirectoryName(archive));
+            ZipFile.CreateFromDirectory(built, archive);
+            DocumentServices.DataCoreInstalledEventArgs installed = null;
+            DocumentServices.DataCoreInstalledEventHandler handler = e => installed = e;
+            DocumentServices.OnDataCoreInstalled += handler;
+            try
+            {
+                DocumentDataCores.InstallDataCore(@"C:\welderia", new ServiceOrder() { iNumber = 8, iService = (int)Service.eRSR, iPriceRegion = (int)PriceRegion.ECA });
+            }
+            finally
+            {
+                DocumentServices.OnDataCoreInstalled -= handler;
+            }
+
+            Assert.True(installed.Result, installed.Error?.ToString());
+            Assert.Equal(new[] { 7, 8 }, Client().Subscriptions().Select(s => s.OrderNumber).OrderBy(n => n));
+            Assert.Equal(new[] { "40" }, Client().SectionPageList(8, "Brakes"));
+            Assert.Contains(DocumentDataCores.LoadLocalDataCoreSources(), s => s.OrderNum == 8 && s.eService == Service.eRSR);
+        }
+
+        [Fact]
+        public void StartupKeepsOtherMachinesSourcesAndExitClosesTheDataCores()
+        {
+            var remote = new DataCoreSources { new DataCoreSource { MachineName = "OTHER-PC", OrderNum = 3 } };
+            var refreshed = new List<Service>();
+            var initialized = new ManualResetEventSlim();
+            DocumentServices.DataCoreRefreshedEventHandler onRefreshed = e => refreshed.Add(e.eService);
+            EventHandler onInitialized = (s, e) => initialized.Set();
+            DocumentServices.OnDataCoreRefreshed += onRefreshed;
+            DocumentDataCores.OnContentSourcesInitialized += onInitialized;
+            try
+            {
+                DataCoreSources sources = DocumentDataCores.InitDataCores(remote.Serialize());
+                DocumentDataCores.RefreshAsync().Wait();
+
+                Assert.Equal("OTHER-PC 3, " + Helpers.NetworkBrowser.FullComputerName() + " 7", string.Join(", ", sources.Select(s => s.MachineName + " " + s.OrderNum)));
+                Assert.True(initialized.IsSet);
+                Assert.Equal(Service.eRSR, Assert.Single(refreshed));
+            }
+            finally
+            {
+                DocumentServices.OnDataCoreRefreshed -= onRefreshed;
+                DocumentDataCores.OnContentSourcesInitialized -= onInitialized;
+            }
+
+            Client().LoginUser(7, "ann", "pc1");
+            Assert.Single(DocumentDataCores.DataCoresUsers());
+            DocumentDataCores.CloseDataCores();
+            Assert.Empty(DocumentDataCores.DataCoresUsers());
+            Assert.Empty(Client().Subscriptions());
+        }
+
+        [Fact]
+        public void PriceUpdateRunsOnTheHostAndReportsItsEnd()
+        {
+            _server.Publish(ContentServer.Page("1", 1), "brake pad set");
+            _server.Publish(ContentServer.Page("5", 1), "hub");
+            var checkedCounts = new List<int>();
+            var completed = new ManualResetEventSlim();
+            DocumentServices.CheckedPriceUpdateAvailableEventHandler onChecked = e => checkedCounts.Add(e.DocumentCount);
+            DocumentServices.PriceUpdateProgressEventHandler onCompleted = e => completed.Set();
+            DocumentServices.OnCheckedPriceUpdateAvailable += onChecked;
+            DocumentServices.OnPriceUpdateCompleted += onCompleted;
+            try
+            {
+                Client().RunPriceUpdate(7, "pc1");
+                Assert.True(completed.Wait(TimeSpan.FromSeconds(60)));
+            }
+            finally
+            {
+                DocumentServices.OnCheckedPriceUpdateAvailable -= onChecked;
+                DocumentServices.OnPriceUpdateCompleted -= onCompleted;
+            }
+
+            Assert.Equal(new[] { 3 }, checkedCounts);
+            Assert.Equal(new[] { "1", "5" }, Client().SectionPageList(7, "Brakes"));
+            Assert.Equal(new[] { "5" }, Client().Find(7, "hub").Select(r => r.Page));
+        }
+    }
+}
