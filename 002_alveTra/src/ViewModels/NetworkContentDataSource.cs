@@ -8,7 +8,7 @@ using System.Windows.Media.Imaging;
 
 using obdaLor.Model.Common;
 using obdaLor.Model.Common.Enums;
-using obdaLor.Model.Common.Helpers;
+using static obdaLor.Model.Common.Helpers;
 using obdaLor.Model.HostService;
 
 namespace alveTra.ViewModels
@@ -792,8 +792,29 @@ namespace alveTra.ViewModels
                 Disconnect();
             }
         }
+        /// <summary>
+        /// Stores the page's package in the data core's archive on the server. Nothing is sent
+        /// before login; a failure is logged, not thrown.
+        /// </summary>
         public void ImportArchivePage(string pageNumber, obdaLor.Model.Documents.xpsPage page)
         {
+            if (_userId == string.Empty)
+                return;
+
+            try
+            {
+                Connect();
+                _contentService.ImportArchivePage(OrderNum, pageNumber, page.PackageBytes);
+            }
+            catch (Exception e)
+            {
+                App.SystemEventLog.WriteReaderError(string.Format("Errors encountered when importing archive page {0} to welderia Server at {1}, port {2}. {3}",
+                    pageNumber, _contentServiceMachineName, ServiceMachinePort, e.Message), e);
+            }
+            finally
+            {
+                Disconnect();
+            }
         }
         #endregion
 

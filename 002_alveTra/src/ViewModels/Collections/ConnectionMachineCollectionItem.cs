@@ -1,4 +1,5 @@
 using obdaLor.Model.Common;
+using Enums = obdaLor.Model.Common.Enums;
 using obdaLor.Models;
 using System;
 using System.Collections.Generic;

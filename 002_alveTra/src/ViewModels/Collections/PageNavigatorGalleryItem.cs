@@ -10,7 +10,7 @@ namespace alveTra.ViewModels.Collections
     /// but not PageTitle or the page list. Two categories with different titles are therefore still
     /// equal.
     /// </summary>
-    public class PageNavigatorGalleryItem : NotificationEntity, IEquatable<PageNavigatorGalleryItem>
+    public partial class PageNavigatorGalleryItem : NotificationEntity, IEquatable<PageNavigatorGalleryItem>
     {
         #region Fields (6)
 

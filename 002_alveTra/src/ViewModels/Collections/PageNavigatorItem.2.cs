@@ -5,11 +5,12 @@ namespace alveTra.ViewModels.Collections {
   using System;
   using System.Windows.Documents;
 
-  public class PageNavigatorItem : NotificationEntity, IEquatable<PageNavigatorItem>, IComparable<PageNavigatorItem> {
+  public partial class PageNavigatorItem : NotificationEntity, IEquatable<PageNavigatorItem>, IComparable<PageNavigatorItem> {
     private string _Page = string.Empty;
     private bool _IsVisible;
 
     public bool IsVisible {
+      // The navigator only ever sets this to true when the page is shown in a viewer.
       get {
         return App.IsInDesignMode ? true : _IsVisible;
       }
@@ -20,13 +21,9 @@ namespace alveTra.ViewModels.Collections {
         }
       }
     }
-    public Language eLanguage { get; set; }
-    public Service Service { get; set; }
-    public PriceRegion Region { get; set; }
-    public string Section { get; set; }
-    public string Title { get; set; }
-    public int Index { get; set; }
     public string Page {
+      // The page number, taken from a dictionary key, so it is unique within its section.
+      // PrimaryPageNumber and SecondaryPageNumber return this value.
       get {
         return App.IsInDesignMode ? "9999" : _Page;
       }

@@ -4,10 +4,11 @@ using obdaLor.Model.Common.Enums;
 namespace alveTra.ViewModels.Collections
 {
     /// <summary>
-    /// One page of a loaded section. Collection fills it from the section's page dictionary, and
-    /// every setter raises a notification only when the value changes.
+    /// One page of a loaded section. Collection fills it from the section's page dictionary. Every
+    /// notifying setter raises its notification only when the value changes; HighLightPhrase and
+    /// xpsPage (PageNavigatorItem.2.cs) do not notify.
     /// </summary>
-    public class PageNavigatorItem : NotificationEntity
+    public partial class PageNavigatorItem : NotificationEntity
     {
         #region Fields (9)
 
@@ -20,16 +21,6 @@ namespace alveTra.ViewModels.Collections
         /// Defines the _index
         /// </summary>
         private int _index;
-
-        /// <summary>
-        /// Defines the _isVisible
-        /// </summary>
-        private bool _isVisible;
-
-        /// <summary>
-        /// Defines the _page
-        /// </summary>
-        private string _page;
 
         /// <summary>
         /// Defines the _region
@@ -99,45 +90,6 @@ namespace alveTra.ViewModels.Collections
                 {
                     _index = value;
                     RaisePropertyChanged(() => Index);
-                }
-            }
-        }
-
-        /// <summary>
-        /// Gets or sets a value indicating whether this instance is visible.
-        /// </summary>
-        /// <value>
-        /// 	<c>true</c> if this instance is visible; otherwise, <c>false</c>.
-        /// </value>
-        public bool IsVisible
-        {
-            // The navigator only ever sets this to true when the page is shown in a viewer.
-            get { return _isVisible; }
-            set
-            {
-                if (_isVisible != value)
-                {
-                    _isVisible = value;
-                    RaisePropertyChanged(() => IsVisible);
-                }
-            }
-        }
-
-        /// <summary>
-        /// Gets or sets the page.
-        /// </summary>
-        /// <value>The page.</value>
-        public string Page
-        {
-            // The page number, taken from a dictionary key, so it is unique within its section.
-            // PrimaryPageNumber and SecondaryPageNumber return this value.
-            get { return _page; }
-            set
-            {
-                if (_page != value)
-                {
-                    _page = value;
-                    RaisePropertyChanged(() => Page);
                 }
             }
         }
