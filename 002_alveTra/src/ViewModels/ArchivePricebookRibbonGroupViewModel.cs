@@ -1,7 +1,7 @@
 using System.ComponentModel;
 using obdaLor.Model.Common.Enums;
 using obdaLor.Model.Common;
-using obdaLor.Model.Common.Helpers;
+using static obdaLor.Model.Common.Helpers;
 
 namespace alveTra.ViewModels
 {

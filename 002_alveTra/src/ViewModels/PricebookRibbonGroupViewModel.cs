@@ -4,7 +4,7 @@ using alveTra.ViewModels.Collections;
 
 using obdaLor.Model.Common;
 using obdaLor.Model.Common.Enums;
-using obdaLor.Model.Common.Helpers;
+using static obdaLor.Model.Common.Helpers;
 
 namespace alveTra.ViewModels
 {
