@@ -29,11 +29,6 @@ namespace obdaLor.Model.DataAccess
 
         public string DataCoreFolder { get; private set; }
 
-        public string DataBasePath
-        {
-            get { return Database.DataBasePath; }
-        }
-
         public DataCoreDatabase Database { get; private set; }
 
         #region Order
@@ -98,7 +93,7 @@ namespace obdaLor.Model.DataAccess
                     {
                         foreach (DocumentItem page in Database.Pages())
                         {
-                            _pagesCache.Add(new PageCacheItem() { Number = page.Number, Section = page.Section, Title = page.Title });
+                            _pagesCache.Add(new PageCacheItem() { Number = page.Number, Section = page.Section });
                         }
                     }
                     return _pagesCache;

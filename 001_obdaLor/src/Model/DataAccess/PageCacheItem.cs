@@ -7,6 +7,5 @@ namespace obdaLor.Model.DataAccess
     {
         public string Number { get; set; }
         public string Section { get; set; }
-        public string Title { get; set; }
     }
 }

@@ -263,12 +263,8 @@ namespace obdaLor.Model.DataAccess.SqlCeData.Database
         {
             lock (_lock)
             {
-                foreach (DataRow row in FindRows(ArchivePagesTable, "Number", pageNumber))
-                {
-                    if (string.Equals(Text(row, "Mailing"), mailingNumber, StringComparison.OrdinalIgnoreCase))
-                        return Bytes(row, "Document");
-                }
-                return new byte[0];
+                DataRow row = FindArchiveRow(pageNumber, mailingNumber);
+                return (row == null) ? new byte[0] : Bytes(row, "Document");
             }
         }
 
@@ -279,12 +275,8 @@ namespace obdaLor.Model.DataAccess.SqlCeData.Database
         {
             lock (_lock)
             {
-                foreach (DataRow row in FindRows(ArchivePagesTable, "Number", pageNumber))
-                {
-                    if (string.Equals(Text(row, "Mailing"), mailingNumber, StringComparison.OrdinalIgnoreCase))
-                        return (Guid)row["ID"];
-                }
-                return Guid.Empty;
+                DataRow row = FindArchiveRow(pageNumber, mailingNumber);
+                return (row == null) ? Guid.Empty : (Guid)row["ID"];
             }
         }
 
@@ -377,6 +369,11 @@ namespace obdaLor.Model.DataAccess.SqlCeData.Database
         {
             List<DataRow> rows = FindRows(PagesTable, "Number", pageNumber);
             return (rows.Count == 0) ? null : rows[0];
+        }
+
+        private DataRow FindArchiveRow(string pageNumber, string mailingNumber)
+        {
+            return FindRows(ArchivePagesTable, "Number", pageNumber).Find(r => string.Equals(Text(r, "Mailing"), mailingNumber, StringComparison.OrdinalIgnoreCase));
         }
 
         /// <summary>
