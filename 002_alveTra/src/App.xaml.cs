@@ -7,6 +7,7 @@ using System.Windows.Threading;
 using System.Diagnostics;
 using obdaLor;
 using obdaLor.Model.Common;
+using obdaLor.Model.DataContract;
 using obdaLor.Model.welderiaWCFService.Client;
 
 namespace alveTra

@@ -365,8 +365,7 @@ namespace obdaLor.Model.Sync
                         UpdateBackgroundWorker.ReportProgress(ProgressPercentCompleted, args);
                         // call our progress event
                         RaiseOnProgressRunUpdate(new UpdateProgressEventArgs() { Count = args.Count, Counter = args.Counter, Item = args.Item, Result = false });
-                        // Call our on end run event
-                        RaiseOnEndRunUpdate(new UpdateEventArgs() { Result = false });
+                        // The end is told once, by RunExit after the loop.
                         break;
                     }
 

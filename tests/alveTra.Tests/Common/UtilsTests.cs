@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
+using System.IO;
 using obdaLor.Model.Common;
 using Xunit;
 
@@ -52,21 +53,26 @@ namespace alveTra.Tests.Common
         [Fact]
         public void ProcessCheckSeesAndClosesAnotherProcess()
         {
-            Process sleeper = Process.Start(new ProcessStartInfo("sleep", "60") { UseShellExecute = false });
+            // A copy of sleep under a name no other process has, so only the test's process is closed.
+            string name = "alvs" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            string program = Path.Combine(Path.GetTempPath(), name);
+            File.Copy("/bin/sleep", program);
+            Process sleeper = Process.Start(new ProcessStartInfo(program, "60") { UseShellExecute = false });
             try
             {
-                Assert.True(Helpers.IsProcessRunning("sleep"));
-                Assert.False(Helpers.IsProcessRunning(Process.GetCurrentProcess().ProcessName + "-none"));
+                Assert.True(Helpers.IsProcessRunning(name));
+                Assert.False(Helpers.IsProcessRunning(name + "x"));
 
-                Helpers.CloseProcess("sleep");
+                Helpers.CloseProcess(name);
 
                 Assert.True(sleeper.HasExited);
-                Assert.False(Helpers.IsProcessRunning("sleep"));
+                Assert.False(Helpers.IsProcessRunning(name));
             }
             finally
             {
                 if (!sleeper.HasExited)
                     sleeper.Kill();
+                File.Delete(program);
             }
         }
     }

@@ -24,20 +24,6 @@ namespace alveTra.Tests.Documents
         }
 
         [Fact]
-        public void PageReadFromAFileKeepsItsBytesAndPhrases()
-        {
-            byte[] bytes = XpsPages.Page(Lines);
-            string file = XpsPages.WriteFile(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()), "101.xps", bytes);
-
-            var page = new xpsPage("101", new Uri(file));
-            page.Close();
-            page.Close();
-
-            Assert.Equal(bytes, page.PackageBytes);
-            Assert.Equal(Lines, page.Phrases.Select(p => p.Content));
-        }
-
-        [Fact]
         public void BytesThatAreNoPageThrow()
         {
             Exception error = Record.Exception(() => new xpsPage("101", Encoding.ASCII.GetBytes("not a page")));

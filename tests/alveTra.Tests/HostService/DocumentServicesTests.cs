@@ -15,6 +15,7 @@ using obdaLor.Model.DataAccess;
 using obdaLor.Model.DataContract;
 using obdaLor.Model.HostService;
 using obdaLor.Model.welderiaWCFService;
+using obdaLor.Models;
 using Xunit;
 
 namespace alveTra.Tests.HostService
@@ -87,6 +88,30 @@ namespace alveTra.Tests.HostService
         }
 
         [Fact]
+        public void ASeatNoLongerPingedIsFreedWhileAPingedOneStays()
+        {
+            TimeSpan before = DocumentDataCores.SeatTimeout;
+            DocumentDataCores.SeatTimeout = TimeSpan.FromSeconds(1.5);
+            try
+            {
+                var client = Client();
+                string ann = client.LoginUser(7, "ann", "pc1");
+                string bob = client.LoginUser(7, "bob", "pc2");
+                Thread.Sleep(900);
+                Assert.True(client.PingUser("pc2", "bob", 7, bob));
+                Thread.Sleep(900);
+
+                Assert.Equal(1, client.UserCount(7));
+                Assert.False(client.PingUser("pc1", "ann", 7, ann));
+                Assert.True(client.PingUser("pc2", "bob", 7, bob));
+            }
+            finally
+            {
+                DocumentDataCores.SeatTimeout = before;
+            }
+        }
+
+        [Fact]
         public void SectionsPagesPackagesAndIndexComeBack()
         {
             var client = Client();
@@ -111,33 +136,54 @@ namespace alveTra.Tests.HostService
         }
 
         [Fact]
-        public void PageMailingItemsListTheCurrentPageThenItsArchivedAndImportedVersions()
+        public void PageMailingItemsListTheCurrentPageThenItsArchivedAndEachImportedVersion()
         {
             PageItem older = ContentServer.Page("1", 1, "M0", 1);
             older.DocData = XpsPages.Page("older brake pads");
             DocumentDataCores.GetDataCore(7).Database.InsertArchivePageItem(older);
             var client = Client();
-            byte[] imported = XpsPages.Page("imported brake pads");
+            byte[] first = XpsPages.Page("imported brake pads");
+            byte[] second = XpsPages.Page("reimported brake pads");
 
-            client.ImportArchivePage(7, "1", imported);
+            client.ImportArchivePage(7, "1", first);
+            client.ImportArchivePage(7, "1", second);
 
             List<MailingItem> items = client.PageMailingItems(7, "1");
-            Assert.Equal("M1 Archive, M0 OldArchive, Imported OldArchive", string.Join(", ", items.Select(i => i.MailingNumber + " " + i.ContentSource)));
-            Assert.Equal(imported, client.ArchivePackageRawBytes(7, "1", "Imported"));
-            Assert.Equal(new[] { "Imported", "M2", "M1", "M0" }, client.MailingList(7).Select(m => m.Number));
+            Assert.Equal("M1 Archive, M0 OldArchive, Imported OldArchive, Imported OldArchive", string.Join(", ", items.Select(i => i.MailingNumber.Split(' ')[0] + " " + i.ContentSource)));
+            Assert.Equal(first, client.ArchivePackageRawBytes(7, "1", items[2].MailingNumber));
+            Assert.Equal(second, client.ArchivePackageRawBytes(7, "1", items[3].MailingNumber));
+            Assert.Equal(new[] { items[3].MailingNumber, items[2].MailingNumber, "M2", "M1", "M0" }, client.MailingList(7).Select(m => m.Number));
             Assert.Equal(new[] { "2" }, client.MailingItems(7, "M2").Select(i => i.PageNumber));
         }
 
         [Fact]
         public void MachineTestAnswersOnlyWhereDocumentServicesRun()
         {
-            Assert.True(Client().PingHost());
+            int before = welderiaEndpoint.WindowsServiceDocumentServicesPort;
+            var endpoint = new welderiaEndpoint("localhost");
+            try
+            {
+                welderiaEndpoint.WindowsServiceDocumentServicesPort = HostServiceFactory.TcpServiceHostPort;
+                Assert.True(endpoint.PingMachine().Result);
+                Assert.Null(endpoint.LastException);
 
+                welderiaEndpoint.WindowsServiceDocumentServicesPort = ClosedPort();
+                Assert.False(endpoint.PingMachine().Result);
+                Assert.NotNull(endpoint.LastException);
+            }
+            finally
+            {
+                welderiaEndpoint.WindowsServiceDocumentServicesPort = before;
+            }
+        }
+
+        private static int ClosedPort()
+        {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            int closedPort = ((IPEndPoint)listener.LocalEndpoint).Port;
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            Assert.ThrowsAny<Exception>(() => HostServiceFactory.TcpDocumentServiceClient("localhost", closedPort).PingHost());
+            return port;
         }
 
         [Fact]
@@ -198,31 +244,91 @@ namespace alveTra.Tests.HostService
             Assert.Empty(Client().Subscriptions());
         }
 
-        [Fact]
-        public void PriceUpdateRunsOnTheHostAndReportsItsEnd()
+        /// <summary>
+        /// Runs the order's price update through the service and returns the ends it told,
+        /// completed or aborted, once the first has come.
+        /// </summary>
+        private List<DocumentServices.PriceUpdateProgressEventArgs> RunPriceUpdate(Action<DocumentServices.PriceUpdateProgressEventArgs> onProgress = null)
         {
-            _server.Publish(ContentServer.Page("1", 1), "brake pad set");
-            _server.Publish(ContentServer.Page("5", 1), "hub");
-            var checkedCounts = new List<int>();
-            var completed = new ManualResetEventSlim();
-            DocumentServices.CheckedPriceUpdateAvailableEventHandler onChecked = e => checkedCounts.Add(e.DocumentCount);
-            DocumentServices.PriceUpdateProgressEventHandler onCompleted = e => completed.Set();
-            DocumentServices.OnCheckedPriceUpdateAvailable += onChecked;
-            DocumentServices.OnPriceUpdateCompleted += onCompleted;
+            var ends = new List<DocumentServices.PriceUpdateProgressEventArgs>();
+            var ended = new ManualResetEventSlim();
+            DocumentServices.PriceUpdateProgressEventHandler onEnd = e => { lock (ends) ends.Add(e); ended.Set(); };
+            DocumentServices.PriceUpdateProgressEventHandler progress = e => onProgress?.Invoke(e);
+            DocumentServices.OnPriceUpdateCompleted += onEnd;
+            DocumentServices.OnPriceUpdateAborted += onEnd;
+            DocumentServices.OnPriceUpdateProgress += progress;
             try
             {
                 Client().RunPriceUpdate(7, "pc1");
-                Assert.True(completed.Wait(TimeSpan.FromSeconds(60)));
+                Assert.True(ended.Wait(TimeSpan.FromSeconds(60)));
+                Thread.Sleep(1000);
+            }
+            finally
+            {
+                DocumentServices.OnPriceUpdateCompleted -= onEnd;
+                DocumentServices.OnPriceUpdateAborted -= onEnd;
+                DocumentServices.OnPriceUpdateProgress -= progress;
+            }
+            return ends;
+        }
+
+        private void PublishStoredPagesAnd(params string[] newPages)
+        {
+            PageItem wheels = ContentServer.Page("3", 1);
+            wheels.Section = "Wheels";
+            _server.Publish(ContentServer.Page("1", 1));
+            _server.Publish(ContentServer.Page("2", 1, "M2", 2));
+            _server.Publish(wheels);
+            foreach (string page in newPages)
+                _server.Publish(ContentServer.Page(page, 1), "part " + page);
+        }
+
+        [Fact]
+        public void PriceUpdateIsCheckedThenRunOnceAtATimeAndItsPagesComeInPageOrder()
+        {
+            _server.Store(ContentServer.Page("20", 1), "part 20");
+            _server.Publish(ContentServer.Page("20", 1));
+            PublishStoredPagesAnd("10", "5");
+            var checkedCounts = new List<int>();
+            var checkedOnce = new ManualResetEventSlim();
+            DocumentServices.CheckedPriceUpdateAvailableEventHandler onChecked = e => { checkedCounts.Add(e.DocumentCount); checkedOnce.Set(); };
+            DocumentServices.OnCheckedPriceUpdateAvailable += onChecked;
+            try
+            {
+                Client().CheckPriceUpdateAvailable(7, "pc1");
+                Assert.True(checkedOnce.Wait(TimeSpan.FromSeconds(30)));
+                var ends = RunPriceUpdate(e => new DocumentServices().RunPriceUpdate(7, "pc1"));
+                Assert.Null(Assert.Single(ends).Error);
             }
             finally
             {
                 DocumentServices.OnCheckedPriceUpdateAvailable -= onChecked;
-                DocumentServices.OnPriceUpdateCompleted -= onCompleted;
             }
 
-            Assert.Equal(new[] { 3 }, checkedCounts);
-            Assert.Equal(new[] { "1", "5" }, Client().SectionPageList(7, "Brakes"));
-            Assert.Equal(new[] { "5" }, Client().Find(7, "hub").Select(r => r.Page));
+            Assert.Equal(new[] { 2 }, checkedCounts);
+            Assert.Equal(new[] { "1", "2", "5", "10", "20" }, Client().SectionPageList(7, "Brakes"));
+            Assert.Equal(new[] { "5" }, Client().Find(7, "part 5").Select(r => r.Page));
+        }
+
+        [Fact]
+        public void AnAbortedPriceUpdateIsToldOnce()
+        {
+            PublishStoredPagesAnd("4", "5", "6", "7");
+            var ends = RunPriceUpdate(e => new DocumentServices().CancelPriceUpdate(7));
+
+            Assert.Single(ends);
+            Assert.Equal(new[] { "1", "2", "4" }, Client().SectionPageList(7, "Brakes"));
+        }
+
+        [Fact]
+        public void APriceUpdateThatCannotReachTheContentServerEndsWithItsError()
+        {
+            obdaLor.Properties.Settings.Default.ContentServerAddress = "http://localhost:" + ClosedPort() + "/";
+
+            var end = Assert.Single(RunPriceUpdate());
+
+            Assert.NotNull(end.Error);
+            Assert.Equal(end.Error.Message, end.Message);
         }
     }
 }

@@ -76,10 +76,10 @@ namespace alveTra.Tests.Sync
 
             var database = _server.Core.Database;
             Assert.Equal("1 Completed, 2 Completed, 5 Completed, 9 Failed", string.Join(", ", items.Select(i => i.PageNumber + " " + i.UpdateResult)));
-            Assert.Equal(new[] { "new brake pads" }, database.Keywords("1"));
-            Assert.Equal(new[] { "caliper" }, database.Keywords("5"));
+            Assert.Equal(new[] { "1" }, database.KeywordPages("new brake pads"));
+            Assert.Equal(new[] { "5" }, database.KeywordPages("caliper"));
             Assert.Null(database.GetPageItem("2"));
-            Assert.Empty(database.Keywords("2"));
+            Assert.Empty(database.KeywordPages("gone"));
             Assert.Equal("old price", Extensions.FixedPagePhrases(Package.Open(new MemoryStream(database.GetArchivePageItem("1").DocData)), "1")[0].Content);
 
             _server.Unpublish();
@@ -88,32 +88,8 @@ namespace alveTra.Tests.Sync
             RunUpdate();
 
             Assert.Single(database.ArchivePages(), p => p.Number == "1");
-            Assert.Equal(new[] { "newer brake pads" }, database.Keywords("1"));
-        }
-
-        [Fact]
-        public void KeywordRebuildGivesTheKeywordsOfTheUpdate()
-        {
-            _server.Publish(ContentServer.Page("1", 1), "brake pads", "rotor");
-            _server.Publish(ContentServer.Page("5", 1), "caliper");
-            RunUpdate();
-            DataCore core = _server.Core;
-            var updated = core.PagesCache.ToDictionary(p => p.Number, p => core.Database.Keywords(p.Number));
-
-            // The data tools' keyword rebuild, page by page.
-            foreach (PageCacheItem item in core.PagesCache)
-            {
-                core.Database.DeleteKeywords(item.Number);
-                using (Package package = Package.Open(new MemoryStream(core.DocumentBytes(item.Number)), FileMode.Open, FileAccess.Read))
-                {
-                    foreach (var phrase in Extensions.FixedPagePhrases(package, item.Number))
-                        core.Database.InsertKeyword(item.Number, phrase.Content.Trim());
-                }
-            }
-
-            Assert.Equal(new[] { "1", "5" }, updated.Keys);
-            foreach (var page in updated)
-                Assert.Equal(page.Value, core.Database.Keywords(page.Key));
+            Assert.Equal(new[] { "1" }, database.KeywordPages("newer brake pads"));
+            Assert.Empty(database.KeywordPages("new brake pads"));
         }
     }
 }

@@ -1,17 +1,14 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
-using System.Collections.Specialized;
-using System.ComponentModel;
 using System.Linq;
 
 namespace obdaLor.Model.Common
 {
     /// <summary>
-    /// An observable collection that can also sort itself and take a range of items at once.
+    /// A sortable observable collection that can also take a range of items at once.
     /// </summary>
     [Serializable]
-    public class ExObservableCollection<T> : ObservableCollection<T>
+    public class ExObservableCollection<T> : SortableObservableCollection<T>
     {
         #region Construction
 
@@ -21,23 +18,15 @@ namespace obdaLor.Model.Common
         }
 
         public ExObservableCollection(IEnumerable<T> collection)
-            : base(collection)
+            : base()
         {
+            foreach (T item in collection)
+            {
+                Items.Add(item);
+            }
         }
 
         #endregion
-
-        /// <summary>
-        /// Orders the items by the key, in the direction given. Items with equal keys keep their
-        /// order. Bindings get one reset notice.
-        /// </summary>
-        public void Sort<TKey>(Func<T, TKey> keySelector, ListSortDirection direction)
-        {
-            List<T> sorted = (direction == ListSortDirection.Ascending)
-                ? Items.OrderBy(keySelector).ToList()
-                : Items.OrderByDescending(keySelector).ToList();
-            ReplaceItems(sorted);
-        }
 
         /// <summary>
         /// Adds the items after the last one, in their order. Bindings get one reset notice.
@@ -47,19 +36,6 @@ namespace obdaLor.Model.Common
             List<T> all = Items.ToList();
             all.AddRange(items);
             ReplaceItems(all);
-        }
-
-        private void ReplaceItems(List<T> items)
-        {
-            CheckReentrancy();
-            Items.Clear();
-            foreach (T item in items)
-            {
-                Items.Add(item);
-            }
-            OnPropertyChanged(new PropertyChangedEventArgs("Count"));
-            OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
-            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
     }
 }

@@ -49,7 +49,6 @@ namespace obdaLor.Model.Documents
         /// </summary>
         public xpsPage(string pageNumber, byte[] data)
         {
-            PageNumber = pageNumber;
             PackageBytes = data;
             try
             {
@@ -83,8 +82,6 @@ namespace obdaLor.Model.Documents
         #endregion
 
         #region Properties
-
-        public string PageNumber { get; private set; }
 
         /// <summary>
         /// The bytes of the package the page was built from.

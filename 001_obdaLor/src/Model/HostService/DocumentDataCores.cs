@@ -101,7 +101,13 @@ namespace obdaLor.Model.HostService
             public string UserName;
             public string MachineName;
             public DateTime LoginDate;
+            public DateTime LastPing;
         }
+
+        /// <summary>
+        /// How long a seat is held without a ping; the Reader pings every 10 seconds.
+        /// </summary>
+        public static TimeSpan SeatTimeout = TimeSpan.FromSeconds(60);
 
         private static readonly object _lock = new object();
         private static readonly List<DataCore> _dataCores = new List<DataCore>();
@@ -236,6 +242,10 @@ namespace obdaLor.Model.HostService
             {
                 foreach (DataCore dataCore in DataCores)
                 {
+                    // The object of an order whose price update runs is kept: the update writes
+                    // through it.
+                    if (DocumentServices.IsPriceUpdateRunning(dataCore.OrderNum))
+                        continue;
                     try
                     {
                         DataCore refreshed = new DataCore(dataCore.DataCoreFolder);
@@ -360,6 +370,7 @@ namespace obdaLor.Model.HostService
             List<string> users = new List<string>();
             lock (_lock)
             {
+                FreeUnpingedSeats();
                 foreach (Seat seat in _seats)
                 {
                     users.Add(string.Format("{0} on {1}", seat.UserName, seat.MachineName));
@@ -382,7 +393,7 @@ namespace obdaLor.Model.HostService
             {
                 if (UserCount(orderNum) >= dataCore.MaxUsers)
                     return string.Empty;
-                seat = new Seat() { OrderNumber = orderNum, UserId = Guid.NewGuid().ToString(), UserName = userName, MachineName = machineName, LoginDate = DateTime.Now };
+                seat = new Seat() { OrderNumber = orderNum, UserId = Guid.NewGuid().ToString(), UserName = userName, MachineName = machineName, LoginDate = DateTime.Now, LastPing = DateTime.Now };
                 _seats.Add(seat);
             }
             RaiseLoginUserEvent(OnUserLoggedIn, dataCore, seat);
@@ -408,11 +419,13 @@ namespace obdaLor.Model.HostService
         }
 
         /// <summary>
-        /// True when the user still holds the seat of that ID.
+        /// Keeps the user's seat of that ID; true when the user still holds it.
         /// </summary>
         internal static bool PingUser(int orderNum, string userId)
         {
             Seat seat = FindSeat(orderNum, userId);
+            if (seat != null)
+                seat.LastPing = DateTime.Now;
             DataCore dataCore = GetDataCore(orderNum);
             if (seat != null && dataCore != null)
                 RaiseLoginUserEvent(OnUserPinged, dataCore, seat);
@@ -423,6 +436,7 @@ namespace obdaLor.Model.HostService
         {
             lock (_lock)
             {
+                FreeUnpingedSeats();
                 return _seats.FindAll(s => s.OrderNumber == orderNum).Count;
             }
         }
@@ -431,8 +445,17 @@ namespace obdaLor.Model.HostService
         {
             lock (_lock)
             {
+                FreeUnpingedSeats();
                 return _seats.Find(s => s.OrderNumber == orderNum && s.UserId == userId);
             }
+        }
+
+        /// <summary>
+        /// Frees the seats of users who have not pinged within SeatTimeout. Called under _lock.
+        /// </summary>
+        private static void FreeUnpingedSeats()
+        {
+            _seats.RemoveAll(s => DateTime.Now - s.LastPing > SeatTimeout);
         }
 
         #endregion

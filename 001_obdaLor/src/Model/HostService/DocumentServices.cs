@@ -256,8 +256,9 @@ namespace obdaLor.Model.HostService
         }
 
         /// <summary>
-        /// Keeps the package in the archive as a version of the page, under the mailing
-        /// "Imported", dated now; section and title are those of the page the pricebook holds.
+        /// Keeps the package in the archive as a version of the page, under a mailing "Imported"
+        /// named by its time, so each import is a version of its own; section and title are those
+        /// of the page the pricebook holds.
         /// </summary>
         public void ImportArchivePage(int orderNum, string page, byte[] packageBytes)
         {
@@ -270,7 +271,7 @@ namespace obdaLor.Model.HostService
                     Page = page,
                     Section = (current == null) ? string.Empty : current.Section,
                     Title = (current == null) ? string.Empty : current.Title,
-                    Mailing = "Imported",
+                    Mailing = "Imported " + now.ToString("yyyy-MM-dd HH:mm:ss.fff"),
                     Date = now,
                     FileDate = now,
                     MailingDate = now,
@@ -297,7 +298,7 @@ namespace obdaLor.Model.HostService
         }
 
         /// <summary>
-        /// The section's page numbers, each with its title, in the order they are stored.
+        /// The section's page numbers, each with its title, in page order.
         /// </summary>
         public Dictionary<string, string> SectionPages(int orderNum, string section)
         {
@@ -388,19 +389,27 @@ namespace obdaLor.Model.HostService
         /// </summary>
         public void CheckPriceUpdateAvailable(int orderNum, string machineName)
         {
-            LoadPendingUpdate(orderNum, machineName, sync => { });
+            LoadPendingUpdate(orderNum, machineName, true, sync => { });
         }
 
         /// <summary>
         /// Loads the checklist for the order's data core and downloads the pages it brings,
         /// telling each page through OnPriceUpdateProgress and the end through
-        /// OnPriceUpdateCompleted, or OnPriceUpdateAborted when it was cancelled.
+        /// OnPriceUpdateCompleted, or OnPriceUpdateAborted when it was cancelled. An order whose
+        /// update is running gets no second run.
         /// </summary>
         public void RunPriceUpdate(int orderNum, string machineName)
         {
-            LoadPendingUpdate(orderNum, machineName, sync =>
+            lock (_runningUpdates)
             {
-                PriceUpdateProgressEventArgs end = new PriceUpdateProgressEventArgs() { MachineName = machineName, OrderNumber = orderNum.ToString(), Error = sync.LastError };
+                if (_runningUpdates.ContainsKey(orderNum))
+                    return;
+                _runningUpdates[orderNum] = null;
+            }
+            if (!LoadPendingUpdate(orderNum, machineName, false, sync =>
+            {
+                Exception error = sync.LastError ?? sync.UpdateChecklist.LastError;
+                PriceUpdateProgressEventArgs end = new PriceUpdateProgressEventArgs() { MachineName = machineName, OrderNumber = orderNum.ToString(), Error = error, Message = (error == null) ? null : error.Message };
                 sync.OnProgressRunUpdate += e =>
                 {
                     end.Counter = e.Counter;
@@ -408,7 +417,10 @@ namespace obdaLor.Model.HostService
                     if (e.Item == null)
                         return;
                     if (e.Item.UpdateException != null)
+                    {
                         end.Error = e.Item.UpdateException;
+                        end.Message = end.Error.Message;
+                    }
                     RaisePriceUpdateEvent(OnPriceUpdateProgress, new PriceUpdateProgressEventArgs()
                     {
                         MachineName = machineName, OrderNumber = end.OrderNumber, Counter = e.Counter, Count = e.Count,
@@ -417,15 +429,13 @@ namespace obdaLor.Model.HostService
                 };
                 sync.OnEndRunUpdate += e =>
                 {
-                    lock (_runningUpdates)
-                    {
-                        _runningUpdates.Remove(orderNum);
-                    }
+                    EndPriceUpdate(orderNum);
                     bool aborted = sync.UpdateBackgroundWorker.CancellationPending;
                     RaisePriceUpdateEvent(aborted ? OnPriceUpdateAborted : OnPriceUpdateCompleted, end);
                 };
                 if (sync.SyncLogItems.Count == 0)
                 {
+                    EndPriceUpdate(orderNum);
                     RaisePriceUpdateEvent(OnPriceUpdateCompleted, end);
                     return;
                 }
@@ -434,7 +444,29 @@ namespace obdaLor.Model.HostService
                     _runningUpdates[orderNum] = sync;
                 }
                 sync.UpdateBackgroundWorker.RunWorkerAsync();
-            });
+            }))
+            {
+                EndPriceUpdate(orderNum);
+            }
+        }
+
+        private static void EndPriceUpdate(int orderNum)
+        {
+            lock (_runningUpdates)
+            {
+                _runningUpdates.Remove(orderNum);
+            }
+        }
+
+        /// <summary>
+        /// True while a price update of the order runs on this machine.
+        /// </summary>
+        internal static bool IsPriceUpdateRunning(int orderNum)
+        {
+            lock (_runningUpdates)
+            {
+                return _runningUpdates.ContainsKey(orderNum);
+            }
         }
 
         /// <summary>
@@ -445,7 +477,7 @@ namespace obdaLor.Model.HostService
             lock (_runningUpdates)
             {
                 Synchronize sync;
-                if (_runningUpdates.TryGetValue(orderNum, out sync))
+                if (_runningUpdates.TryGetValue(orderNum, out sync) && sync != null)
                     sync.UpdateBackgroundWorker.CancelAsync();
             }
         }
@@ -454,19 +486,20 @@ namespace obdaLor.Model.HostService
 
         /// <summary>
         /// Queues the pages the checklist brings for the order's data core, tells the result
-        /// through OnCheckedPriceUpdateAvailable, then hands the queue on.
+        /// through OnCheckedPriceUpdateAvailable when it is a check, then hands the queue on.
+        /// False when the order is not hosted here.
         /// </summary>
-        private static void LoadPendingUpdate(int orderNum, string machineName, Action<Synchronize> loaded)
+        private static bool LoadPendingUpdate(int orderNum, string machineName, bool tellCheck, Action<Synchronize> loaded)
         {
             DataCore dataCore = DocumentDataCores.GetDataCore(orderNum);
             if (dataCore == null)
-                return;
+                return false;
             Synchronize sync = new Synchronize(dataCore);
             sync.OnPendingUpdateLoaded += () =>
             {
                 SyncLogItem latest = sync.SyncLogItems.OrderByDescending(i => i.MailingDate).FirstOrDefault();
                 CheckedPriceUpdateAvailableEventHandler handler = OnCheckedPriceUpdateAvailable;
-                if (handler != null)
+                if (tellCheck && handler != null)
                 {
                     handler(new CheckedPriceUpdateAvailableEventArgs()
                     {
@@ -481,6 +514,7 @@ namespace obdaLor.Model.HostService
                 loaded(sync);
             };
             sync.LoadPendingUpdatePages();
+            return true;
         }
 
         private static void RaisePriceUpdateEvent(PriceUpdateProgressEventHandler handler, PriceUpdateProgressEventArgs args)

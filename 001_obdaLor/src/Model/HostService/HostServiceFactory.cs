@@ -72,11 +72,6 @@ namespace obdaLor.Model.HostService
             return true;
         }
 
-        public static IDocumentServicesContract TcpDocumentServiceClient(string machineName)
-        {
-            return TcpDocumentServiceClient(machineName, TcpServiceHostPort);
-        }
-
         public static IDocumentServicesContract TcpDocumentServiceClient(string machineName, int port)
         {
             ChannelFactory<IDocumentServicesContract> channelFactory = new ChannelFactory<IDocumentServicesContract>

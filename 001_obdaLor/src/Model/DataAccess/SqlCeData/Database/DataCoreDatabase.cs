@@ -2,13 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
+using System.Threading;
 using obdaLor.Model.DataAccess.SqlCeData.Database.Documents;
 
 namespace obdaLor.Model.DataAccess.SqlCeData.Database
 {
     /// <summary>
     /// The database of one data core: its pages with their packages, keywords, archived pages and
-    /// sections, held in a DataSet and written to the data core's data.gdb after each change.
+    /// sections, held in a DataSet and written to the data core's data.gdb after each change;
+    /// keyword rows are written with the next change, or once they stop coming.
     /// </summary>
     public class DataCoreDatabase
     {
@@ -24,6 +26,8 @@ namespace obdaLor.Model.DataAccess.SqlCeData.Database
 
         private readonly object _lock = new object();
         private readonly DataSet _data;
+        private readonly Timer _keywordsSaveTimer;
+        private bool _unsaved;
 
         /// <summary>
         /// Opens the database file, or starts an empty one that is written there on its first
@@ -32,6 +36,7 @@ namespace obdaLor.Model.DataAccess.SqlCeData.Database
         public DataCoreDatabase(string dataBasePath)
         {
             DataBasePath = dataBasePath;
+            _keywordsSaveTimer = new Timer(state => { lock (_lock) { if (_unsaved) Save(); } });
             _data = CreateDataSet();
             if (File.Exists(dataBasePath))
             {
@@ -106,11 +111,14 @@ namespace obdaLor.Model.DataAccess.SqlCeData.Database
         #region Pages
 
         /// <summary>
-        /// The description of every page, in the order they were stored.
+        /// The description of every page, in page order: shorter numbers first, so "9" precedes
+        /// "10".
         /// </summary>
         public List<DocumentItem> Pages()
         {
-            return DocumentItems(PagesTable);
+            List<DocumentItem> pages = DocumentItems(PagesTable);
+            pages.Sort((a, b) => string.CompareOrdinal(a.Number.Trim().ToUpperInvariant().PadLeft(8, '0'), b.Number.Trim().ToUpperInvariant().PadLeft(8, '0')));
+            return pages;
         }
 
         /// <summary>
@@ -125,14 +133,21 @@ namespace obdaLor.Model.DataAccess.SqlCeData.Database
             }
         }
 
+        /// <summary>
+        /// Stores the page with its package; a stored page of that number is replaced.
+        /// </summary>
         public bool InsertPageItem(PageItem pageItem, byte[] docData)
         {
             lock (_lock)
             {
-                DataRow row = _data.Tables[PagesTable].NewRow();
+                DataRow row = FindPage(pageItem.Page);
                 pageItem.DocData = docData;
+                if (row == null)
+                {
+                    row = _data.Tables[PagesTable].NewRow();
+                    _data.Tables[PagesTable].Rows.Add(row);
+                }
                 FromPageItem(row, pageItem);
-                _data.Tables[PagesTable].Rows.Add(row);
                 Save();
                 return true;
             }
@@ -289,7 +304,7 @@ namespace obdaLor.Model.DataAccess.SqlCeData.Database
             lock (_lock)
             {
                 _data.Tables[KeywordsTable].Rows.Add(pageNumber, keyword);
-                Save();
+                SaveKeywordsLater();
             }
         }
 
@@ -303,24 +318,8 @@ namespace obdaLor.Model.DataAccess.SqlCeData.Database
                     _data.Tables[KeywordsTable].Rows.Remove(row);
                 }
                 if (rows.Count > 0)
-                    Save();
+                    SaveKeywordsLater();
             }
-        }
-
-        /// <summary>
-        /// The keywords of the page, in the order they were stored.
-        /// </summary>
-        public List<string> Keywords(string pageNumber)
-        {
-            List<string> keywords = new List<string>();
-            lock (_lock)
-            {
-                foreach (DataRow row in FindRows(KeywordsTable, "Page", pageNumber))
-                {
-                    keywords.Add(Text(row, "Keyword"));
-                }
-            }
-            return keywords;
         }
 
         /// <summary>
@@ -480,6 +479,17 @@ namespace obdaLor.Model.DataAccess.SqlCeData.Database
         {
             Directory.CreateDirectory(Path.GetDirectoryName(DataBasePath));
             _data.WriteXml(DataBasePath, XmlWriteMode.IgnoreSchema);
+            _unsaved = false;
+        }
+
+        /// <summary>
+        /// Writes the keyword rows with the next change, or half a second after the last of them,
+        /// so that a page's phrases are not written one by one.
+        /// </summary>
+        private void SaveKeywordsLater()
+        {
+            _unsaved = true;
+            _keywordsSaveTimer.Change(500, Timeout.Infinite);
         }
     }
 }
