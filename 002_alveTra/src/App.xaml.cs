@@ -54,7 +54,11 @@ namespace alveTra
             }
         }
 
-        public static System.Diagnostics.EventLog SystemEventLog = null;
+        public static System.Diagnostics.EventLog SystemEventLog
+        {
+            get { return ReaderEventLog.Current; }
+            set { ReaderEventLog.Current = value; }
+        }
         /// <summary>
         /// If Helpers reports an "alveTra" process running, it is closed before startup continues.
         /// </summary>

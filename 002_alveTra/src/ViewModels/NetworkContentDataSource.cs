@@ -200,7 +200,7 @@ namespace alveTra.ViewModels
                 // Connect does not throw. A failure is logged and reported through
                 // OnNetworkContentConnectionLost, and the next service call on _contentService
                 // then fails inside the caller's own catch block.
-                App.SystemEventLog.WriteReaderError(string.Format("Could not connect to welderia Server at {0}, port {1}. {2}", _contentServiceMachineName, ServiceMachinePort, e.Message), e);
+                ReaderEventLog.Current.WriteReaderError(string.Format("Could not connect to welderia Server at {0}, port {1}. {2}", _contentServiceMachineName, ServiceMachinePort, e.Message), e);
                 RaiseOnNetworkContentConnectionLost();
             }
         }
@@ -251,7 +251,7 @@ namespace alveTra.ViewModels
             }
             catch (Exception e)
             {
-                App.SystemEventLog.WriteReaderError(string.Format("Could not ping welderia Server at {0}, port {1}. {2}", hostMachineName, ServiceMachinePort, e.Message), e);
+                ReaderEventLog.Current.WriteReaderError(string.Format("Could not ping welderia Server at {0}, port {1}. {2}", hostMachineName, ServiceMachinePort, e.Message), e);
                 return false;
             }
             finally
@@ -286,7 +286,7 @@ namespace alveTra.ViewModels
             }
             catch (Exception e)
             {
-                App.SystemEventLog.WriteReaderError(string.Format("Could not retrieve a list of hosted orders from welderia Server at {0}, port {1}. {2}", hostMachineName, ServiceMachinePort, e.Message), e);
+                ReaderEventLog.Current.WriteReaderError(string.Format("Could not retrieve a list of hosted orders from welderia Server at {0}, port {1}. {2}", hostMachineName, ServiceMachinePort, e.Message), e);
                 // On failure the caller gets an empty subscription list with no endpoint, not
                 // null.
                 return new obdaLor.Model.HostService.welderiaSubscriptions();
@@ -333,7 +333,7 @@ namespace alveTra.ViewModels
             }
             catch (Exception e)
             {
-                App.SystemEventLog.WriteReaderError(string.Format("Could not ping welderia Server at {0}, port {1}. {2}", _contentServiceMachineName, ServiceMachinePort, e.Message), e);
+                ReaderEventLog.Current.WriteReaderError(string.Format("Could not ping welderia Server at {0}, port {1}. {2}", _contentServiceMachineName, ServiceMachinePort, e.Message), e);
                 return false;
             }
             finally
@@ -356,7 +356,7 @@ namespace alveTra.ViewModels
             }
             catch (Exception e)
             {
-                App.SystemEventLog.WriteReaderError(string.Format("Errors encountered when retrieving results for a keyword search using  \"{0}\" from welderia Server at {1}, port {2}. {3}",
+                ReaderEventLog.Current.WriteReaderError(string.Format("Errors encountered when retrieving results for a keyword search using  \"{0}\" from welderia Server at {1}, port {2}. {3}",
                     keyword, _contentServiceMachineName, ServiceMachinePort, e.Message), e);
                 return new ExObservableCollection<obdaLor.Model.DataContract.KeywordSearchResult>();
             }
@@ -389,7 +389,7 @@ namespace alveTra.ViewModels
                 }
                 catch (Exception e)
                 {
-                    App.SystemEventLog.WriteReaderError(string.Format("Errors encountered when retrieving content index from welderia Server at {0}, port {1}. {2}",
+                    ReaderEventLog.Current.WriteReaderError(string.Format("Errors encountered when retrieving content index from welderia Server at {0}, port {1}. {2}",
                         _contentServiceMachineName, ServiceMachinePort, e.Message), e);
 
                     return new List<string>();
@@ -412,7 +412,7 @@ namespace alveTra.ViewModels
             }
             catch (Exception e)
             {
-                App.SystemEventLog.WriteReaderError(string.Format("Errors encountered when retrieving content titles for index \"{0}\" from welderia Server at {1}, port {2}. {3}",
+                ReaderEventLog.Current.WriteReaderError(string.Format("Errors encountered when retrieving content titles for index \"{0}\" from welderia Server at {1}, port {2}. {3}",
                     indexLetter, _contentServiceMachineName, ServiceMachinePort, e.Message), e);
                 return new List<string>();
             }
@@ -433,7 +433,7 @@ namespace alveTra.ViewModels
             }
             catch (Exception e)
             {
-                App.SystemEventLog.WriteReaderError(string.Format("Errors encountered when retrieving package raw bytes for page {0} from welderia Server at {1}, port {2}. {3}",
+                ReaderEventLog.Current.WriteReaderError(string.Format("Errors encountered when retrieving package raw bytes for page {0} from welderia Server at {1}, port {2}. {3}",
                     page, _contentServiceMachineName, ServiceMachinePort, e.Message), e);
                 return new byte[] { };
             }
@@ -464,7 +464,7 @@ namespace alveTra.ViewModels
             }
             catch (Exception e)
             {
-                App.SystemEventLog.WriteReaderError(string.Format("Errors encountered when retrieving xps document paginator source for page {0} from welderia Server at {1}, port {2}. {3}",
+                ReaderEventLog.Current.WriteReaderError(string.Format("Errors encountered when retrieving xps document paginator source for page {0} from welderia Server at {1}, port {2}. {3}",
                     page, _contentServiceMachineName, ServiceMachinePort, e.Message), e);
 
                 return null;
@@ -493,7 +493,7 @@ namespace alveTra.ViewModels
             }
             catch (Exception e)
             {
-                App.SystemEventLog.WriteReaderError(string.Format("Errors encountered when retrieving Archive xps document paginator source for page {0}, mailing {1} from welderia Server at {2}, port {3}. {4}",
+                ReaderEventLog.Current.WriteReaderError(string.Format("Errors encountered when retrieving Archive xps document paginator source for page {0}, mailing {1} from welderia Server at {2}, port {3}. {4}",
                     page, mailingNumber, _contentServiceMachineName, ServiceMachinePort, e.Message), e);
 
                 return null;
@@ -521,7 +521,7 @@ namespace alveTra.ViewModels
                 }
                 catch (Exception e)
                 {
-                    App.SystemEventLog.WriteReaderError(string.Format("Errors encountered retrieving sections list from welderia Server at {0}, port {1}. {2}", _contentServiceMachineName, ServiceMachinePort, e.Message), e);
+                    ReaderEventLog.Current.WriteReaderError(string.Format("Errors encountered retrieving sections list from welderia Server at {0}, port {1}. {2}", _contentServiceMachineName, ServiceMachinePort, e.Message), e);
                     return new List<string>();
                 }
                 finally
@@ -547,7 +547,7 @@ namespace alveTra.ViewModels
                 }
                 catch (Exception e)
                 {
-                    App.SystemEventLog.WriteReaderError(string.Format("Errors encountered when retrieving section IDs from welderia Server at {0}, port {1}. {2}", _contentServiceMachineName, ServiceMachinePort, e.Message), e);
+                    ReaderEventLog.Current.WriteReaderError(string.Format("Errors encountered when retrieving section IDs from welderia Server at {0}, port {1}. {2}", _contentServiceMachineName, ServiceMachinePort, e.Message), e);
                     return new Dictionary<string, string>();
                 }
                 finally
@@ -568,7 +568,7 @@ namespace alveTra.ViewModels
             }
             catch (Exception e)
             {
-                App.SystemEventLog.WriteReaderError(string.Format("Errors encountered when retrieving page list for section {0} from welderia Server at {1}, port {2}. {3}", 
+                ReaderEventLog.Current.WriteReaderError(string.Format("Errors encountered when retrieving page list for section {0} from welderia Server at {1}, port {2}. {3}", 
                     section, _contentServiceMachineName, ServiceMachinePort, e.Message), e);
                 
                 return new Dictionary<string, string>();
@@ -590,7 +590,7 @@ namespace alveTra.ViewModels
             }
             catch (Exception e)
             {
-                App.SystemEventLog.WriteReaderError(string.Format("Errors encountered when retrieving a list page numbers for section {0} from welderia Server at {1}, port {2}. {3}",
+                ReaderEventLog.Current.WriteReaderError(string.Format("Errors encountered when retrieving a list page numbers for section {0} from welderia Server at {1}, port {2}. {3}",
                     section, _contentServiceMachineName, ServiceMachinePort, e.Message), e);
 
                 return new List<string>();
@@ -615,7 +615,7 @@ namespace alveTra.ViewModels
             }
             catch (Exception e)
             {
-                App.SystemEventLog.WriteReaderError(string.Format("Errors encountered when retrieving section name for page {0} from welderia Server at {1}, port {2}. {3}",
+                ReaderEventLog.Current.WriteReaderError(string.Format("Errors encountered when retrieving section name for page {0} from welderia Server at {1}, port {2}. {3}",
                     page, _contentServiceMachineName, ServiceMachinePort, e.Message), e);
 
                 return string.Empty;
@@ -637,7 +637,7 @@ namespace alveTra.ViewModels
             }
             catch (Exception e)
             {
-                App.SystemEventLog.WriteReaderError(string.Format("Errors encountered when retrieving section {0} page titles from welderia Server at {1}, port {2}. {3}",
+                ReaderEventLog.Current.WriteReaderError(string.Format("Errors encountered when retrieving section {0} page titles from welderia Server at {1}, port {2}. {3}",
                     section, _contentServiceMachineName, ServiceMachinePort, e.Message), e);
 
                 return new List<string>();
@@ -659,7 +659,7 @@ namespace alveTra.ViewModels
             }
             catch (Exception e)
             {
-                App.SystemEventLog.WriteReaderError(string.Format("Errors encountered when retrieving section {0} page numbers for {1} from welderia Server at {2}, port {3}. {4}",
+                ReaderEventLog.Current.WriteReaderError(string.Format("Errors encountered when retrieving section {0} page numbers for {1} from welderia Server at {2}, port {3}. {4}",
                     section, title, _contentServiceMachineName, ServiceMachinePort, e.Message), e);
 
                 return new List<string>();
@@ -681,7 +681,7 @@ namespace alveTra.ViewModels
             }
             catch (Exception e)
             {
-                App.SystemEventLog.WriteReaderError(string.Format("Errors encountered when retrieving page numbers for {0} page titles from welderia Server at {1}, port {2}. {3}",
+                ReaderEventLog.Current.WriteReaderError(string.Format("Errors encountered when retrieving page numbers for {0} page titles from welderia Server at {1}, port {2}. {3}",
                     subject, _contentServiceMachineName, ServiceMachinePort, e.Message), e);
 
                 return new List<string>();
@@ -703,7 +703,7 @@ namespace alveTra.ViewModels
             }
             catch (Exception e)
             {
-                App.SystemEventLog.WriteReaderError(string.Format("Errors encountered when retrieving sections for {0} page titles from welderia Server at {1}, port {2}. {3}",
+                ReaderEventLog.Current.WriteReaderError(string.Format("Errors encountered when retrieving sections for {0} page titles from welderia Server at {1}, port {2}. {3}",
                     subject, _contentServiceMachineName, ServiceMachinePort, e.Message), e);
 
                 return new List<string>();
@@ -725,7 +725,7 @@ namespace alveTra.ViewModels
             }
             catch (Exception e)
             {
-                App.SystemEventLog.WriteReaderError(string.Format("Errors encountered when retrieving a list of mailings from welderia Server at {0}, port {1}. {2}", _contentServiceMachineName, ServiceMachinePort, e.Message), e);
+                ReaderEventLog.Current.WriteReaderError(string.Format("Errors encountered when retrieving a list of mailings from welderia Server at {0}, port {1}. {2}", _contentServiceMachineName, ServiceMachinePort, e.Message), e);
                 return new List<obdaLor.Model.DataContract.Mailing>();
             }
             finally
@@ -754,7 +754,7 @@ namespace alveTra.ViewModels
             }
             catch (Exception e)
             {
-                App.SystemEventLog.WriteReaderError(string.Format("Errors encountered when retrieving mailing items for page {0} from welderia Server at {1}, port {2}. {3}",
+                ReaderEventLog.Current.WriteReaderError(string.Format("Errors encountered when retrieving mailing items for page {0} from welderia Server at {1}, port {2}. {3}",
                     pageNumber, _contentServiceMachineName, ServiceMachinePort, e.Message), e);
                 return new List<obdaLor.Model.DataContract.MailingItem>();
             }
@@ -783,7 +783,7 @@ namespace alveTra.ViewModels
             }
             catch (Exception e)
             {
-                App.SystemEventLog.WriteReaderError(string.Format("Errors encountered when retrieving mailing items for mailing number {0} from welderia Server at {1}, port {2}. {3}", 
+                ReaderEventLog.Current.WriteReaderError(string.Format("Errors encountered when retrieving mailing items for mailing number {0} from welderia Server at {1}, port {2}. {3}", 
                     mailingNumber, _contentServiceMachineName, ServiceMachinePort, e.Message), e);
                 return new List<obdaLor.Model.DataContract.MailingItem>();
             }
@@ -808,7 +808,7 @@ namespace alveTra.ViewModels
             }
             catch (Exception e)
             {
-                App.SystemEventLog.WriteReaderError(string.Format("Errors encountered when importing archive page {0} to welderia Server at {1}, port {2}. {3}",
+                ReaderEventLog.Current.WriteReaderError(string.Format("Errors encountered when importing archive page {0} to welderia Server at {1}, port {2}. {3}",
                     pageNumber, _contentServiceMachineName, ServiceMachinePort, e.Message), e);
             }
             finally
@@ -858,7 +858,7 @@ namespace alveTra.ViewModels
             catch (Exception e)
             {
                 IsUserLoggedIn = false;
-                App.SystemEventLog.WriteReaderError(string.Format("Login error for {0} at {1} from welderia Server at {2}, port {3}. {4}",
+                ReaderEventLog.Current.WriteReaderError(string.Format("Login error for {0} at {1} from welderia Server at {2}, port {3}. {4}",
                     _userUserName, _userMachineName, _contentServiceMachineName, ServiceMachinePort, e.Message), e);
 
                 return string.Empty;
@@ -916,7 +916,7 @@ namespace alveTra.ViewModels
                 // server may still hold the seat.
                 UserId = string.Empty;
                 IsUserLoggedIn = false;
-                App.SystemEventLog.WriteReaderError(string.Format("Logout error for {0} at {1} from welderia Server at {2}, port {3}. {4}",
+                ReaderEventLog.Current.WriteReaderError(string.Format("Logout error for {0} at {1} from welderia Server at {2}, port {3}. {4}",
                     _userUserName, _userMachineName, _contentServiceMachineName, ServiceMachinePort, e.Message), e);
 
                 return false;
@@ -942,7 +942,7 @@ namespace alveTra.ViewModels
             }
             catch (Exception e)
             {
-                App.SystemEventLog.WriteReaderError(string.Format("Ping error for {0} at {1} to welderia Server at {2}, port {3}. {4}", 
+                ReaderEventLog.Current.WriteReaderError(string.Format("Ping error for {0} at {1} to welderia Server at {2}, port {3}. {4}", 
                     _userUserName, _userMachineName, _contentServiceMachineName, ServiceMachinePort, e.Message), e);
             }
             finally
@@ -967,7 +967,7 @@ namespace alveTra.ViewModels
                     // logged as a warning, not as an error.
                     if (_contentService.IsAtMaxUsers(OrderNum))
                     {
-                        App.SystemEventLog.WriteReaderWarning(string.Format("At max users for {0} at {1} on welderia Server at {2}, port {3}.", 
+                        ReaderEventLog.Current.WriteReaderWarning(string.Format("At max users for {0} at {1} on welderia Server at {2}, port {3}.", 
                             _userUserName, _userMachineName, _contentServiceMachineName, ServiceMachinePort));
                         return true;
                     }
@@ -976,7 +976,7 @@ namespace alveTra.ViewModels
                 }
                 catch (Exception e)
                 {
-                    App.SystemEventLog.WriteReaderError(string.Format("Could not determine if max number of connections was surpassed on welderia Server at {0}, port {1}.", _contentServiceMachineName, ServiceMachinePort), e);
+                    ReaderEventLog.Current.WriteReaderError(string.Format("Could not determine if max number of connections was surpassed on welderia Server at {0}, port {1}.", _contentServiceMachineName, ServiceMachinePort), e);
                     // If the seat check fails, the order is treated as full, so a failed check
                     // never lets another user in.
                     return true;
@@ -1002,7 +1002,7 @@ namespace alveTra.ViewModels
                 }
                 catch (Exception e)
                 {
-                    App.SystemEventLog.WriteReaderError(string.Format("Error retrieving user count for welderia Server at {0}, port {1}. {2}", _contentServiceMachineName, ServiceMachinePort, e.Message), e);
+                    ReaderEventLog.Current.WriteReaderError(string.Format("Error retrieving user count for welderia Server at {0}, port {1}. {2}", _contentServiceMachineName, ServiceMachinePort, e.Message), e);
                     // -1 means the count could not be read. It cannot be confused with a real
                     // count, which is zero or more.
                     return -1;
@@ -1024,7 +1024,7 @@ namespace alveTra.ViewModels
                 }
                 catch (Exception e)
                 {
-                    App.SystemEventLog.WriteReaderError(string.Format("Error retrieving max users for welderia Server at {0}, port {1}. {2}", _contentServiceMachineName, ServiceMachinePort, e.Message), e);
+                    ReaderEventLog.Current.WriteReaderError(string.Format("Error retrieving max users for welderia Server at {0}, port {1}. {2}", _contentServiceMachineName, ServiceMachinePort, e.Message), e);
                     // -1 means the limit could not be read. Callers that compare UserCount with
                     // MaxUsers must handle this before comparing.
                     return -1;

@@ -141,11 +141,13 @@ namespace alveTra.ViewModels.Collections
                 if (_contentDataSource != value)
                 {
                     _contentDataSource = value;
+                    _numberedPages = null;
 
                     // Setting null leaves Origin, Service and Region unchanged. Close clears
                     // Service and Region itself before it gets here.
                     if (value != null)
                     {
+                        _current = this;
                         this.Origin = ContentOrigin.PriceBook;
                         this.Service = _contentDataSource.eService;
                         this.Region = _contentDataSource.ePriceRegion;
@@ -273,19 +275,19 @@ namespace alveTra.ViewModels.Collections
             }
         }
 
-        private Visibility _primaryPageVisibility;
+        private int _primaryPageVisibility;
         /// <summary>
         /// Gets or sets the primary page visibility.
         /// </summary>
         /// <value>The primary page visibility.</value>
         public Visibility PrimaryPageVisibility
         {
-            get { return _primaryPageVisibility; }
+            get { return (Visibility)_primaryPageVisibility; }
             set
             {
-                if (_primaryPageVisibility != value)
+                if (_primaryPageVisibility != (int)value)
                 {
-                    _primaryPageVisibility = value;
+                    _primaryPageVisibility = (int)value;
                     RaisePropertyChanged("PrimaryPageVisibility");
                 }
             }
@@ -350,19 +352,19 @@ namespace alveTra.ViewModels.Collections
             }
         }
 
-        private Visibility _secondaryPageVisibility;
+        private int _secondaryPageVisibility;
         /// <summary>
         /// Gets or sets the secondary page visibility.
         /// </summary>
         /// <value>The secondary page visibility.</value>
         public Visibility SecondaryPageVisibility
         {
-            get { return _secondaryPageVisibility; }
+            get { return (Visibility)_secondaryPageVisibility; }
             set
             {
-                if (_secondaryPageVisibility != value)
+                if (_secondaryPageVisibility != (int)value)
                 {
-                    _secondaryPageVisibility = value;
+                    _secondaryPageVisibility = (int)value;
                     RaisePropertyChanged("SecondaryPageVisibility");
                 }
             }
@@ -501,9 +503,9 @@ namespace alveTra.ViewModels.Collections
             {
                 if (PrimaryPageItem != null)
                 {
-                    // Example: with ViewerCount 2, index 2 gives 0, which is allowed. Index 1
-                    // gives -1, so one page back from the second page is refused.
-                    if (PrimaryPageItem.Index - ViewerCount > -1)
+                    // Any page after the first can go back: from index 1 with ViewerCount 2 the
+                    // spread steps back to the first page.
+                    if (PrimaryPageItem.Index > 0)
                         return true;
                     else
                         return false;
@@ -646,9 +648,9 @@ namespace alveTra.ViewModels.Collections
         {
             if (CanSkipPreviousPageView)
             {
-                // Example: primary at index 4 with ViewerCount 2 opens index 2. The guard keeps
-                // the index at 0 or above.
-                await GotoPageViewAsync(PageNavigatorItems[PrimaryPageItem.Index - ViewerCount].Page);
+                // Example: primary at index 4 with ViewerCount 2 opens index 2; from index 1 the
+                // first page opens.
+                await GotoPageViewAsync(PageNavigatorItems[Math.Max(0, PrimaryPageItem.Index - ViewerCount)].Page);
             }
         }
         /// <summary>
@@ -778,7 +780,7 @@ namespace alveTra.ViewModels.Collections
             // The filled collection is assigned in one step, giving one PropertyChanged.
             // SectionLoaded is raised after that, so handlers see the new pages.
             this.PageNavigatorItems = c;
-            RaiseOnSectionLoaded(new SectionLoadedEventArgs() { Section = Section });
+            RaiseOnSectionLoaded(new SectionLoadedEventArgs() { Section = Section, PageNavigatorItem = c.Count > 0 ? c[0] : new PageNavigatorItem() { Section = Section } });
         }
 
         /// <summary>
@@ -997,7 +999,237 @@ namespace alveTra.ViewModels.Collections
             }
             return items;
         }
+
+        /// <summary>
+        /// Gets the number of pages of the loaded section.
+        /// </summary>
+        public int Count
+        {
+            get { return PageNavigatorItems.Count; }
+        }
+
+        /// <summary>
+        /// The page the viewer shows: the primary page on the left, the secondary on the right,
+        /// none for any other viewer.
+        /// </summary>
+        public PageNavigatorItem ViewerPageNavigatorItem(Viewer viewer)
+        {
+            if (viewer == Viewer.Left)
+                return PrimaryPageItem;
+            if (viewer == Viewer.Right)
+                return SecondaryPageItem;
+            return null;
+        }
+
+        /// <summary>
+        /// Moves the shown pages one page back: the left viewer takes the page before its own
+        /// and, with two viewers, the right one takes the former left page. The first page stays.
+        /// </summary>
+        public void MoveToPreviousPageViewerItem()
+        {
+            if (PrimaryPageItem == null || PrimaryPageItem.Index < 1)
+                return;
+
+            if (ViewerCount == 2)
+                SecondaryPageItem = PrimaryPageItem;
+            PrimaryPageItem = PageNavigatorItems[PrimaryPageItem.Index - 1];
+        }
+
+        /// <summary>
+        /// Inserts a page of the section at the position; the items from there on take their new
+        /// positions as Index, which the skip methods rely on.
+        /// </summary>
+        public void AddPageNavigatorItem(int index, string section, string page)
+        {
+            PageNavigatorItems.Insert(index, new PageNavigatorItem() { eLanguage = eLanguage, Service = Service, Region = Region, Section = section, Page = page });
+            for (int i = index; i < PageNavigatorItems.Count; i++)
+                PageNavigatorItems[i].Index = i;
+        }
+
+        /// <summary>
+        /// Shows the current page again, laid out for the present viewer count.
+        /// </summary>
+        public async Task Update()
+        {
+            if (PrimaryPageItem != null)
+                await GotoPageViewAsync(PrimaryPageItem.Page);
+        }
         #endregion Methods
+
+        #region Page Numbers (13)
+
+        /// <summary>
+        /// The navigator whose content data source was set last, the open subscription's: the
+        /// static page-number members act on it.
+        /// </summary>
+        private static PageNavigator _current;
+
+        /// <summary>
+        /// The open subscription's numbered pages by number, each with its section; read once from
+        /// the content data source and dropped when the source changes.
+        /// </summary>
+        private List<KeyValuePair<int, string>> _numberedPages;
+
+        /// <summary>
+        /// Gets or sets the page number the page selector shows on the left.
+        /// </summary>
+        public static int LeftPageNo { get; set; }
+
+        /// <summary>
+        /// Gets or sets the page number the page selector shows on the right.
+        /// </summary>
+        public static int RightPageNo { get; set; }
+
+        /// <summary>
+        /// Gets the first page number of the open subscription; 0 without one.
+        /// </summary>
+        public static int PageNumber1
+        {
+            get
+            {
+                var pages = NumberedPages();
+                return pages.Count > 0 ? pages[0].Key : 0;
+            }
+        }
+
+        /// <summary>
+        /// Gets the last page number of the open subscription; 0 without one.
+        /// </summary>
+        public static int PageNumber2
+        {
+            get
+            {
+                var pages = NumberedPages();
+                return pages.Count > 0 ? pages[pages.Count - 1].Key : 0;
+            }
+        }
+
+        /// <summary>
+        /// Whether the page opens its section: the lowest page number listed for the section.
+        /// </summary>
+        public static bool IsPageSection(int pageNo)
+        {
+            var pages = NumberedPages();
+            int i = pages.FindIndex(p => p.Key == pageNo);
+            return i > -1 && (i == 0 || pages[i - 1].Value != pages[i].Value);
+        }
+
+        /// <summary>
+        /// Whether the page is one of its section's pages after the one that opens it.
+        /// </summary>
+        public static bool IsTitleSection(int pageNo)
+        {
+            return NumberedPages().Exists(p => p.Key == pageNo) && !IsPageSection(pageNo);
+        }
+
+        /// <summary>
+        /// Whether a spread two pages back still lies within the subscription.
+        /// </summary>
+        public static bool EnablePageMovePrevious()
+        {
+            return LeftPageNo - 2 >= PageNumber1;
+        }
+
+        /// <summary>
+        /// Whether a spread two pages on still lies within the subscription.
+        /// </summary>
+        public static bool EnablePageMoveNext()
+        {
+            return LeftPageNo + 2 <= PageNumber2;
+        }
+
+        /// <summary>
+        /// Places the page selector two pages ahead of the page that opens the section before the
+        /// left page's, so that the spread step back that follows lands on it. False when the left
+        /// page's section is the first.
+        /// </summary>
+        public static Task<bool> GetPreviousPageSection()
+        {
+            return TaskEx.Run(() =>
+            {
+                var pages = NumberedPages();
+                int start = pages.FindIndex(p => p.Key == LeftPageNo);
+                while (start > 0 && pages[start - 1].Value == pages[start].Value)
+                    start--;
+                if (start < 1)
+                    return false;
+
+                int previous = start - 1;
+                while (previous > 0 && pages[previous - 1].Value == pages[previous].Value)
+                    previous--;
+                LeftPageNo = pages[previous].Key + 2;
+                RightPageNo = LeftPageNo + 1;
+                return true;
+            });
+        }
+
+        /// <summary>
+        /// Places the page selector two pages before the page that opens the section after the left
+        /// page's, so that the spread step on that follows lands on it. False when the left page's
+        /// section is the last.
+        /// </summary>
+        public static Task<bool> GetNextPageSection()
+        {
+            return TaskEx.Run(() =>
+            {
+                var pages = NumberedPages();
+                int i = pages.FindIndex(p => p.Key == LeftPageNo);
+                int next = (i < 0) ? -1 : pages.FindIndex(i, p => p.Value != pages[i].Value);
+                if (next < 0)
+                    return false;
+
+                LeftPageNo = pages[next].Key - 2;
+                RightPageNo = LeftPageNo + 1;
+                return true;
+            });
+        }
+
+        /// <summary>
+        /// Shows the page, loading its section first when another one is loaded, and sets the
+        /// page selector to the pages shown. A page number the subscription lacks is refused:
+        /// false, and the pages shown stay.
+        /// </summary>
+        public static async Task<bool> SearchPageNumberAsync(int pageNo)
+        {
+            PageNavigator navigator = _current;
+            var pages = await TaskEx.Run(() => NumberedPages());
+            int i = pages.FindIndex(p => p.Key == pageNo);
+            if (i < 0)
+                return false;
+
+            if (navigator.Section != pages[i].Value)
+                await navigator.LoadAsync(pages[i].Value);
+            await navigator.GotoPageViewAsync(pageNo.ToString());
+
+            int number;
+            LeftPageNo = int.TryParse(navigator.PrimaryPageNumber, out number) ? number : pageNo;
+            RightPageNo = int.TryParse(navigator.SecondaryPageNumber, out number) ? number : LeftPageNo;
+            return true;
+        }
+
+        private static List<KeyValuePair<int, string>> NumberedPages()
+        {
+            PageNavigator navigator = _current;
+            if (navigator == null || navigator.ContentDataSource == null)
+                return new List<KeyValuePair<int, string>>();
+
+            if (navigator._numberedPages == null)
+            {
+                var pages = new List<KeyValuePair<int, string>>();
+                foreach (string section in navigator.ContentDataSource.Sections)
+                {
+                    foreach (string page in navigator.ContentDataSource.SectionPageList(section))
+                    {
+                        int number;
+                        if (int.TryParse(page, out number))
+                            pages.Add(new KeyValuePair<int, string>(number, section));
+                    }
+                }
+                navigator._numberedPages = pages.OrderBy(p => p.Key).ToList();
+            }
+            return navigator._numberedPages;
+        }
+        #endregion Page Numbers
 
         #region Nested Types
 
@@ -1035,6 +1267,15 @@ namespace alveTra.ViewModels.Collections
             /// </summary>
             /// <value>The section.</value>
             public string Section
+            {
+                get;
+                set;
+            }
+
+            /// <summary>
+            /// Gets or sets the page the section opens at: its first page.
+            /// </summary>
+            public PageNavigatorItem PageNavigatorItem
             {
                 get;
                 set;
@@ -1107,6 +1348,10 @@ namespace alveTra.ViewModels.Collections
             /// Defines the Empty
             /// </summary>
             Empty,
+            /// <summary>
+            /// No viewer: another name of Empty
+            /// </summary>
+            None = Empty,
             /// <summary>
             /// Defines the Left
             /// </summary>

@@ -12,7 +12,7 @@ namespace alveTra.ViewModels.Collections {
     public bool IsVisible {
       // The navigator only ever sets this to true when the page is shown in a viewer.
       get {
-        return App.IsInDesignMode ? true : _IsVisible;
+        return DesignMode.IsOn ? true : _IsVisible;
       }
       set {
         if (_IsVisible != value) {
@@ -25,7 +25,7 @@ namespace alveTra.ViewModels.Collections {
       // The page number, taken from a dictionary key, so it is unique within its section.
       // PrimaryPageNumber and SecondaryPageNumber return this value.
       get {
-        return App.IsInDesignMode ? "9999" : _Page;
+        return DesignMode.IsOn ? "9999" : _Page;
       }
       set {
         if (_Page != value) {
