@@ -6,7 +6,6 @@ using obdaLor.Model.Common.Enums;
 using obdaLor.Model.Common;
 using alveTra.ViewModels.Collections;
 using alveTra.Settings;
-using obdaLor.Model.Documents_Tree;
 using System.Collections.Specialized;
 
 namespace alveTra.ViewModels

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using obdaLor.Model;
 using obdaLor.Model.Common;
 using obdaLor.Model.Common.Enums;
-using obdaLor.Model.Contracts;
 using alveTra.ViewModels;
 using alveTra.Settings;
 
