@@ -158,17 +158,6 @@ namespace alveTra.Settings
         }
 
         /// <summary>
-        /// Whether highlighted lines stay marked on the page.
-        /// </summary>
-        [UserScopedSetting]
-        [DefaultSettingValue("False")]
-        public bool StickyHighlightLines
-        {
-            get { return (bool)this["StickyHighlightLines"]; }
-            set { this["StickyHighlightLines"] = value; }
-        }
-
-        /// <summary>
         /// How the page selector treats section title pages: skipped when EnableSkipSectionPage.
         /// </summary>
         [UserScopedSetting]
@@ -177,17 +166,6 @@ namespace alveTra.Settings
         {
             get { return (int)this["TableOfContentsOption"]; }
             set { this["TableOfContentsOption"] = value; }
-        }
-
-        /// <summary>
-        /// How the index treats its own pages: skipped when EnableSkipIndexPage.
-        /// </summary>
-        [UserScopedSetting]
-        [DefaultSettingValue("0")]
-        public int IndexTableOfContentsOption
-        {
-            get { return (int)this["IndexTableOfContentsOption"]; }
-            set { this["IndexTableOfContentsOption"] = value; }
         }
 
         /// <summary>
