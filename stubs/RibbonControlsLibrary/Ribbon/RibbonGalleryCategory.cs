@@ -1,0 +1,10 @@
+// Stand-in for Microsoft's WPF Ribbon library (see README).
+namespace Microsoft.Windows.Controls.Ribbon
+{
+    /// <summary>
+    /// The library's RibbonGalleryCategory: a category of a ribbon gallery, as the framework draws it.
+    /// </summary>
+    public class RibbonGalleryCategory : System.Windows.Controls.Ribbon.RibbonGalleryCategory
+    {
+    }
+}
