@@ -1,5 +1,6 @@
 using alveTra.ViewModels.Collections;
 using System.ComponentModel;
+using System.Threading.Tasks;
 using obdaLor.Model.Common.Enums;
 using obdaLor.Model.Common;
 
@@ -66,6 +67,32 @@ namespace alveTra.ViewModels
                     this.RaisePropertyChanged("Mailings");
                 }
             }
+        }
+
+        private obdaLor.Model.DataContract.Mailing _MailingItem;
+        /// <summary>
+        /// The mailing whose archived pages are viewed; null until one is chosen.
+        /// </summary>
+        public obdaLor.Model.DataContract.Mailing MailingItem
+        {
+            get { return _MailingItem; }
+            set
+            {
+                if (_MailingItem != value)
+                {
+                    _MailingItem = value;
+                    RaisePropertyChanged("MailingItem");
+                }
+            }
+        }
+
+        /// <summary>
+        /// The mailing chosen from the archived mailings becomes the one viewed.
+        /// </summary>
+        public Task ViewArchivedMailingButtonDropDownOpened(obdaLor.Model.DataContract.Mailing mailing)
+        {
+            MailingItem = mailing;
+            return Task.FromResult(0);
         }
         #endregion
 

@@ -47,6 +47,23 @@ namespace alveTra.ViewModels
             }
         }
 
+        private bool _IsUpdateButtonVisible;
+        /// <summary>
+        /// Whether the group offers the price update: not for a connected host.
+        /// </summary>
+        public bool IsUpdateButtonVisible
+        {
+            get { return _IsUpdateButtonVisible; }
+            set
+            {
+                if (_IsUpdateButtonVisible != value)
+                {
+                    _IsUpdateButtonVisible = value;
+                    RaisePropertyChanged("IsUpdateButtonVisible");
+                }
+            }
+        }
+
         private NetworkContentDataSource _ActiveContent;
         public NetworkContentDataSource ActiveContent
         {

@@ -43,6 +43,57 @@ namespace alveTra.ViewModels
             }
         }
 
+        private bool _IsDetailsCheck;
+        /// <summary>
+        /// Whether the page history details are checked.
+        /// </summary>
+        public bool IsDetailsCheck
+        {
+            get { return _IsDetailsCheck; }
+            set
+            {
+                if (_IsDetailsCheck != value)
+                {
+                    _IsDetailsCheck = value;
+                    RaisePropertyChanged("IsDetailsCheck");
+                }
+            }
+        }
+
+        private bool _IsMailingCheck;
+        /// <summary>
+        /// Whether the mailing view is checked.
+        /// </summary>
+        public bool IsMailingCheck
+        {
+            get { return _IsMailingCheck; }
+            set
+            {
+                if (_IsMailingCheck != value)
+                {
+                    _IsMailingCheck = value;
+                    RaisePropertyChanged("IsMailingCheck");
+                }
+            }
+        }
+
+        private bool _IsDetailsEnabled;
+        /// <summary>
+        /// Whether the page history details can be checked: the subscription has mailings.
+        /// </summary>
+        public bool IsDetailsEnabled
+        {
+            get { return _IsDetailsEnabled; }
+            set
+            {
+                if (_IsDetailsEnabled != value)
+                {
+                    _IsDetailsEnabled = value;
+                    RaisePropertyChanged("IsDetailsEnabled");
+                }
+            }
+        }
+
        
         #endregion
 

@@ -97,6 +97,16 @@ namespace alveTra.ViewModels.Collections
             }
         }
 
+        /// <summary>
+        /// The machine's address, when it is reached by address rather than by name.
+        /// </summary>
+        public string MachineIp { get; set; }
+
+        /// <summary>
+        /// The port of the machine's document services.
+        /// </summary>
+        public int ServicePort { get; set; } = obdaLor.Models.welderiaEndpoint.WindowsServiceDocumentServicesPort;
+
         public ConnectionMachineCollectionItem()
         {
 

@@ -27,6 +27,28 @@ namespace alveTra.ViewModels.Collections {
         }
       }
     }
+    /// <summary>
+    /// The order, page, table and dictionary entry of a hit that is printed on its own.
+    /// </summary>
+    public int OrderNum { get; set; }
+    public string Page { get; set; }
+    public string Table { get; set; }
+    public int TableID { get; set; }
+    public string Dictionary { get; set; }
+    public int DictionaryID { get; set; }
+    bool isSelected;
+    /// <summary>
+    /// Whether the user chose the hit for printing.
+    /// </summary>
+    public bool IsSelected {
+      get { return isSelected; }
+      set {
+        if(isSelected != value) {
+          isSelected = value;
+          RaisePropertyChanged("IsSelected");
+        }
+      }
+    }
     public KeywordSearchCollectionItem() {
       Pages = new ExObservableCollection<PricebookPageItem>();
     }
