@@ -460,6 +460,8 @@ namespace alveTra.ViewModels
                     return null;
 
                 obdaLor.Model.Documents.xpsPage xpsPage = new obdaLor.Model.Documents.xpsPage(page, bytes);
+                Page = page;
+                RaiseDataSoureLoaded();
                 return xpsPage.XpsDocumentPaginatorSource;
             }
             catch (Exception e)
@@ -1135,6 +1137,95 @@ namespace alveTra.ViewModels
         }
 
         #endregion
+
+        #endregion
+
+        #region Page and Status
+
+        /// <summary>
+        /// Raised when the source has loaded the document of a page.
+        /// </summary>
+        public event EventHandler DataSoureLoaded;
+        void RaiseDataSoureLoaded()
+        {
+            EventHandler handler = DataSoureLoaded;
+            if (handler != null)
+                handler(this, EventArgs.Empty);
+        }
+
+        private string _Page = string.Empty;
+        /// <summary>
+        /// The page the source shows: the last one whose document it loaded.
+        /// </summary>
+        public string Page
+        {
+            get { return _Page; }
+            set
+            {
+                if (_Page != value)
+                {
+                    _Page = value;
+                    RaisePropertyChanged("Page");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Whether the section lists the page.
+        /// </summary>
+        public bool PageExists(string section, string page)
+        {
+            return SectionPageList(section).Contains(page);
+        }
+
+        private bool _IsUpdaterVisible;
+        /// <summary>
+        /// Whether the source shows that it fetches a price update page.
+        /// </summary>
+        public bool IsUpdaterVisible
+        {
+            get { return _IsUpdaterVisible; }
+            set
+            {
+                if (_IsUpdaterVisible != value)
+                {
+                    _IsUpdaterVisible = value;
+                    RaisePropertyChanged("IsUpdaterVisible");
+                }
+            }
+        }
+
+        /// <summary>
+        /// The text printed ahead of the source's pages: its service and price region.
+        /// </summary>
+        public string PrintPreFixText
+        {
+            get { return string.Format("{0} {1}", ServiceDescription, RegionDescription); }
+        }
+
+        private readonly PricebookStatusBar _StatusBar = new PricebookStatusBar();
+        public PricebookStatusBar StatusBar
+        {
+            get { return _StatusBar; }
+        }
+
+        private PricebookStatusBar _savedStatus;
+        /// <summary>
+        /// Keeps the status shown, for RestoreStatus to bring back after a load shows its own.
+        /// </summary>
+        public void SaveStatus()
+        {
+            _savedStatus = new PricebookStatusBar() { Status = _StatusBar.Status, Message = _StatusBar.Message, StatusBarElement = _StatusBar.StatusBarElement };
+        }
+
+        public void RestoreStatus()
+        {
+            if (_savedStatus == null)
+                return;
+
+            _StatusBar.SetStatus(_savedStatus.Status, _savedStatus.Message);
+            _StatusBar.StatusBarElement = _savedStatus.StatusBarElement;
+        }
 
         #endregion
     }

@@ -1,0 +1,11 @@
+namespace alveTra.ViewModels
+{
+    /// <summary>
+    /// What a pricebook source is busy with.
+    /// </summary>
+    public enum PricebookStatus
+    {
+        ReadyState,
+        DownLoadBusyState
+    }
+}
