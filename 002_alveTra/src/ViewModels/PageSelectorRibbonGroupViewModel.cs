@@ -1,6 +1,4 @@
 using alveTra.ViewModels.Collections;
-using obdaLor.Model.Common;
-using obdaLor.Model.Common.Enums;
 
 namespace alveTra.ViewModels
 {
@@ -8,13 +6,8 @@ namespace alveTra.ViewModels
     /// View model of the home tab's page selector: the page navigator of the open subscription
     /// and the section it shows.
     /// </summary>
-    public class PageSelectorRibbonGroupViewModel : ViewModelBase
+    public class PageSelectorRibbonGroupViewModel : InterfaceLanguageViewModel
     {
-        public Language eLanguage
-        {
-            get { return ResourceStrings.eLanguage; }
-        }
-
         private PageNavigator _PageNavigator = new PageNavigator();
         public PageNavigator PageNavigator
         {

@@ -1,6 +1,5 @@
-using alveTra.ViewModels.Collections;
 using obdaLor.Model.Common;
-using obdaLor.Model.Common.Enums;
+using alveTra.ViewModels.Collections;
 
 namespace alveTra.ViewModels
 {
@@ -8,13 +7,8 @@ namespace alveTra.ViewModels
     /// View model of the home tab's search ribbon group: the open subscription's sections and
     /// index, and the keyword search with its results.
     /// </summary>
-    public class SearchRibbonGroupViewModel : ViewModelBase
+    public class SearchRibbonGroupViewModel : InterfaceLanguageViewModel
     {
-        public Language eLanguage
-        {
-            get { return ResourceStrings.eLanguage; }
-        }
-
         private SectionCollection _Sections = new SectionCollection();
         public SectionCollection Sections
         {

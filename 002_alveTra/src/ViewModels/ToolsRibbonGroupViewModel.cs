@@ -1,6 +1,4 @@
 using System.Collections;
-using obdaLor.Model.Common;
-using obdaLor.Model.Common.Enums;
 
 namespace alveTra.ViewModels
 {
@@ -8,13 +6,8 @@ namespace alveTra.ViewModels
     /// View model of the home tab's tools ribbon group: its buttons and the pages a pending price
     /// update brings.
     /// </summary>
-    public class ToolsRibbonGroupViewModel : ViewModelBase
+    public class ToolsRibbonGroupViewModel : InterfaceLanguageViewModel
     {
-        public Language eLanguage
-        {
-            get { return ResourceStrings.eLanguage; }
-        }
-
         private bool _IsDataToolsButtonVisible;
         public bool IsDataToolsButtonVisible
         {

@@ -1,17 +1,10 @@
-using obdaLor.Model.Common;
-using obdaLor.Model.Common.Enums;
-
 namespace alveTra.ViewModels
 {
     /// <summary>
     /// View model of the home tab's zoom ribbon group: whether it shows, and the interface
     /// language.
     /// </summary>
-    public class ZoomRibbonGroupViewModel : ViewModelBase
+    public class ZoomRibbonGroupViewModel : InterfaceLanguageViewModel
     {
-        public Language eLanguage
-        {
-            get { return ResourceStrings.eLanguage; }
-        }
     }
 }
