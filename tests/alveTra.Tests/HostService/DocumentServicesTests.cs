@@ -286,7 +286,7 @@ namespace alveTra.Tests.HostService
         [Fact]
         public void PriceUpdateIsCheckedThenRunOnceAtATimeAndItsPagesComeInPageOrder()
         {
-            _server.Store(ContentServer.Page("20", 1), "part 20");
+            DocumentDataCores.GetDataCore(7).Database.InsertPageItem(ContentServer.Page("20", 1), XpsPages.Page("part 20"));
             _server.Publish(ContentServer.Page("20", 1));
             PublishStoredPagesAnd("10", "5");
             var checkedCounts = new List<int>();
