@@ -1,4 +1,6 @@
+using System.Collections.Specialized;
 using System.Configuration;
+using alveTra.ViewModels.Collections;
 
 namespace alveTra.Settings
 {
@@ -23,6 +25,28 @@ namespace alveTra.Settings
         {
             get { return (string)this["LastSection"]; }
             set { this["LastSection"] = value; }
+        }
+
+        /// <summary>
+        /// The content machines in the locations list.
+        /// </summary>
+        [UserScopedSetting]
+        [DefaultSettingValue("<?xml version=\"1.0\" encoding=\"utf-16\"?><ArrayOfConnectionMachineCollectionItem xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" />")]
+        public ConnectionMachineCollection ConnectionMachines
+        {
+            get { return (ConnectionMachineCollection)this["ConnectionMachines"]; }
+            set { this["ConnectionMachines"] = value; }
+        }
+
+        /// <summary>
+        /// The data cores found on the content machines, one DataCoreSources text each.
+        /// </summary>
+        [UserScopedSetting]
+        [DefaultSettingValue("<?xml version=\"1.0\" encoding=\"utf-16\"?><ArrayOfString xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" />")]
+        public StringCollection DiscoveredDataCoreSources
+        {
+            get { return (StringCollection)this["DiscoveredDataCoreSources"]; }
+            set { this["DiscoveredDataCoreSources"] = value; }
         }
     }
 }

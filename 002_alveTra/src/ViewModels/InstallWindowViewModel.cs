@@ -9,10 +9,6 @@ using obdaLor.Model.welderiaWCFService;
 using obdaLor.Model.ContentMachine;
 using System.Windows.Threading;
 
-using telroLor.SettingsWcfHost;
-
-using LicenseManager = obdaLor.Models.LicenseManager;
-
 namespace alveTra.ViewModels
 {
     /// <summary>
@@ -56,7 +52,7 @@ namespace alveTra.ViewModels
         /// nothing.
         /// </summary>
         private SortableObservableCollection<DriveInfoContract> _Drives = 
-            new ExObservableCollection<DriveInfoContract>();
+            new SortableObservableCollection<DriveInfoContract>();
 
         public SortableObservableCollection<DriveInfoContract> Drives
         {

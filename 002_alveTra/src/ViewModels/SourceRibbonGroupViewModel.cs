@@ -8,7 +8,7 @@ using System.ServiceModel;
 using alveTra.ViewModels.Collections;
 
 using obdaLor.Model.Common;
-using obdaLor.Model.Common.Helpers;
+using static obdaLor.Model.Common.Helpers;
 using obdaLor.Model.Common.Enums;
 using obdaLor.Model.HostService;
 using obdaLor.Models;
@@ -218,8 +218,11 @@ namespace alveTra.ViewModels
 
         #region DataCoreSources
 
-        private epriserEndpoint _ActiveEndpoint;
-        public epriserEndpoint ActiveEndpoint
+        private welderiaEndpoint _ActiveEndpoint;
+        /// <summary>
+        /// The machine connected to; each one made active is also mounted.
+        /// </summary>
+        public welderiaEndpoint ActiveEndpoint
         {
             get { return this._ActiveEndpoint; }
             set
@@ -227,9 +230,30 @@ namespace alveTra.ViewModels
                 if (this._ActiveEndpoint != value)
                 {
                     this._ActiveEndpoint = value;
+                    if (value != null && MountedEndpoints.EndpointByURL(value.EndpointUrl) == null)
+                    {
+                        MountedEndpoints.Add(value);
+                    }
                     this.RaisePropertyChanged("ActiveEndpoint");
                 }
             }
+        }
+
+        private readonly welderiaEndpoints _MountedEndpoints = new welderiaEndpoints();
+        /// <summary>
+        /// The machines connected to in this session.
+        /// </summary>
+        public welderiaEndpoints MountedEndpoints
+        {
+            get { return this._MountedEndpoints; }
+        }
+
+        /// <summary>
+        /// The subscription open on the active machine; null while none is.
+        /// </summary>
+        public welderiaSubscription ActiveSubscription
+        {
+            get { return (ActiveEndpoint == null) ? null : ActiveEndpoint.CurrentSubscription; }
         }
 
         public void UpdateDataCoreSourcesDataContext()

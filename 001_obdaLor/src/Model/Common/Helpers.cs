@@ -1,7 +1,11 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.Net;
 using System.Net.NetworkInformation;
+using System.Runtime.InteropServices;
+using System.Threading.Tasks;
 
 namespace obdaLor.Model.Common
 {
@@ -58,10 +62,117 @@ namespace obdaLor.Model.Common
         }
 
         /// <summary>
-        /// Names of this machine on the network.
+        /// Names of this machine on the network, and the machines of a workgroup or domain
+        /// (through the Windows network API).
         /// </summary>
         public static class NetworkBrowser
         {
+            private const uint SV_TYPE_WORKSTATION = 0x1;
+            private const uint SV_TYPE_SERVER = 0x2;
+            private const int NetSetupWorkgroupName = 2;
+            private const int NetSetupDomainName = 3;
+
+            [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+            private struct ServerInfo100
+            {
+                public int PlatformId;
+                public string Name;
+            }
+
+            [DllImport("netapi32.dll", CharSet = CharSet.Unicode)]
+            private static extern int NetServerEnum(string serverName, int level, out IntPtr buffer, int preferredMaximumLength,
+                out int entriesRead, out int totalEntries, uint serverType, string domain, IntPtr resumeHandle);
+
+            [DllImport("netapi32.dll", CharSet = CharSet.Unicode)]
+            private static extern int NetGetJoinInformation(string server, out IntPtr nameBuffer, out int joinStatus);
+
+            [DllImport("netapi32.dll")]
+            private static extern int NetApiBufferFree(IntPtr buffer);
+
+            /// <summary>
+            /// True when the machine is joined to a domain.
+            /// </summary>
+            public static bool IsDomainMember()
+            {
+                string name;
+                return JoinInformation(out name) == NetSetupDomainName;
+            }
+
+            /// <summary>
+            /// The machine's DNS domain, e.g. "example.local"; empty when it has none.
+            /// </summary>
+            public static string DomainName()
+            {
+                return IPGlobalProperties.GetIPGlobalProperties().DomainName;
+            }
+
+            /// <summary>
+            /// The workgroup the machine is in; empty when it is in a domain instead.
+            /// </summary>
+            public static string WorkgroupName()
+            {
+                string name;
+                return (JoinInformation(out name) == NetSetupWorkgroupName) ? name : string.Empty;
+            }
+
+            public static Task<List<string>> WorkgroupMachinesAsync(string workgroup)
+            {
+                return Task.Run(() => MachineNames(workgroup));
+            }
+
+            public static Task<List<string>> DomainMachinesAsync(string domain)
+            {
+                return Task.Run(() => MachineNames(domain));
+            }
+
+            /// <summary>
+            /// The names of the workstations and servers the network lists in the workgroup or
+            /// domain.
+            /// </summary>
+            private static List<string> MachineNames(string workgroupOrDomain)
+            {
+                IntPtr buffer;
+                int entriesRead, totalEntries;
+                int result = NetServerEnum(null, 100, out buffer, -1, out entriesRead, out totalEntries, SV_TYPE_WORKSTATION | SV_TYPE_SERVER, workgroupOrDomain, IntPtr.Zero);
+                if (result != 0)
+                    throw new Win32Exception(result);
+                try
+                {
+                    List<string> names = new List<string>();
+                    int size = Marshal.SizeOf(typeof(ServerInfo100));
+                    for (int i = 0; i < entriesRead; i++)
+                    {
+                        names.Add(((ServerInfo100)Marshal.PtrToStructure(new IntPtr(buffer.ToInt64() + i * size), typeof(ServerInfo100))).Name);
+                    }
+                    return names;
+                }
+                finally
+                {
+                    NetApiBufferFree(buffer);
+                }
+            }
+
+            /// <summary>
+            /// The machine's workgroup or domain name, and which of the two it is.
+            /// </summary>
+            private static int JoinInformation(out string name)
+            {
+                IntPtr buffer;
+                int joinStatus;
+                int result = NetGetJoinInformation(null, out buffer, out joinStatus);
+                if (result != 0)
+                    throw new Win32Exception(result);
+                try
+                {
+                    name = Marshal.PtrToStringUni(buffer);
+                    return joinStatus;
+                }
+                finally
+                {
+                    NetApiBufferFree(buffer);
+                }
+            }
+
             /// <summary>
             /// The machine's host name with its domain, e.g. "PC1.example.local"; the host name
             /// alone when it has no domain.

@@ -209,7 +209,11 @@ namespace obdaLor.Model.HostService
                 eService = d.eService,
                 eRegion = d.ePriceRegion,
                 DriveLetter = DocumentDataCores.DriveLetterOf(d.DataCoreFolder),
-                ServiceOrder = new ServiceOrder() { iNumber = d.OrderNum, iService = (int)d.eService, iPriceRegion = (int)d.ePriceRegion, sMachineID = MachineID }
+                ServiceOrder = new ServiceOrder() { iNumber = d.OrderNum, iService = (int)d.eService, iPriceRegion = (int)d.ePriceRegion, sMachineID = MachineID },
+                RootPath = d.DataCoreFolder,
+                PageCount = d.PagesCache.Count,
+                LastUpdate = d.LastUpdate,
+                LastUpdateCheck = PendingCheckOf(d.OrderNum).Item1
             }).ToList();
         }
 
@@ -464,6 +468,10 @@ namespace obdaLor.Model.HostService
             Synchronize sync = new Synchronize(dataCore);
             sync.OnPendingUpdateLoaded += () =>
             {
+                lock (_pendingChecks)
+                {
+                    _pendingChecks[orderNum] = Tuple.Create(DateTime.Now, sync.SyncLogItems.Select(i => new ChecklistPage() { OrderNum = orderNum, Number = i.PageNumber, Section = i.Section }).ToList());
+                }
                 SyncLogItem latest = sync.SyncLogItems.OrderByDescending(i => i.MailingDate).FirstOrDefault();
                 CheckedPriceUpdateAvailableEventHandler handler = OnCheckedPriceUpdateAvailable;
                 if (handler != null)
@@ -481,6 +489,57 @@ namespace obdaLor.Model.HostService
                 loaded(sync);
             };
             sync.LoadPendingUpdatePages();
+        }
+
+        private static readonly Dictionary<int, Tuple<DateTime, List<ChecklistPage>>> _pendingChecks = new Dictionary<int, Tuple<DateTime, List<ChecklistPage>>>();
+
+        /// <summary>
+        /// When the order was last checked and the pages that check found; MinValue and none
+        /// when it has not been checked since the services started.
+        /// </summary>
+        private static Tuple<DateTime, List<ChecklistPage>> PendingCheckOf(int orderNum)
+        {
+            lock (_pendingChecks)
+            {
+                Tuple<DateTime, List<ChecklistPage>> check;
+                return _pendingChecks.TryGetValue(orderNum, out check) ? check : Tuple.Create(DateTime.MinValue, new List<ChecklistPage>());
+            }
+        }
+
+        /// <summary>
+        /// The pages the last check of the order found an update to bring.
+        /// </summary>
+        public List<ChecklistPage> PriceUpdatePendingPages(int orderNum)
+        {
+            return PendingCheckOf(orderNum).Item2;
+        }
+
+        /// <summary>
+        /// The package of a page as the content server publishes it for the order's service and
+        /// region, e.g. a page of a pending update; empty when the order is not hosted here.
+        /// </summary>
+        public byte[] UpdatePagePackageBytes(int orderNum, string section, string page)
+        {
+            DataCore dataCore = DocumentDataCores.GetDataCore(orderNum);
+            if (dataCore == null)
+                return new byte[0];
+            using (WebClient webClient = new WebClient())
+            {
+                return webClient.DownloadData(new RemoteFileManager(dataCore.eService, dataCore.ePriceRegion).PageUri(page, section));
+            }
+        }
+
+        /// <summary>
+        /// Makes this machine serve the data cores installed under ApplicationPaths.DataCoreFolder
+        /// (made when missing): each one not open yet is opened, and with refreshDataCores those
+        /// open already are read again.
+        /// </summary>
+        public void InstallEndpoint(bool refreshDataCores)
+        {
+            System.IO.Directory.CreateDirectory(ApplicationPaths.DataCoreFolder);
+            DocumentDataCores.OpenDataCores();
+            if (refreshDataCores)
+                DocumentDataCores.RefreshAsync().Wait();
         }
 
         private static void RaisePriceUpdateEvent(PriceUpdateProgressEventHandler handler, PriceUpdateProgressEventArgs args)

@@ -18,6 +18,12 @@ namespace obdaLor.Model.HostService
         [OperationContract]
         List<SubscriptionContract> Subscriptions();
 
+        [OperationContract]
+        void InstallEndpoint(bool refreshDataCores);
+
+        [OperationContract]
+        void RequestCheckRemoteConnections(string machineName);
+
         #region Content
 
         [OperationContract]
@@ -86,6 +92,12 @@ namespace obdaLor.Model.HostService
 
         [OperationContract]
         void CancelPriceUpdate(int orderNum);
+
+        [OperationContract]
+        List<ChecklistPage> PriceUpdatePendingPages(int orderNum);
+
+        [OperationContract]
+        byte[] UpdatePagePackageBytes(int orderNum, string section, string page);
 
         #endregion
 

@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.Serialization;
 using obdaLor.Model.Common.Enums;
 using obdaLor.Model.welderiaWCFService;
@@ -27,5 +28,27 @@ namespace obdaLor.Model.HostService
 
         [DataMember]
         public ServiceOrder ServiceOrder { get; set; }
+
+        /// <summary>
+        /// The folder of the order's data core on its machine.
+        /// </summary>
+        [DataMember]
+        public string RootPath { get; set; }
+
+        [DataMember]
+        public int PageCount { get; set; }
+
+        /// <summary>
+        /// When a price update last stored a page.
+        /// </summary>
+        [DataMember]
+        public DateTime LastUpdate { get; set; }
+
+        /// <summary>
+        /// When the machine last checked the content server for an update of the order;
+        /// DateTime.MinValue when it has not since it started.
+        /// </summary>
+        [DataMember]
+        public DateTime LastUpdateCheck { get; set; }
     }
 }

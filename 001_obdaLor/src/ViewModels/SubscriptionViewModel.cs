@@ -1,0 +1,18 @@
+using obdaLor.Model.Common;
+using obdaLor.Model.ContentMachine;
+
+namespace obdaLor.ViewModels
+{
+    /// <summary>
+    /// The view of one subscription in the service list.
+    /// </summary>
+    public class SubscriptionViewModel : NotificationEntity
+    {
+        public SubscriptionViewModel(SubscriptionModel model)
+        {
+            Model = model;
+        }
+
+        public SubscriptionModel Model { get; private set; }
+    }
+}

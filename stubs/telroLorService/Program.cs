@@ -1,0 +1,37 @@
+// Stand-in for the telroLor Windows service: a console program that hosts, on this machine, the
+// document services over the data cores in ApplicationPaths.DataCoreFolder (HostServiceFactory)
+// and the service's settings (ServicesSettings, kept in telroLorService.settings beside it).
+// It runs until Ctrl+C.
+using System;
+using System.IO;
+using System.ServiceModel;
+using System.Threading;
+using obdaLor.Model.HostService;
+using telroLor;
+
+namespace telroLorService
+{
+    public static class Program
+    {
+        public static void Main()
+        {
+            DocumentDataCores.OpenDataCores();
+            HostServiceFactory.StartHost();
+            ServiceHost settings = ServicesSettings.Open(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "telroLorService.settings"));
+            Console.WriteLine("telroLor stand-in: document services on port {0}, settings on port {1}; Ctrl+C ends it.",
+                HostServiceFactory.TcpServiceHostPort, ServiceSettingsHostCore.TcpServiceHostPort);
+
+            ManualResetEvent end = new ManualResetEvent(false);
+            Console.CancelKeyPress += (sender, e) =>
+            {
+                e.Cancel = true;
+                end.Set();
+            };
+            end.WaitOne();
+
+            settings.Close();
+            HostServiceFactory.Host.Close();
+            DocumentDataCores.CloseDataCores();
+        }
+    }
+}
