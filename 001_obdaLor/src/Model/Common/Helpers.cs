@@ -99,11 +99,12 @@ namespace obdaLor.Model.Common
             }
 
             /// <summary>
-            /// The machine's DNS domain, e.g. "example.local"; empty when it has none.
+            /// The domain the machine is joined to; empty when it is in a workgroup instead.
             /// </summary>
             public static string DomainName()
             {
-                return IPGlobalProperties.GetIPGlobalProperties().DomainName;
+                string name;
+                return (JoinInformation(out name) == NetSetupDomainName) ? name : string.Empty;
             }
 
             /// <summary>
