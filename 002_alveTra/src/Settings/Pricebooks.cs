@@ -1,5 +1,7 @@
+using System.Collections.Specialized;
 using System.Configuration;
 using obdaLor.Model.Common.Enums;
+using alveTra.ViewModels.Collections;
 
 namespace alveTra.Settings
 {
@@ -123,6 +125,28 @@ namespace alveTra.Settings
         {
             get { return (string)this["LastSection"]; }
             set { this["LastSection"] = value; }
+        }
+
+        /// <summary>
+        /// The content machines in the locations list.
+        /// </summary>
+        [UserScopedSetting]
+        [DefaultSettingValue("<?xml version=\"1.0\" encoding=\"utf-16\"?><ArrayOfConnectionMachineCollectionItem xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" />")]
+        public ConnectionMachineCollection ConnectionMachines
+        {
+            get { return (ConnectionMachineCollection)this["ConnectionMachines"]; }
+            set { this["ConnectionMachines"] = value; }
+        }
+
+        /// <summary>
+        /// The data cores found on the content machines, one DataCoreSources text each.
+        /// </summary>
+        [UserScopedSetting]
+        [DefaultSettingValue("<?xml version=\"1.0\" encoding=\"utf-16\"?><ArrayOfString xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" />")]
+        public StringCollection DiscoveredDataCoreSources
+        {
+            get { return (StringCollection)this["DiscoveredDataCoreSources"]; }
+            set { this["DiscoveredDataCoreSources"] = value; }
         }
     }
 }
