@@ -171,12 +171,12 @@ namespace alveTra.ViewModels
 
             // Rows are listed in a fixed order: general settings, then zendario settings, then
             // search settings.
-            foreach (SettingsPropertyValue settingsPropertyValue in Settings.General.Default.PropertyValues)
+            foreach (SettingsPropertyValue settingsPropertyValue in LoadedValues(Settings.General.Default))
             {
                 ProgramSettings.Add(new ProgramSettingsCollectionItem { Description = settingsPropertyValue.Name, Value = settingsPropertyValue.PropertyValue, SettingsProperty = settingsPropertyValue.Property });
             }
 
-            foreach (SettingsPropertyValue settingsPropertyValue in alveTra.Settings.Pricebooks.Default.PropertyValues)
+            foreach (SettingsPropertyValue settingsPropertyValue in LoadedValues(alveTra.Settings.Pricebooks.Default))
             {
                 // A string list becomes one "Discovered Data Core" row per entry rather than one
                 // row for the whole list. An empty list adds no row at all.
@@ -207,7 +207,7 @@ namespace alveTra.ViewModels
                 ProgramSettings.Add(new ProgramSettingsCollectionItem { Description = settingsPropertyValue.Name, Value = settingsPropertyValue.PropertyValue, SettingsProperty = settingsPropertyValue.Property });
             }
 
-            foreach (SettingsPropertyValue settingsPropertyValue in alveTra.Settings.Search.Default.PropertyValues)
+            foreach (SettingsPropertyValue settingsPropertyValue in LoadedValues(alveTra.Settings.Search.Default))
             {
                 ProgramSettings.Add(new ProgramSettingsCollectionItem { Description = settingsPropertyValue.Name, Value = settingsPropertyValue.PropertyValue, SettingsProperty = settingsPropertyValue.Property });
             }
@@ -215,6 +215,19 @@ namespace alveTra.ViewModels
             // The setter already signalled when the empty collection was assigned. This signals
             // once more after it has been filled.
             RaisePropertyChanged("ProgramSettings");
+        }
+
+        /// <summary>
+        /// The values of every setting of the class. After a Reset the class holds none until
+        /// each is read again, so each is read first.
+        /// </summary>
+        private static SettingsPropertyValueCollection LoadedValues(ApplicationSettingsBase settings)
+        {
+            foreach (SettingsProperty property in settings.Properties)
+            {
+                object value = settings[property.Name];
+            }
+            return settings.PropertyValues;
         }
         #endregion
     }

@@ -9,10 +9,11 @@ namespace alveTra.Views
     using System.Threading.Tasks;
     using System.Windows;
     using obdaLor.Model.HostService;
-    using obdaLor.Model.Common.Helpers;
+    using static obdaLor.Model.Common.Helpers;
     using System.Windows.Controls;
     using obdaLor.Model.Common;
     using obdaLor.Model.Common.Enums;
+    using Enums = obdaLor.Model.Common.Enums;
     using obdaLor.Models;
 
     /// <summary>
@@ -611,12 +612,12 @@ namespace alveTra.Views
                     foreach (SubscriptionContract subscription in subscriptions)
                     {
                         // china editions
-                        Language eLanguage = Language.English;
+                        Language eLanguage = Enums.Language.English;
                         // Only the China region maps to Chinese; every other region is treated as
                         // English.
                         if (subscription.eRegion == PriceRegion.China)
                         {
-                            eLanguage = Language.Chinese;
+                            eLanguage = Enums.Language.Chinese;
                         }
 
                         // RootPath is built from the drive letter, so drive "D" gives

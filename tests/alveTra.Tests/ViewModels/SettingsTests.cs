@@ -1,4 +1,6 @@
+using System.Linq;
 using alveTra.Settings;
+using alveTra.ViewModels;
 using obdaLor.Model.Common.Enums;
 using Xunit;
 
@@ -7,7 +9,8 @@ namespace alveTra.Tests.ViewModels
     public class SettingsTests
     {
         /// <summary>
-        /// The program settings window's reset: every settings class reset, then saved.
+        /// The program settings window's reset: every settings class reset, then saved, and the
+        /// window's rows shown anew.
         /// </summary>
         [Fact]
         public void ResetBringsChangedSettingsBackToTheirDefaults()
@@ -26,6 +29,8 @@ namespace alveTra.Tests.ViewModels
             Pricebooks.Default.Save();
             Search.Default.Save();
 
+            var rows = new ProgramSettingsWindowViewModel().ProgramSettings;
+            Assert.Equal(1, rows.Single(r => r.Description == "DocumentViewerCount").Value);
             Assert.Equal(1, General.Default.DocumentViewerCount);
             Assert.Equal(Language.NotSet, General.Default.Language);
             Assert.Equal(string.Empty, Pricebooks.Default.Machine);
