@@ -1,0 +1,143 @@
+using System;
+using System.ServiceModel;
+using static obdaLor.Model.Common.Helpers;
+
+namespace obdaLor.Model.HostService
+{
+    /// <summary>
+    /// Publishes the notices of this machine to its notifications service (see
+    /// HostServiceCallbackFactory), which hands them to every subscriber. A notice that cannot
+    /// reach the service is lost, and the next one opens a new channel.
+    /// </summary>
+    public class DocumentServicesNotificationsService
+    {
+        private readonly ChannelFactory<IDocumentServicesNotificationsPublisherContract> _channelFactory;
+        private IDocumentServicesNotificationsPublisherContract _channel;
+
+        public DocumentServicesNotificationsService()
+        {
+            _channelFactory = new ChannelFactory<IDocumentServicesNotificationsPublisherContract>(
+                HostServiceCallbackFactory.NetTcpServiceBinding, HostServiceCallbackFactory.NetTcpServiceAddress("localhost"));
+        }
+
+        /// <summary>
+        /// Sends the notice on the open channel, or on a new one when it has gone.
+        /// </summary>
+        private void Publish(Action<IDocumentServicesNotificationsPublisherContract> notice)
+        {
+            lock (_channelFactory)
+            {
+                if (_channel == null)
+                    _channel = _channelFactory.CreateChannel();
+                try
+                {
+                    notice(_channel);
+                }
+                catch (Exception ex) when (HostServiceCallbackFactory.IsChannelGone(ex))
+                {
+                    ((ICommunicationObject)_channel).Abort();
+                    _channel = null;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The error's messages alone: the service and its subscribers know no exception type
+        /// but Exception itself.
+        /// </summary>
+        private static Exception Plain(Exception error)
+        {
+            return (error == null) ? null : new Exception(error.Message, Plain(error.InnerException));
+        }
+
+        /// <summary>
+        /// Drops the subscribers of this machine, so that what it publishes next reaches only the
+        /// other machines.
+        /// </summary>
+        public void Unsubscribe()
+        {
+            Publish(c => c.UnsubscribeMachine(NetworkBrowser.FullComputerName()));
+        }
+
+        #region Price update
+
+        public void PublishCheckedPriceUpdateAvailable(string machineName, string orderNumber, string mailingNumber, string mailingDate, int documentCount, Exception error)
+        {
+            Publish(c => c.CheckedPriceUpdateAvailable(machineName, orderNumber, mailingNumber, mailingDate, documentCount, Plain(error)));
+        }
+
+        public void PublishPriceUpdateProgress(string machineName, string orderNumber, int counter, int count, string page, string message, Exception error)
+        {
+            Publish(c => c.PriceUpdateProgress(machineName, orderNumber, counter, count, page, message, Plain(error)));
+        }
+
+        public void PublishPriceUpdateAborted(string machineName, string orderNumber, int counter, int count, string message)
+        {
+            Publish(c => c.PriceUpdateAborted(machineName, orderNumber, counter, count, message));
+        }
+
+        public void PublishPriceUpdateCompleted(string machineName, string orderNumber, int counter, int count, string message)
+        {
+            Publish(c => c.PriceUpdateCompleted(machineName, orderNumber, counter, count, message));
+        }
+
+        #endregion
+
+        #region Data cores
+
+        public void PublishDataCoreInstalled(string machineName, string rootPath, string orderNumber, bool result, Exception error)
+        {
+            Publish(c => c.DataCoreInstalled(machineName, rootPath, orderNumber, result, Plain(error)));
+        }
+
+        /// <summary>
+        /// A data core loaded on this machine refreshes its order at the subscribers; a failed
+        /// load changes no order, and is not published.
+        /// </summary>
+        public void PublishDataCoreLoaded(string rootPath, string orderNumber, bool result, Exception error)
+        {
+            if (result)
+                Publish(c => c.OnServiceOrderRefreshed(NetworkBrowser.FullComputerName(), orderNumber));
+        }
+
+        public void PublishMachineIDRegistered(string machineName, string orderNumber, string machineID, bool result, Exception error)
+        {
+            Publish(c => c.MachineIDRegistered(machineName, orderNumber, machineID, result, Plain(error)));
+        }
+
+        #endregion
+
+        #region Machine
+
+        public void PublishConnectionPing(string machineName, DateTime time)
+        {
+            Publish(c => c.ConnectionPing(machineName, time));
+        }
+
+        public void PublishAttachedDevicesChanged()
+        {
+            Publish(c => c.AttachedDevicesChanged());
+        }
+
+        public void PublishEndpointShutdown(string endpointName, Uri endpointUri)
+        {
+            Publish(c => c.EndpointShutdown(endpointName, endpointUri));
+        }
+
+        #endregion
+
+        #region Users
+
+        public void PublishUserLogin(int iService, int iPriceRegion, int orderNumber, string userName, string machineName, DateTime time)
+        {
+            Publish(c => c.UserLogin(iService, iPriceRegion, orderNumber, userName, machineName, time));
+        }
+
+        public void PublishUserLogout(int iService, int iPriceRegion, int orderNumber, string userName, string machineName, DateTime time)
+        {
+            Publish(c => c.UserLogout(iService, iPriceRegion, orderNumber, userName, machineName, time));
+        }
+
+        #endregion
+    }
+}
