@@ -1,6 +1,6 @@
 // Stand-in for the telroLor Windows service: a console program that hosts, on this machine, the
-// document services over the data cores in ApplicationPaths.DataCoreFolder (HostServiceFactory)
-// and the service's settings (ServicesSettings, kept in telroLorService.settings beside it).
+// document services over the data cores in ApplicationPaths.DataCoreFolder (HostServiceFactory),
+// their notifications service (HostServiceCallbackFactory) and the service's settings (ServicesSettings, kept in telroLorService.settings beside it).
 // It runs until Ctrl+C.
 using System;
 using System.IO;
@@ -17,9 +17,10 @@ namespace telroLorService
         {
             DocumentDataCores.OpenDataCores();
             HostServiceFactory.StartHost();
+            HostServiceCallbackFactory.StartHost();
             ServiceHost settings = ServicesSettings.Open(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "telroLorService.settings"));
-            Console.WriteLine("telroLor stand-in: document services on port {0}, settings on port {1}; Ctrl+C ends it.",
-                HostServiceFactory.TcpServiceHostPort, ServiceSettingsHostCore.TcpServiceHostPort);
+            Console.WriteLine("telroLor stand-in: document services on port {0}, notifications on port {1}, settings on port {2}; Ctrl+C ends it.",
+                HostServiceFactory.TcpServiceHostPort, HostServiceCallbackFactory.TcpServiceHostPort, ServiceSettingsHostCore.TcpServiceHostPort);
 
             ManualResetEvent end = new ManualResetEvent(false);
             Console.CancelKeyPress += (sender, e) =>
@@ -31,6 +32,7 @@ namespace telroLorService
 
             settings.Close();
             HostServiceFactory.Host.Close();
+            HostServiceCallbackFactory.Host.Close();
             DocumentDataCores.CloseDataCores();
         }
     }

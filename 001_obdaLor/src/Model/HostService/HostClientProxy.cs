@@ -10,6 +10,12 @@ namespace obdaLor.Model.HostService
     {
         private IDocumentServicesContract _channel;
 
+        /// <summary>
+        /// The publisher through which InstallEndpoint tells the Readers of each data core the
+        /// machine then serves.
+        /// </summary>
+        public DocumentServicesNotificationsService Notifier { get; set; }
+
         private HostClientProxy()
         {
         }
@@ -27,14 +33,18 @@ namespace obdaLor.Model.HostService
 
         /// <summary>
         /// Makes the machine serve the data cores installed under its data core folder (made
-        /// when missing); with refreshDataCores it reads those already open again. Throws when
-        /// the machine cannot be reached.
+        /// when missing); with refreshDataCores it reads those already open again, then tells the
+        /// Readers of each through Notifier. Throws when the machine cannot be reached.
         /// </summary>
         public void InstallEndpoint(string machineName, bool refreshDataCores)
         {
             CloseProxyConnection();
             _channel = HostServiceFactory.TcpDocumentServiceClient(machineName, welderiaEndpoint.WindowsServiceDocumentServicesPort);
             _channel.InstallEndpoint(refreshDataCores);
+            foreach (SubscriptionContract subscription in _channel.Subscriptions())
+            {
+                Notifier.PublishDataCoreLoaded(subscription.RootPath, subscription.OrderNumber.ToString(), true, null);
+            }
         }
 
         public void CloseProxyConnection()
