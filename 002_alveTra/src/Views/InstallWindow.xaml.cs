@@ -11,17 +11,12 @@ using System.Windows.Input;
 using obdaLor.Model.Common;
 using obdaLor.Model.DataAccess;
 using obdaLor.Model.HostService;
-using obdaLor.Model.RemoteFileManager;
 using obdaLor.Models;
 using obdaLor.ViewModels;
-using obdaLor.ViewModelsBase;
 using obdaLor.Model.Common.Enums;
 using obdaLor.Model.welderiaWCFService;
 using alveTra.Settings;
 using alveTra.ViewModels;
-using alveTra.ViewModels.MachineRibbonGroup.DrivesRibbonGroup;
-using alveTra.ViewModels.SourceRibbonGroup.OnlineRibbonGroup;
-using alveTra.ViewModels.SourceRibbonGroup.OfflineRibbonGroup;
 
 #endregion
 
