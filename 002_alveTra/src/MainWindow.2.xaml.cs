@@ -13,6 +13,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Configuration;
+using System.Deployment.Application;
 using System.Linq;
 using System.Management;
 using System.ServiceModel;

@@ -2,6 +2,8 @@ namespace alveTra
 {
     using System;
     using System.ComponentModel;
+    using System.Deployment.Application;
+    using System.Threading.Tasks;
     using System.Linq;
     using System.ServiceModel;
     using System.ServiceModel.Channels;

@@ -597,8 +597,17 @@ namespace alveTra
 
         #region Handlers
 
+        /// <summary>
+        /// Checks each local data core for a price update; the results come back through
+        /// OnLocalDataCorePriceUpdateCheck.
+        /// </summary>
         private void AutoCheckUpdates()
         {
+            foreach (DataCore dataCore in DocumentDataCores.DataCores)
+            {
+                int orderNum = dataCore.OrderNum;
+                TaskEx.Run(() => new DocumentServices().CheckPriceUpdateAvailable(orderNum, NetworkBrowser.FullComputerName()));
+            }
         }
 
         void OnRibbonTabSelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Deployment.Application;
 using System.ServiceModel;
 using System.Threading.Tasks;
 using System.Windows;
@@ -78,6 +79,7 @@ namespace alveTra
             ShowNotification(Utils.GetResourceString(Resx.resImportingCoreDatabases));
 
             await InitLocalDocumentServicesHostAsync();
+            await StartHostServicesAsync();
           }
           catch (Exception exception)
           {
@@ -93,6 +95,7 @@ namespace alveTra
             _serviceNotificationsSelf = new TcpNotificationClient(new InstanceContext(this), Helpers.NetworkBrowser.FullComputerName());
             _serviceNotificationsSelf.Open();
             _serviceNotificationsSelf.Subscribe();
+            _documentServicesNotificationService = new DocumentServicesNotificationsService();
           }
           catch (Exception exception)
           {
@@ -105,6 +108,7 @@ namespace alveTra
             // Handlers are linked before the cores are opened, so events raised while the cores
             // open already have a subscriber.
             InitLocalDataCoreEventHandlers();
+            DocumentServices.OnDataCoreLoaded += e => OnDataCoreLoaded(this, e);
           }
           catch (Exception exception)
           {

@@ -25,5 +25,16 @@ namespace obdaLor.Properties
             get { return (string)this["ContentServerAddress"]; }
             set { this["ContentServerAddress"] = value; }
         }
+
+        /// <summary>
+        /// The proxy the host reaches the internet through; empty for the system's default.
+        /// </summary>
+        [UserScopedSetting]
+        [DefaultSettingValue("")]
+        public string GlobalProxyAddress
+        {
+            get { return (string)this["GlobalProxyAddress"]; }
+            set { this["GlobalProxyAddress"] = value; }
+        }
     }
 }

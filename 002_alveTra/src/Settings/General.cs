@@ -16,6 +16,17 @@ namespace alveTra.Settings
         }
 
         /// <summary>
+        /// The ClickOnce manifest the Reader's own updates are checked against.
+        /// </summary>
+        [UserScopedSetting]
+        [DefaultSettingValue("http://localhost/welderia/alveTra.application")]
+        public string UpdateManifestAddress
+        {
+            get { return (string)this["UpdateManifestAddress"]; }
+            set { this["UpdateManifestAddress"] = value; }
+        }
+
+        /// <summary>
         /// Whether the Reader checks for price updates by itself.
         /// </summary>
         [UserScopedSetting]

@@ -13,7 +13,7 @@ using obdaLor.Model;
 using obdaLor.Model.Common;
 using obdaLor.Model.DataAccess;
 using obdaLor.Model.Documents;
-using obdaLor.Model.Interfaces;
+using HostService = obdaLor.Model.HostService;
 using alveTra.ViewModels;
 using Path = System.IO.Path;
 using Point = System.Windows.Point;

@@ -29,6 +29,14 @@ namespace obdaLor.Model.Common
             Write(log, string.Format("{0} {1}: {2}", service.Description(), priceRegion.Description(), message) + Environment.NewLine + ExpandedText(error), EventLogEntryType.Error);
         }
 
+        /// <summary>
+        /// A trace of the Reader's steps for a debugger; it does not reach the event log.
+        /// </summary>
+        public static void DebugLogMessage(this EventLog log, string message)
+        {
+            Debug.WriteLine(message, log.Source);
+        }
+
         private static string ExpandedText(Exception error)
         {
             return (error == null) ? string.Empty : error.ExpandExceptionToParagraphString();
