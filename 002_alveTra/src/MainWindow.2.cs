@@ -12,35 +12,18 @@ using System.Collections.Generic;
 using System.Management;
 using System.Net.NetworkInformation;
 
-using alveTra.DataAccessLayer;
-using alveTra.DataAccessLayer.Helpers;
 using alveTra.ViewModels;
 using alveTra.ViewModels.Collections;
-using alveTra.ViewModels.RibbonGroups;
-using alveTra.ViewModels.RibbonGroups.HomeTab;
 using alveTra.Views;
-using alveTra.Views.SubViews;
 
 using obdaLor.Model;
-using obdaLor.Model.Helpers;
 using obdaLor.Model.Common;
-using obdaLor.Model.Layouts;
 using obdaLor.Model.Common.Enums;
-using obdaLor.Model.Database;
 using obdaLor.Model.DataAccess;
-using obdaLor.Model.DataAccess.Search;
-using obdaLor.Model.Database.Enums;
-using obdaLor.Documents;
 using obdaLor.Model.welderiaWCFService;
 using obdaLor.Model.HostService;
-using obdaLor.ViewModelServiceSubscription;
 using obdaLor.Models;
-using obdaLor.Models.ContentMachine;
-using obdaLor.Database;
-using obdaLor.Model.Common.Helpers;
-using obdaLor.Model.Common.ViewModels.SubModels;
-using obdaLor.Model.welderiaWCFService.Responses;
-using RibbonControlsLibrary;
+using static obdaLor.Model.Common.Helpers;
 using System.Windows.Markup;
 
 namespace alveTra
@@ -614,6 +597,25 @@ namespace alveTra
         /// The notice is accepted and has no effect.
         /// </summary>
         public async void EndpointShutdown( string endpointName, Uri endpointUri )
+            {
+            return;
+            }
+
+        /// <summary>
+        /// The notices of the telroLor service's upgrades and of the users' logins and logouts
+        /// are for the install window; the main window accepts them with no effect.
+        /// </summary>
+        public void WindowsServiceUpgradeAvailable( string machineName, string version, string path )
+            {
+            return;
+            }
+
+        public void UserLogin( int iService, int iPriceRegion, int orderNumber, string userName, string machineName, DateTime time )
+            {
+            return;
+            }
+
+        public void UserLogout( int iService, int iPriceRegion, int orderNumber, string userName, string machineName, DateTime time )
             {
             return;
             }

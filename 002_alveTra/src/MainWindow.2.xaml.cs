@@ -1,21 +1,18 @@
-using obdaLor.DeploymentManager;
+using static obdaLor.DeploymentManager;
 using obdaLor.Model.Common;
 using obdaLor.Model.Common.Enums;
-using obdaLor.Model.Common.Helpers;
+using static obdaLor.Model.Common.Helpers;
 using obdaLor.Model.DataAccess;
 using obdaLor.Model.HostService;
-using obdaLor.Model.HostService.DocumentServices;
-using obdaLor.Model.WebService.wcfPRISonMobile;
+using static obdaLor.Model.HostService.DocumentServices;
 using obdaLor.Models;
 using alveTra.ViewModels;
 using alveTra.ViewModels.Collections;
-using alveTra.WCFServices;
 using Microsoft.Windows.Controls.Ribbon;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Configuration;
-using System.Deployment.Application;
 using System.Linq;
 using System.Management;
 using System.ServiceModel;
@@ -26,8 +23,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Threading;
-using obdaLor.Model.Common.Interfaces;
-using alveTra.ViewModels.Collections.ViewModels;
 using alveTra.Views;
 
 namespace alveTra

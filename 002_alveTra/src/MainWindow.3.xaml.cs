@@ -11,17 +11,14 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using obdaLor.Model.Common;
 using obdaLor.Model.Common.Enums;
-using obdaLor.Model.Common.Helpers;
+using static obdaLor.Model.Common.Helpers;
 using obdaLor.Model.DataAccess;
 using obdaLor.Model.DataContract;
 using obdaLor.Model.welderiaWCFService;
 using obdaLor.Model.HostService;
-using obdaLor.Model.HostService.DocumentDataCores;
-using obdaLor.Model.RemoteFileManager.Download;
+using static obdaLor.Model.HostService.DocumentDataCores;
+using static obdaLor.Model.HostService.DocumentServices;
 using obdaLor.Models;
-using alveTra.Models;
-using alveTra.Models.Enums;
-using alveTra.Models.Structures;
 using alveTra.Settings;
 using alveTra.ViewModels;
 using alveTra.ViewModels.Collections;
@@ -29,7 +26,6 @@ using alveTra.Views;
 using Microsoft.Windows.Controls.Ribbon;
 using WinSub = obdaLor.Model.Common.Enums.WinSub;
 using AppLanguage = obdaLor.Model.Common.Enums.Language;
-using obdaLor.Model.HostService.DataUpdates;
 
 namespace alveTra
 {
@@ -493,31 +489,6 @@ namespace alveTra
             }
         }
 
-        private async Task InstallDataCoreAsync(string rootPath, ServiceOrder serviceOrder)
-        {
-            if (!rootPath.EndsWith("\\")) rootPath = rootPath + "\\";
-
-            int orderNum = Convert.ToInt32(serviceOrder.iNumber);
-            
-            // The archive is expected at DataCoreFolder\{order}\data.gdb.zip. For example, order
-            // 1234 uses ...\1234\data.gdb.zip.
-            string saveDirectory = ApplicationPaths.DataCoreFolder + string.Format(@"\{0}\", orderNum);
-            string saveFile = ApplicationPaths.DataCoreFolder + string.Format(@"\{0}\{1}.zip", orderNum, "data.gdb");
-
-            if (!Directory.Exists(saveDirectory))
-            {
-                Directory.CreateDirectory(saveDirectory);
-            }
-
-            //unzip data access file into orderNum subfolder
-            var extractor = new DataCoreExtractor(saveFile);
-            
-            var result = await extractor.ExtractAsync();
-            // Extraction errors are rethrown to the caller rather than returned.
-            if (result.Error != null)
-                throw result.Error;
-        }
-        
         /// <summary>
         /// Always passes reset = true, so this path never reuses the cached source collection.
         /// </summary>
@@ -526,16 +497,6 @@ namespace alveTra
             return await DiscoverDataCoreSourcesAsync(true);
         }
         
-        /// <summary>
-        /// when reset is true, or absence of discovered data core serialized source collection, we open local datacores to discover (directory discovery for the data in the installed datacore folder)
-        /// </summary>
-        /// <param name="reset"></param>
-        /// <returns></returns>
-        private async Task<DataCoreSources> DiscoverDataCoreSourcesAsync(bool reset)
-        {
-            return DiscoverDataCoreSources(reset);
-        }
-
         /// <summary>
         /// The persisted discovered-source collection works as a cache. An empty collection,
         /// whether from reset or after a data update emptied it, forces a fresh load from the local
@@ -821,88 +782,6 @@ namespace alveTra
 
         private void OnKeywordSearchButtonDropDownClosed(object sender, EventArgs e)
         {
-        }
-
-        /// <summary>
-        /// Returns an empty collection when there is no endpoint or data core, and null after a
-        /// DataAccessException. Other exceptions reach the caller.
-        /// </summary>
-        private async Task<ExObservableCollection<KeywordSearchResult>> GetSearchResults(NetworkContentDataSource ds, string keyword)
-        {
-            var result =  new ExObservableCollection<KeywordSearchResult>();
-
-            if (HomeTabSourceViewModel.ActiveEndpoint == null)
-            {
-                return result;
-            }
-
-            var reader = new KeywordSearchDataReader();
-
-            try
-            {
-                var dc = DocumentDataCores.GetDataCore(ds.OrderNum);
-                if (dc == null)
-                    return result;
-
-                // The query runs on the thread pool, keeping the UI thread free. Table names come
-                // from the order number; for example, order 42 uses Order42, sFTS_Order42 and
-                // Customer42Expanded.
-                var task = TaskEx.Run(() =>
-                    {
-                        string OrderTable = string.Format("Order{0}", dc.OrderNumber);
-                        string OrderFTSTable = string.Format("sFTS_Order{0}", dc.OrderNumber);
-                        string ExpandedTable = string.Format("Customer{0}Expanded", dc.OrderNumber);
-                        var results = reader.GetSearchResults(dc.DataBasePath, dc.Database, OrderTable, OrderFTSTable, ExpandedTable, "SKeywordValue",keyword, AppSettings.Online());
-
-                        return results;
-                    });
-
-                return await task;
-            }
-            catch (obdaLor.Model.Common.DataAccessException exd)
-            {
-                if (obdaLor.Model.Common.Utils.hasErrorLogging)
-                {
-                    exd.Log(1, 0);
-
-                    if (obdaLor.Model.Common.Utils.loggingOptions.showExceptionMsgBox == true)
-                    {
-                        var cfg = obdaLor.Model.Common.Utils.loggingOptions;
-
-                        DataExceptionDialog dlg = new DataExceptionDialog(cfg.bGenSQLLogForTrace, cfg.sLogFile, cfg.bSubmitLogFile, cfg.bCopyfinameToClipBoard);
-                        dlg.Owner = this;
-
-                        // If the dialog is accepted, SQL trace logging and log submission are
-                        // turned on, and the dialog's choice decides whether this box appears
-                        // again.
-                        if (dlg.ShowDialog() == true)
-                        {
-                            cfg.bGenSQLLogForTrace = true;
-                            cfg.bSubmitLogFile = true;
-                            cfg.showExceptionMsgBox = dlg.showExceptionDlg;
-                        }
-                    }
-                }
-
-                return null;
-            }
-        }
-
-        private async Task<KeywordSearchCollection> GetSearchResultsCollection(NetworkContentDataSource ds, ExObservableCollection<KeywordSearchResult> results)
-        {
-            // Expects a data core for ds.OrderNum, as GetSearchResults has just found one.
-            var subscription = DocumentDataCores.GetDataCore(ds.OrderNum).Subscription;
-
-            if (subscription == null)
-            {
-                return null;
-            }
-
-            var resultsCollection = new KeywordSearchCollection();
-
-            await resultsCollection.AsyncInitFromKeywordSearchResults(results, ds, subscription);
-
-            return resultsCollection;
         }
 
         #endregion

@@ -6,18 +6,10 @@ using alveTra.ViewModels.Collections;
 using obdaLor.Model.Common;
 using obdaLor.Model.Common.Enums;
 using obdaLor.Model.ContentMachine;
-using obdaLor.Model.ContentMachine.AutomatedUpdates;
-using obdaLor.Model.ContentMachine.Scheduling;
-using obdaLor.Model.Contracts.DataCore;
-using alveTra.Services;
-using alveTra.Services.UpdateService;
-using obdaLor.Documents;
-using obdaLor.Model.DataContract.History;
 using obdaLor.Model.HostService;
 using obdaLor.Models;
 using alveTra.Settings;
 using alveTra.ViewModels;
-using alveTra.ViewModels.Collections.History;
 using alveTra.Views;
 using Brushes = System.Windows.Media.Brushes;
 using Clipboard = System.Windows.Forms.Clipboard;
@@ -31,22 +23,11 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 using System.Threading.Tasks;
-using obdaLor.Model.Contracts;
-using alveTra.Services.Subscription_Restore_Service;
-using alveTra.Settings.Aliases.v1_0_15_0;
-using alveTra.ViewModels.Collections.MailingItem;
-using areas = alveTra.ViewModels.Collections.MailingItem.areas;
-using actionType = alveTra.ViewModels.Collections.MailingItem.actionType;
-using alveTra.ViewModels.Collections.SDS;
-using obdaLor.Model.DataContract.SDSItems;
 using RangeBase = System.Windows.Controls.Primitives.RangeBase;
 using UserControl = System.Windows.Controls.UserControl;
 using System.Media;
-using alveTra.Views.SDSPrinting.PrintSelectionView;
-using alveTra.Views.SDSPrinting.PrintPreviewView;
 
 using Microsoft.Win32;
-using alveTra.Windows;
 using Microsoft.Windows.Controls.Ribbon;
 using RibbonComboBox = Microsoft.Windows.Controls.Ribbon.RibbonComboBox;
 using RibbonMenuButton = Microsoft.Windows.Controls.Ribbon.RibbonSplitButton;
@@ -64,8 +45,6 @@ using System.ServiceModel;
 using System.Text.RegularExpressions;
 using System.Windows.Documents;
 using System.Windows.Media;
-using obdaLor.Model.RemoteFileManager;
-using alveTra.Services.RemoteDevice_Service;
 
 namespace alveTra
 {
@@ -558,120 +537,6 @@ namespace alveTra
       // Sub-menus are built only when the index has entries.
       if (indexList.Count > 0)
         await LoadAllIndexSubMenus();
-    }
-
-    private async Task LoadAllIndexSubMenus()
-    {
-
-      // Without a page reference for the current page, no index sub-menu is built at all.
-      var selectedPageSection = await HomeTabSourceViewModel.ActiveEndpoint.GetPageReference(PageNavigator.PageNumber);
-      if (selectedPageSection == null)
-        return;
-
-      // Works on a copy. Entries added to the index during the awaits below are not visited, and
-      // SkipIndexPages gets the same entries.
-      var indexItems = new List<IndexItem>();
-      foreach (var item in HomeTabSearchViewModel.Index)
-      {
-        indexItems.Add(item);
-      }
-      if (indexItems.Count <= 0)
-        return;
-
-      foreach (var item in indexItems)
-      {
-        string sectionID = null;
-        var document = new System.Xml.XmlDocument();
-        // XmlDocument.Load needs a single root element, so the stored fragment is wrapped in a
-        // <data> element; without it a fragment with several top-level links would not parse.
-        document.Load(new StringReader("<data>" + item.Document + "</data>"));
-        var data = document.SelectSingleNode("/data");
-        // The XPath here and the attribute names below come from Utils.Decrypt at run time, so the
-        // XML layout they match is not visible in this file.
-        var xl = data.SelectNodes(Utils.Decrypt("EvDEMJ78qK2B8iPY4KUXcg==", "IndexRibbonInstall1"));
-        var sectionIDs = new Dictionary<string, string>();
-        foreach (System.Xml.XmlNode link in xl)
-        {
-          var xAttribData = link.Attributes[Utils.Decrypt("jRgRLetFGwM=", "IndexRibbonInstall2")];
-          var tagData = link.FirstChild;
-
-          // Links missing the target attribute or a child element are skipped.
-          if (xAttribData == null || tagData == null)
-            continue;
-
-          var sidAttr = tagData.Attributes[Utils.Decrypt("beZbC+Yd9xU=", "IndexRibbonInstall3")];
-          sectionID = sidAttr != null ? sidAttr.Value : null;
-
-          var isSectionStart = csSST.IsSectionStartBound(selectedPageSection.StartPageNo, selectedPageSection.Suffix, sectionID);
-          var isSectionWithin = csSST.IsWithinSection(selectedPageSection.StartPageNo, selectedPageSection.Suffix, sectionID);
-          var isSectionEnd = csSST.IsSectionEndBound(selectedPageSection.StartPageNo, selectedPageSection.Suffix, sectionID);
-
-          // A link is kept if its section starts, contains or ends at the current page's section.
-          if (isSectionStart || isSectionWithin || isSectionEnd)
-          {
-            // A section ID is recorded once. The first link that points at it wins, and later
-            // links to the same section are skipped.
-            if (!sectionIDs.ContainsValue(sectionID))
-            {
-              xAttribData.Value = Utils.Decrypt("Fcn4kTZQbGE=", "IndexRibbonInstall4")
-                                  + "|"
-                                  + link.InnerText
-                                  + "|"
-                                  + "True"
-                                  + "|."
-                  ;
-
-              sectionIDs.Add(link.InnerText, sectionID);
-            }
-          }
-        }
-
-        await LoadIndexMenuItem(HomeTabPricebookViewModel.ActiveContent, item, sectionIDs);
-
-      }
-
-      // Call this function if user is on 
-      // IndexTabItem else function already
-      // called from Subscription.LoadPage.
-      alveTra.Settings.General.Default.StickyHighlightLines = HomeTabToolsViewModel.EnableStickyLinesInPage;
-
-      // Index pages are skipped only when that option is selected.
-      if (alveTra.Settings.General.Default.IndexTableOfContentsOption == ((int)IndexTableOfContentsOption.EnableSkipIndexPage))
-      {
-        HomeTabToolsViewModel.SkipIndexPages(indexItems);
-      }
-
-    }
-
-    private async Task<IndexItem> LoadIndexMenuItem(NetworkContentDataSource ds, IndexItem indexItem, Dictionary<string, string> sectionIDs)
-    {
-      var selectedPageSection = await HomeTabSourceViewModel.ActiveEndpoint.GetPageReference(PageNavigator.PageNumber);
-
-      // Only entries inside the current section are kept here. Entries accepted earlier only
-      // because they sit on a section start or end bound are dropped.
-      var contents = sectionIDs
-          .Where(i => csSST.IsWithinSection(selectedPageSection.StartPageNo, selectedPageSection.Suffix, i.Value))
-          .Select(i => i.Key)
-          .ToList();
-
-      // Cleared first so repeated loads don't stack duplicate entries. Each new item gets its own
-      // Click handler.
-      indexItem.ContentsMenu.Clear();
-
-      foreach (var header in contents)
-      {
-        var ri = new ucIndexMenuItem
-        {
-          Header = Regex.Replace(header, "^TSAB[^_]+_[^!]+ ?>* ?![ _]*", ""),
-          Tag = Regex.Replace(header, "^TSAB[^_]+_[^!]+ ?>* ?![ _]*", ""),
-          SectionID = sectionIDs[header]
-        };
-
-        ri.Click += OnIndexPageMenuItemClicked;
-
-        indexItem.ContentsMenu.Add(ri);
-      }
-      return indexItem;
     }
 
     private async void LoadIndexSubMenu(RibbonSplitMenuItem expandedMenuItem)

@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using System.Deployment.Application;
 using System.ServiceModel;
 using System.Threading.Tasks;
 using System.Windows;
@@ -16,7 +15,7 @@ namespace alveTra
 {
   public partial class MainWindow : INotifyPropertyChanged, IDocumentServicesNotificationsSubscriberContract
   {
-    private async void MainWindowLoaded(object sender, RoutedEventArgs e)
+    private async void MainWindowStartup(object sender, RoutedEventArgs e)
     {
       try
       {

@@ -11,7 +11,6 @@ using Microsoft.Windows.Controls.Ribbon;
 using obdaLor.Model;
 using obdaLor.Model.Common;
 using obdaLor.Model.Common.Enums;
-using obdaLor.Model.Contracts;
 using obdaLor.Model.HostService;
 using obdaLor.Models;
 using alveTra.Settings;
@@ -318,32 +317,5 @@ namespace alveTra
             }
         }
 
-        private async Task<bool> LoadSettingsAsync(welderiaEndpoint endPoint)
-        {
-            // The WCF calls run off the UI thread. Any exception gives false.
-            return await TaskEx.Run(() =>
-            {
-                IServicesSettingsContract tcpClient = telroLor.ServiceSettingsHostCore.TcpClient(endPoint.MachineName, welderiaEndpoint.WindowsServiceSettingsServicesPort);
-
-                try
-                {
-                    endPoint.RemoteClientsCanRunUpdate = tcpClient.GetRemoteClientsCanRunUpdates();
-
-                    endPoint.RemoteClientsNotifiedOfUpdates = tcpClient.GetRemoteClientsNotifiedOfUpdates();
-
-                    return true;
-                }
-                catch
-                {
-                    return false;
-                }
-                finally
-                {
-                    // Runs on success and failure alike, so the settings client is always
-                    // disconnected.
-                    welderiaEndpoint.DisconnectClient(tcpClient);
-                }
-            });
-        }
     }
 }

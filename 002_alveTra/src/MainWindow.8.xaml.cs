@@ -3,64 +3,26 @@ namespace alveTra
 {
 	#region Using
 
-	using welderiaAPIWrapper;
-	using obdaLor.Controls.Common.DynamicUI;
-	using obdaLor.Controls.Common.DynamicUI.Contracts;
-	using obdaLor.Controls.Common.DynamicUI.Instances;
-	using obdaLor.Extensions.Authorization;
-	using obdaLor.Extensions.Controls.PageViewer;
-	using obdaLor.EMailAdressBook;
 	using obdaLor.Model.Common;
-	using obdaLor.Model.Common.ContentMachine;
-	using obdaLor.Model.Common.Correspondence;
 	using obdaLor.Model.Common.Enums;
-	using obdaLor.Model.Common.Extensions;
-	using obdaLor.Model.Common.Extensions.Enums;
-	using obdaLor.Model.Common.Extensions.EventArgs;
-	using obdaLor.Model.Common.Extensions.FileHandling;
-	using obdaLor.Model.Common.Services;
 	using obdaLor.Model.ContentMachine;
-	using obdaLor.Model.ContentPresentation;
-	using obdaLor.Model.Contracts;
-	using obdaLor.Model.Contracts.Contracts.Correspondence;
 	using obdaLor.Model.HostService;
-	using obdaLor.Model.RemoteFileManager;
-	using obdaLor.ninthsense.Authentication;
-	using obdaLor.Pagination;
-	using obdaLor.Services.Com.SettingsXmlService.Models.Preferences;
-	using obdaLor.ViewModelServiceSubscription;
-	using obdaLor.ViewModels.Core;
-	using obdaLor.Windows;
-	using obdaLor.Windows.Converters;
-	using obdaLor.WordDocuments;
-	using obdaLor.WordDocuments.ListItem;
-	using obdaLor.Xslt.UiStatus.Template;
-	using alveTra.SCIM;
 	using alveTra.ViewModels.Collections;
-	using alveTra.ViewModels.Core;
-	using alveTra.ViewModels.Editing;
 	using System;
 	using System.Collections.Generic;
 	using System.Linq;
 	using System.Threading.Tasks;
 	using System.Windows.Input;
-	using StructureProvider.WelderiaExpressTextEditor;
 	using System.Windows;
 	using System.Windows.Media.TextFormatting;
-	using StructureProvider.Extensions;
 	using Microsoft.Windows.Controls;
-	using alveTra.PriceBookMessageReader;
 	using Microsoft.Windows.Controls.Ribbon;
 	using System.Windows.Controls;
 	using System.Windows.Controls.Primitives;
 	using System.Windows.Documents;
 	using System.Windows.Automation.Peers;
 	using System.Windows.Automation.Provider;
-	using ViewModels.Pricebook;
-	using ViewModels.Roles;
-	using alveTra.InPosDevice;
 
-	using StructureProvider.SpecSys;
 	#endregion
 
 	public partial class MainWindow : System.Windows.Window, System.ComponentModel.INotifyPropertyChanged, obdaLor.Model.HostService.IDocumentServicesNotificationsSubscriberContract

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
-using obdaLor.Documents;
 using obdaLor.Model.Common;
 using obdaLor.Model.DataContract;
 using obdaLor.Model.HostService;

@@ -13,15 +13,12 @@ using alveTra.ViewModels;
 using alveTra.ViewModels.Collections;
 using obdaLor.Model.Common;
 using obdaLor.Model.Documents;
-using obdaLor.Documents;
 using obdaLor.Model.Common.Enums;
-using obdaLor.Model.Common.Helpers;
+using static obdaLor.Model.Common.Helpers;
 using obdaLor.Models;
 using obdaLor.Model.ContentMachine;
 using obdaLor.Model.HostService;
 using obdaLor.Model.DataContract;
-using welderiaRemoteFileManager.HostServiceContracts;
-using HostServiceProxies.FileManager;
 using Viewer = alveTra.ViewModels.Collections.PageNavigator.Viewer;
 using SectionLoadedEventArgs = alveTra.ViewModels.Collections.PageNavigator.SectionLoadedEventArgs;
 using PageViewEventArgs = alveTra.ViewModels.Collections.PageNavigator.PageViewEventArgs;
@@ -456,18 +453,6 @@ namespace alveTra
                 HomeTabPricebookViewModel.ActiveContent.IsUpdaterVisible = false;
                 this.Logger.DebugLogMessage("OnPrintUpdatePageButtonClick Ended");
             }
-        }
-
-        private async Task<Visual> GetPendingUpdatePageVisualAsync(string section, string page, int orderNum, welderiaEndpoint endPoint)
-        {
-            // The visual is built on the dispatcher thread, because WPF visuals belong to the
-            // thread that creates them. The pool thread only waits on Invoke, and the caller's
-            // await keeps the UI thread free to run that work.
-            return await Task.Run(() =>
-                (Visual)this.Dispatcher.Invoke(new Func<Visual>(() =>
-                {
-                    return GetPendingUpdatePageVisual(section, page, orderNum, endPoint);
-                })));
         }
 
         private Visual GetPendingUpdatePageVisual(string section, string page, int orderNum, welderiaEndpoint endPoint)
@@ -1008,18 +993,6 @@ namespace alveTra
 
                     break;
             }
-        }
-
-        private async Task LoadIndexGallery()
-        {
-            // The DispatcherOperation's Task is returned to Task.Run, which unwraps it. So this
-            // completes only after AddIndexNavigatorItems has actually run on the UI thread, not
-            // merely after it was queued.
-            await Task.Run(() =>
-                this.Dispatcher.BeginInvoke(new Action(() =>
-                {
-                    HomeTabPageSelectorViewModel.PageNavigator.AddIndexNavigatorItems();
-                }), null).Task);
         }
 
         private void OnPageNavigatorItemLoading(PageViewEventArgs e)

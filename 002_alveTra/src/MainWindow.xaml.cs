@@ -16,55 +16,28 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using System.Xml.Serialization;
 using Microsoft.Win32;
-using obdaLor.BL;
-using obdaLor.ContentMachine;
 using obdaLor.Model.Common;
 using obdaLor.Model.Common.Enums;
-using obdaLor.Model.Contracts;
 using obdaLor.Model.DataContract;
 using obdaLor.Model.HostService;
-using obdaLor.Model.HostService.welderiaSubscription;
-using obdaLor.Model.RemoteFileManager;
-using obdaLor.Model.ViewModels;
-using obdaLor.Database.Tables.Archive;
-using obdaLor.Database.Tables.Zendario;
-using obdaLor.Database.Tables.Search;
+using static obdaLor.Model.HostService.welderiaSubscription;
 using obdaLor.Model.ContentMachine;
-using obdaLor.Model.welderiaViewWebService;
-using obdaLor.Model.RemoteFileManager.Exceptions;
 using System.Windows.Forms;
-using obdaLor.Model.WebService;
-using alveTra.Documents;
-using alveTra.Helpers;
-using DeploymentManager;
 using System.ServiceModel;
 using alveTra.Settings;
 using alveTra.ViewModels;
 using alveTra.ViewModels.Collections;
-using alveTra.Windows;
 using Application = System.Windows.Application;
 using Color = System.Windows.Media.Color;
 using DataFormats = System.Windows.DataFormats;
 using DataObject = System.Windows.DataObject;
-using obdaLor.Model.Common.Enums.DocumentVersion;
-using obdaLor.Model.Common.Enums.ViewModel;
-using obdaLor.Model.Contracts.Database;
-using obdaLor.Model.ViewModels.Archive;
-using obdaLor.ViewModelServiceSubscription;
-using alveTra.ViewModels.Archive;
-using welderiaUpdater.Classes;
 using MessageBox = System.Windows.MessageBox;
 using Mouse = System.Windows.Input.Mouse;
 using TextBox = System.Windows.Controls.TextBox;
 using ToolTip = System.Windows.Forms.ToolTip;
 using Timer = System.Windows.Threading.DispatcherTimer;
-using obdaLor.Functions.Application;
-using obdaLor.Model.ViewModels.Archive.Enums;
-using alveTra.Settings.EventLog;
-using alveTra.Settings.Preferences;
 using MouseEventArgs = System.Windows.Input.MouseEventArgs;
 using System.Xaml;
-using DetailsTable = obdaLor.Database.Tables.Zendario.DetailsTable;
 using XamlReader = System.Windows.Markup.XamlReader;
 
 namespace alveTra
@@ -152,6 +125,7 @@ namespace alveTra
             // Handlers are attached after InitializeComponent. Loaded is raised before
             // ContentRendered, and Closing only when the window is asked to close.
             Loaded += MainWindowLoaded;
+            Loaded += MainWindowStartup;
 
             ContentRendered += MainWindowContentRendered;
 
