@@ -3,6 +3,7 @@ namespace alveTra
     using System;
     using System.ComponentModel;
     using System.Linq;
+    using System.Threading.Tasks;
     using System.ServiceModel;
     using System.ServiceModel.Channels;
     using System.Windows;
