@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using System.Deployment.Application;
 using System.ServiceModel;
 using System.Threading.Tasks;
 using System.Windows;
