@@ -23,6 +23,16 @@ namespace alveTra.ViewModels
             set { SetValue(ref _Index, value, "Index"); }
         }
 
+        /// <summary>
+        /// The second index of the pricebook, which the index menus pass on beside Index.
+        /// </summary>
+        private IndexCollection _Index2 = new IndexCollection();
+        public IndexCollection Index2
+        {
+            get { return _Index2; }
+            set { SetValue(ref _Index2, value, "Index2"); }
+        }
+
         private KeywordSearchCollection _SearchResults = new KeywordSearchCollection();
         public KeywordSearchCollection SearchResults
         {
