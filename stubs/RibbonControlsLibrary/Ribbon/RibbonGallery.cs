@@ -6,5 +6,12 @@ namespace Microsoft.Windows.Controls.Ribbon
     /// </summary>
     public class RibbonGallery : System.Windows.Controls.Ribbon.RibbonGallery
     {
+        /// <summary>
+        /// Bound items are held in the library's RibbonGalleryCategory, so that the code's type tests hold.
+        /// </summary>
+        protected override System.Windows.DependencyObject GetContainerForItemOverride()
+        {
+            return new RibbonGalleryCategory();
+        }
     }
 }

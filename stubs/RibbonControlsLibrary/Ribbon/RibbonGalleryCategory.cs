@@ -6,5 +6,12 @@ namespace Microsoft.Windows.Controls.Ribbon
     /// </summary>
     public class RibbonGalleryCategory : System.Windows.Controls.Ribbon.RibbonGalleryCategory
     {
+        /// <summary>
+        /// Bound items are held in the library's RibbonGalleryItem, so that the code's type tests hold.
+        /// </summary>
+        protected override System.Windows.DependencyObject GetContainerForItemOverride()
+        {
+            return new RibbonGalleryItem();
+        }
     }
 }
