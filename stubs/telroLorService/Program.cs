@@ -1,6 +1,6 @@
 // Stand-in for the telroLor Windows service: a console program that hosts, on this machine, the
 // document services over the data cores in ApplicationPaths.DataCoreFolder (HostServiceFactory),
-// their notifications service (HostServiceCallbackFactory) and the service's settings (ServicesSettings, kept in telroLorService.settings beside it).
+// their notifications service (HostServiceCallbackFactory), to which it tells an order's install, and the service's settings (ServicesSettings, kept in telroLorService.settings beside it).
 // It runs until Ctrl+C.
 using System;
 using System.IO;
@@ -18,6 +18,7 @@ namespace telroLorService
             DocumentDataCores.OpenDataCores();
             HostServiceFactory.StartHost();
             HostServiceCallbackFactory.StartHost();
+            PublishInstallNotices(new DocumentServicesNotificationsService());
             ServiceHost settings = ServicesSettings.Open(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "telroLorService.settings"));
             Console.WriteLine("telroLor stand-in: document services on port {0}, notifications on port {1}, settings on port {2}; Ctrl+C ends it.",
                 HostServiceFactory.TcpServiceHostPort, HostServiceCallbackFactory.TcpServiceHostPort, ServiceSettingsHostCore.TcpServiceHostPort);
@@ -34,6 +35,16 @@ namespace telroLorService
             HostServiceFactory.Host.Close();
             HostServiceCallbackFactory.Host.Close();
             DocumentDataCores.CloseDataCores();
+        }
+
+        /// <summary>
+        /// Tells the subscribed Readers what the document services tell of an order's install, as
+        /// the Reader does when it hosts them itself.
+        /// </summary>
+        public static void PublishInstallNotices(DocumentServicesNotificationsService notifier)
+        {
+            DocumentServices.OnMachineIDRegistered += e => notifier.PublishMachineIDRegistered(e.Machine, e.ServiceOrder.iNumber.ToString(), e.ServiceOrder.sMachineID, e.Result, e.Error);
+            DocumentServices.OnDataCoreInstalled += e => notifier.PublishDataCoreInstalled(e.Machine, e.RootPath, e.OrderNum.ToString(), e.Result, e.Error);
         }
     }
 }

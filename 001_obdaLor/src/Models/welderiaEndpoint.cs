@@ -229,6 +229,16 @@ namespace obdaLor.Models
             get { return _purchasedServiceOrders; }
         }
 
+        private readonly SortableObservableCollection<DriveInfoContract> _serviceHostedLocalDrives = new SortableObservableCollection<DriveInfoContract>();
+        /// <summary>
+        /// The machine's drives a data core can be installed on, as GetLocalDrives last listed
+        /// them.
+        /// </summary>
+        public SortableObservableCollection<DriveInfoContract> ServiceHostedLocalDrives
+        {
+            get { return _serviceHostedLocalDrives; }
+        }
+
         private welderiaSubscription _currentSubscription;
         /// <summary>
         /// The subscription open on this endpoint; null while none is.
@@ -341,6 +351,56 @@ namespace obdaLor.Models
             }
             if (LastException == null)
                 IsConnected = true;
+        }
+
+        /// <summary>
+        /// Lists the orders bought under License that the machine has not installed into
+        /// PurchasedServiceOrders. The orders are read from the vendor's web service on a pool
+        /// thread; when it refuses them or cannot be reached, the list is left empty and
+        /// LastException tells why.
+        /// </summary>
+        public async Task LoadPurchasedPriceGuidesAsync()
+        {
+            string license = License;
+            List<ServiceOrder> orders;
+            try
+            {
+                orders = await TaskEx.Run(() => welderiaWCFServiceClient.AllOrders(license));
+            }
+            catch (Exception e)
+            {
+                LastException = e;
+                orders = new List<ServiceOrder>();
+            }
+            PurchasedServiceOrders.Clear();
+            foreach (ServiceOrder order in orders.Where(o => InstalledSubscriptions.FindSubscription(o.iNumber) == null))
+            {
+                PurchasedServiceOrders.Add(new PurchasedOrdersCollectionItem() { Order = order });
+            }
+        }
+
+        /// <summary>
+        /// Lists the machine's drives a data core can be installed on into
+        /// ServiceHostedLocalDrives, read on a pool thread; false, with LastException telling
+        /// why, when the machine cannot be reached.
+        /// </summary>
+        public async Task<bool> GetLocalDrives()
+        {
+            List<DriveInfoContract> drives;
+            try
+            {
+                drives = await TaskEx.Run(() => Call(s => s.LocalDrives()));
+            }
+            catch
+            {
+                return false;
+            }
+            ServiceHostedLocalDrives.Clear();
+            foreach (DriveInfoContract drive in drives)
+            {
+                ServiceHostedLocalDrives.Add(drive);
+            }
+            return true;
         }
 
         /// <summary>
@@ -473,6 +533,17 @@ namespace obdaLor.Models
             if (CurrentSubscription == null)
                 return TaskEx.Run(() => { });
             return RefreshSubscriptionServiceOrder(CurrentSubscription.OrderNumber);
+        }
+
+        /// <summary>
+        /// Has the machine register the machine ID for the order with the vendor's web service
+        /// and, once registered, install the order's data core under rootPath. The machine tells
+        /// each step through DocumentServices.OnMachineIDRegistered and OnDataCoreInstalled; a
+        /// machine that cannot be reached leaves the reason in LastException.
+        /// </summary>
+        public void InstallOrder(string rootPath, int orderNum, string fromMachine, string machineID, string license)
+        {
+            Send(s => s.InstallOrder(rootPath, orderNum, fromMachine, machineID, license)).Wait();
         }
 
         #endregion

@@ -25,5 +25,16 @@ namespace obdaLor.Properties
             get { return (string)this["ContentServerAddress"]; }
             set { this["ContentServerAddress"] = value; }
         }
+
+        /// <summary>
+        /// The address of the vendor's web service (see welderiaWCFServiceClient).
+        /// </summary>
+        [UserScopedSetting]
+        [DefaultSettingValue("http://localhost:9510/welderiaWebService")]
+        public string WebServiceAddress
+        {
+            get { return (string)this["WebServiceAddress"]; }
+            set { this["WebServiceAddress"] = value; }
+        }
     }
 }

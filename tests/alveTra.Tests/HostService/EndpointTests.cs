@@ -44,7 +44,7 @@ namespace alveTra.Tests.HostService
             DocumentDataCores.CloseDataCores();
         }
 
-        private static int FreePort()
+        internal static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

@@ -33,10 +33,10 @@ namespace alveTra.Tests.HostService
         }
 
         /// <summary>
-        /// A window that writes down the price-update notices it gets.
+        /// A window that writes down the price-update and install notices it gets.
         /// </summary>
         [CallbackBehavior(UseSynchronizationContext = false)]
-        private class Window : IDocumentServicesNotificationsSubscriberContract
+        internal class Window : IDocumentServicesNotificationsSubscriberContract
         {
             private readonly BlockingCollection<string> _notices = new BlockingCollection<string>();
 
@@ -74,8 +74,8 @@ namespace alveTra.Tests.HostService
             public void PriceUpdateProgress(string machineName, string orderNumber, int counter, int count, string page, string message, Exception error) { Note("progress", machineName, orderNumber, counter, count, page, message, error.Message, error.InnerException.Message); }
             public void PriceUpdateCompleted(string machineName, string orderNumber, int counter, int count, string message) { Note("completed", machineName, orderNumber, counter, count, message); }
             public void PriceUpdateAborted(string machineName, string orderNumber, int counter, int count, string message) { }
-            public void DataCoreInstalled(string machineName, string rootPath, string orderNumber, bool result, Exception error) { }
-            public void MachineIDRegistered(string machineName, string orderNumber, string machineID, bool result, Exception error) { }
+            public void DataCoreInstalled(string machineName, string rootPath, string orderNumber, bool result, Exception error) { Note("installed", orderNumber, result); }
+            public void MachineIDRegistered(string machineName, string orderNumber, string machineID, bool result, Exception error) { Note("registered", machineName, orderNumber, machineID, result, error.Message); }
             public void OnServiceOrderRefreshed(string machineName, string orderNumber) { }
             public void ConnectionPing(string machineName, DateTime time) { }
             public void AttachedDevicesChanged() { }

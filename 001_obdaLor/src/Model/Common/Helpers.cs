@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.NetworkInformation;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
+using obdaLor.Model.welderiaWCFService.Client;
 
 namespace obdaLor.Model.Common
 {
@@ -26,6 +27,14 @@ namespace obdaLor.Model.Common
         public static bool IstelroLorRunning
         {
             get { return IsProcessRunning(telroLorProcessName); }
+        }
+
+        /// <summary>
+        /// True when the vendor's web service answers a ping.
+        /// </summary>
+        public static bool CanConnectToRalbevikDotNet
+        {
+            get { return string.IsNullOrEmpty(welderiaWCFServiceClient.PingWithExceptionMessage()); }
         }
 
         /// <summary>

@@ -9,6 +9,7 @@ using obdaLor.Model.Common;
 using obdaLor.Model.Common.Enums;
 using obdaLor.Model.DataAccess;
 using obdaLor.Model.welderiaWCFService;
+using obdaLor.Model.welderiaWCFService.Client;
 using static obdaLor.Model.Common.Helpers;
 
 namespace obdaLor.Model.HostService
@@ -70,6 +71,15 @@ namespace obdaLor.Model.HostService
                     PriceRegion = (dataCore == null) ? PriceRegion.Undefined : dataCore.ePriceRegion,
                     MessageExpanded = error.ExpandExceptionToParagraphString()
                 });
+            }
+        }
+
+        private static void RaiseOnInternetException(Exception error)
+        {
+            InternetExceptionEventHandler handler = OnInternetException;
+            if (handler != null)
+            {
+                handler(error);
             }
         }
 
@@ -330,11 +340,7 @@ namespace obdaLor.Model.HostService
                 }
                 catch (WebException ex)
                 {
-                    InternetExceptionEventHandler handler = OnInternetException;
-                    if (handler != null)
-                    {
-                        handler(ex);
-                    }
+                    RaiseOnInternetException(ex);
                     throw;
                 }
 
@@ -355,6 +361,48 @@ namespace obdaLor.Model.HostService
             catch (Exception ex)
             {
                 DocumentServices.RaiseOnDataCoreInstalled(rootPath, serviceOrder, ex);
+            }
+        }
+
+        /// <summary>
+        /// Reads the order of the data core of that service and region anew from the vendor's
+        /// web service, as registered to machineID, and tells it through OnServiceOrderRefreshed.
+        /// A refusal, or a service out of reach, is told through OnInternetException.
+        /// </summary>
+        public static void RefreshServiceOrderUsingWebService(string license, Service service, PriceRegion priceRegion, string machineID)
+        {
+            DataCore dataCore = GetDataCore(service, priceRegion);
+            if (dataCore != null)
+                RefreshServiceOrder(license, dataCore.OrderNum, machineID);
+        }
+
+        /// <summary>
+        /// Refreshes the order of every open data core, as registered to this machine.
+        /// </summary>
+        public static void RefreshServiceOrderUsingWebService(string license)
+        {
+            foreach (DataCore dataCore in DataCores)
+            {
+                RefreshServiceOrder(license, dataCore.OrderNum, DocumentServices.MachineID);
+            }
+        }
+
+        private static void RefreshServiceOrder(string license, int orderNum, string machineID)
+        {
+            ServiceOrder serviceOrder;
+            try
+            {
+                serviceOrder = welderiaWCFServiceClient.RefreshOrder(license, orderNum, machineID);
+            }
+            catch (Exception ex)
+            {
+                RaiseOnInternetException(ex);
+                return;
+            }
+            ServiceOrderRefreshedEventHandler handler = OnServiceOrderRefreshed;
+            if (handler != null)
+            {
+                handler(new ServiceOrderRefreshedEventArgs() { ServiceOrder = serviceOrder });
             }
         }
 

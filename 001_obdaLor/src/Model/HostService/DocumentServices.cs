@@ -11,6 +11,7 @@ using obdaLor.Model.DataContract;
 using obdaLor.Model.DataAccess.SqlCeData.Database.SyncLog;
 using obdaLor.Model.Sync;
 using obdaLor.Model.welderiaWCFService;
+using obdaLor.Model.welderiaWCFService.Client;
 using static obdaLor.Model.Common.Helpers;
 
 namespace obdaLor.Model.HostService
@@ -574,6 +575,43 @@ namespace obdaLor.Model.HostService
             DocumentDataCores.OpenDataCores();
             if (refreshDataCores)
                 DocumentDataCores.RefreshAsync().Wait();
+        }
+
+        /// <summary>
+        /// The drives of this machine a data core can be installed on: its fixed drives that are
+        /// ready, each with its serial number (see DriveMetrics).
+        /// </summary>
+        public List<DriveInfoContract> LocalDrives()
+        {
+            return System.IO.DriveInfo.GetDrives().Where(d => d.DriveType == System.IO.DriveType.Fixed && d.IsReady)
+                .Select(d => new DriveInfoContract() { Name = d.Name, SerialNumber = DriveMetrics.GetDriveDescription(d.Name).SerialNumber }).ToList();
+        }
+
+        /// <summary>
+        /// Registers the machine ID for the order with the vendor's web service and tells the
+        /// outcome through OnMachineIDRegistered; once it is registered, installs the order's data
+        /// core from the content server (told through OnDataCoreInstalled).
+        /// </summary>
+        public void InstallOrder(string rootPath, int orderNum, string fromMachine, string machineID, string license)
+        {
+            ServiceOrder order = new ServiceOrder() { iNumber = orderNum, sMachineID = machineID };
+            Exception error = null;
+            try
+            {
+                order = welderiaWCFServiceClient.RegisterMachineID(license, orderNum, machineID);
+                MachineID = machineID;
+            }
+            catch (Exception ex)
+            {
+                error = ex;
+            }
+            MachineIDRegisteredEventHandler handler = OnMachineIDRegistered;
+            if (handler != null)
+            {
+                handler(new MachineIDRegisteredEventArgs() { Machine = fromMachine, ServiceOrder = order, Result = (error == null), Error = error });
+            }
+            if (error == null)
+                DocumentDataCores.InstallDataCore(rootPath, order);
         }
 
         private static void RaisePriceUpdateEvent(PriceUpdateProgressEventHandler handler, PriceUpdateProgressEventArgs args)

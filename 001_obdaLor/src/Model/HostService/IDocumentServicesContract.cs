@@ -24,6 +24,12 @@ namespace obdaLor.Model.HostService
         [OperationContract]
         void RequestCheckRemoteConnections(string machineName);
 
+        [OperationContract]
+        List<DriveInfoContract> LocalDrives();
+
+        [OperationContract]
+        void InstallOrder(string rootPath, int orderNum, string fromMachine, string machineID, string license);
+
         #region Content
 
         [OperationContract]

@@ -59,6 +59,9 @@ namespace obdaLor.Model.DataAccess.SqlCeData.Database
             DataTable core = data.Tables.Add(CoreTable);
             AddColumns(core, typeof(int), "OrderNumber", "Service", "PriceRegion", "Language", "MaxUsers");
             AddColumns(core, typeof(DateTime), "LastUpdate");
+            // The login record: who last opened the order, from which machine and program, and when.
+            AddColumns(core, typeof(string), "MachineID", "UserID", "UserAgent");
+            AddColumns(core, typeof(DateTime), "LastAccessed");
 
             foreach (string name in new[] { PagesTable, ArchivePagesTable })
             {
@@ -102,6 +105,22 @@ namespace obdaLor.Model.DataAccess.SqlCeData.Database
             lock (_lock)
             {
                 _data.Tables[CoreTable].Rows[0][column] = value;
+                Save();
+            }
+        }
+
+        /// <summary>
+        /// Keeps the login record of the order, in place of the one before.
+        /// </summary>
+        public void WriteLoginRecord(string machineID, string userID, string userAgent, DateTime time)
+        {
+            lock (_lock)
+            {
+                DataRow core = _data.Tables[CoreTable].Rows[0];
+                core["MachineID"] = machineID;
+                core["UserID"] = userID;
+                core["UserAgent"] = userAgent;
+                core["LastAccessed"] = time;
                 Save();
             }
         }
