@@ -36,5 +36,16 @@ namespace obdaLor.Properties
             get { return (string)this["GlobalProxyAddress"]; }
             set { this["GlobalProxyAddress"] = value; }
         }
+
+        /// <summary>
+        /// The address of the vendor's web service (see welderiaWCFServiceClient).
+        /// </summary>
+        [UserScopedSetting]
+        [DefaultSettingValue("http://localhost:9510/welderiaWebService")]
+        public string WebServiceAddress
+        {
+            get { return (string)this["WebServiceAddress"]; }
+            set { this["WebServiceAddress"] = value; }
+        }
     }
 }
