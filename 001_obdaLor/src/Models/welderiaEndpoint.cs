@@ -144,12 +144,23 @@ namespace obdaLor.Models
             }
         }
 
+        private int? _servicePort;
+        /// <summary>
+        /// The port of the machine's document services: WindowsServiceDocumentServicesPort unless
+        /// another is set.
+        /// </summary>
+        public int ServicePort
+        {
+            get { return _servicePort ?? WindowsServiceDocumentServicesPort; }
+            set { _servicePort = value; }
+        }
+
         /// <summary>
         /// The address of the machine's document services.
         /// </summary>
         public string EndpointUrl
         {
-            get { return HostServiceFactory.NetTcpServiceAddress(MachineName, WindowsServiceDocumentServicesPort); }
+            get { return HostServiceFactory.NetTcpServiceAddress(MachineName, ServicePort); }
         }
 
         /// <summary>
@@ -589,7 +600,7 @@ namespace obdaLor.Models
             IDocumentServicesContract contentService = null;
             try
             {
-                contentService = HostServiceFactory.TcpDocumentServiceClient(MachineName, WindowsServiceDocumentServicesPort);
+                contentService = HostServiceFactory.TcpDocumentServiceClient(MachineName, ServicePort);
                 T result = call(contentService);
                 LastException = null;
                 return result;

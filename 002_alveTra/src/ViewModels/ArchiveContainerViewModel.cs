@@ -1,5 +1,6 @@
 using obdaLor.Model.DataContract;
 using System.ComponentModel;
+using System.Threading.Tasks;
 using obdaLor.Model.Common;
 using obdaLor.Model.Common.Enums;
 
@@ -102,7 +103,41 @@ namespace alveTra.ViewModels
             }
         }
 
+        private NetworkContentDataSource _ActiveContent;
+        /// <summary>
+        /// The open pricebook, whose archived mailings the container shows.
+        /// </summary>
+        public NetworkContentDataSource ActiveContent
+        {
+            get { return _ActiveContent; }
+            set
+            {
+                if (_ActiveContent != value)
+                {
+                    _ActiveContent = value;
+                    this.RaisePropertyChanged("ActiveContent");
+                }
+            }
+        }
+
         #endregion
+
+        /// <summary>
+        /// Makes the mailing the selected one and gives its items, read on a pool thread from the
+        /// open pricebook, in page order; none while no pricebook is open.
+        /// </summary>
+        public async Task<ExObservableCollection<MailingItem>> OnArchiveMailingSelected(Mailing mailing)
+        {
+            SelectedMailing = mailing;
+            NetworkContentDataSource content = ActiveContent;
+            ExObservableCollection<MailingItem> items = new ExObservableCollection<MailingItem>();
+            if (content != null)
+            {
+                items.Insert(await TaskEx.Run(() => content.MailingItems(mailing.Number)));
+            }
+            items.Sort(item => item.PageNumber, ListSortDirection.Ascending);
+            return items;
+        }
 
         #region IPropertyNotify
         public void RaisePropertyChanged(string propertyName)

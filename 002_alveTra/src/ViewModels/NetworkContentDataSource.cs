@@ -175,6 +175,16 @@ namespace alveTra.ViewModels
             _userMachineName = NetworkBrowser.FullComputerName();
             _userUserName = Environment.UserName;
         }
+
+        /// <summary>
+        /// The source of the subscription open on the endpoint (order 0 while none is), on the
+        /// endpoint's machine. Like the constructor above, it holds no seat until LoginUser.
+        /// </summary>
+        public NetworkContentDataSource(obdaLor.Models.welderiaEndpoint endpoint)
+            : this(endpoint.eService, endpoint.ePriceRegion, (endpoint.CurrentSubscription == null) ? 0 : endpoint.CurrentSubscription.OrderNumber, endpoint.MachineName)
+        {
+            Endpoint = endpoint;
+        }
         #endregion
 
         #region myConnections 
@@ -648,6 +658,14 @@ namespace alveTra.ViewModels
             {
                 Disconnect();
             }
+        }
+        /// <summary>
+        /// Whether the announcements section holds an announcement for the section: a page
+        /// titled with the section's name, whatever its case. False before login or on error.
+        /// </summary>
+        public bool HasSectionAnnouncements(string section)
+        {
+            return SectionSubjectList(obdaLor.Model.Documents.PageIndex.AnnouncementsSectionName).Contains(section, StringComparer.OrdinalIgnoreCase);
         }
         public List<string> SectionSubjectPageList(string section, string title)
         {

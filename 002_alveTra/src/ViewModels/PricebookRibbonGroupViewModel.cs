@@ -12,7 +12,7 @@ namespace alveTra.ViewModels
     /// View model for the pricebook ribbon group. It tracks visibility and the active price
     /// content.
     /// </summary>
-    public class PricebookRibbonGroupViewModel : INotifyPropertyChanged
+    public class PricebookRibbonGroupViewModel : ProductRibbonGroupViewModel, INotifyPropertyChanged
     {
         #region IPropertyNotify
         public event PropertyChangedEventHandler PropertyChanged;

@@ -40,6 +40,20 @@ namespace alveTra.ViewModels
             set { SetValue(ref _ArchiveSearchResults, value, "ArchiveSearchResults"); }
         }
 
+        private ArchiveSearchDataView _ArchiveSearchDataView;
+        /// <summary>
+        /// The pages of the archive search hits chosen, for the document viewers.
+        /// </summary>
+        public ArchiveSearchDataView ArchiveSearchDataView
+        {
+            get
+            {
+                if (_ArchiveSearchDataView == null)
+                    _ArchiveSearchDataView = new ArchiveSearchDataView(this);
+                return _ArchiveSearchDataView;
+            }
+        }
+
         private bool _IsSearchResultsVisible;
         public bool IsSearchResultsVisible
         {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.IO;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Runtime.InteropServices;
@@ -206,6 +207,70 @@ namespace obdaLor.Model.Common
                         return true;
                 }
                 return false;
+            }
+        }
+
+        /// <summary>
+        /// The data cores installed in ApplicationPaths.DataCoreFolder against those shipped with
+        /// the program in ApplicationPaths.DataDirectory.
+        /// </summary>
+        public static class DataAccessFileManager
+        {
+            /// <summary>
+            /// Whether a data core is installed (looked for on a pool thread).
+            /// </summary>
+            public static Task<bool> ConfigDatabaseExists()
+            {
+                return Task.Run(() => HostService.DocumentDataCores.DataCoreFolders(ApplicationPaths.DataCoreFolder).Count > 0);
+            }
+
+            /// <summary>
+            /// Installs each shipped data core whose order has none installed, and opens it.
+            /// Returns how many were installed.
+            /// </summary>
+            public static int InstallLocalDatabaseFromDataDirectory()
+            {
+                return CopyShippedDataCores(false);
+            }
+
+            /// <summary>
+            /// Installs the shipped data cores as InstallLocalDatabaseFromDataDirectory does, and
+            /// also replaces each installed one that the shipped one of its order is newer than
+            /// (a later last update), unless its price update runs; the open data cores are then
+            /// read again. Returns how many were installed or replaced.
+            /// </summary>
+            public static int UpgradeLocalDatabaseFromDataDirectory()
+            {
+                int count = CopyShippedDataCores(true);
+                if (count > 0)
+                {
+                    HostService.DocumentDataCores.RefreshAsync().Wait();
+                }
+                return count;
+            }
+
+            private static int CopyShippedDataCores(bool replaceOlder)
+            {
+                int count = 0;
+                foreach (string folder in HostService.DocumentDataCores.DataCoreFolders(ApplicationPaths.DataDirectory))
+                {
+                    DataAccess.DataCore shipped = new DataAccess.DataCore(folder);
+                    string target = Path.Combine(ApplicationPaths.DataCoreFolder, shipped.OrderNum.ToString());
+                    string database = Path.Combine(target, DataAccess.DataCore.DataBaseFileName);
+                    if (File.Exists(database) && (!replaceOlder || HostService.DocumentServices.IsPriceUpdateRunning(shipped.OrderNum)
+                        || new DataAccess.DataCore(target).LastUpdate >= shipped.LastUpdate))
+                    {
+                        continue;
+                    }
+                    Directory.CreateDirectory(target);
+                    File.Copy(Path.Combine(folder, DataAccess.DataCore.DataBaseFileName), database, true);
+                    count++;
+                }
+                if (count > 0)
+                {
+                    HostService.DocumentDataCores.OpenDataCores();
+                }
+                return count;
             }
         }
     }

@@ -25,5 +25,13 @@ namespace obdaLor.Model.Common
             get { return _cultureInfo; }
             set { _cultureInfo = value; }
         }
+
+        /// <summary>
+        /// The header of the ribbon tab that shows the content source and its search results.
+        /// </summary>
+        public static string Tabs_ContentSource
+        {
+            get { return Utils.GetResourceString("Tabs_ContentSource"); }
+        }
     }
 }

@@ -133,10 +133,19 @@ namespace obdaLor.Model.HostService
         /// </summary>
         private static List<string> LocalDataCoreFolders()
         {
+            return DataCoreFolders(ApplicationPaths.DataCoreFolder);
+        }
+
+        /// <summary>
+        /// The folders of the root folder that hold a data core database; none when the root
+        /// does not exist.
+        /// </summary>
+        internal static List<string> DataCoreFolders(string root)
+        {
             List<string> folders = new List<string>();
-            if (Directory.Exists(ApplicationPaths.DataCoreFolder))
+            if (Directory.Exists(root))
             {
-                foreach (string folder in Directory.GetDirectories(ApplicationPaths.DataCoreFolder))
+                foreach (string folder in Directory.GetDirectories(root))
                 {
                     if (File.Exists(Path.Combine(folder, DataCore.DataBaseFileName)))
                         folders.Add(folder);

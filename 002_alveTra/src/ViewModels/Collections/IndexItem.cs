@@ -48,6 +48,22 @@ namespace alveTra.ViewModels.Collections {
     }
 
 
+    private ExObservableCollection<ucIndexMenuItem> _ContentsMenu = new ExObservableCollection<ucIndexMenuItem>();
+    /// <summary>
+    /// The entries of the item's contents menu.
+    /// </summary>
+    public ExObservableCollection<ucIndexMenuItem> ContentsMenu {
+      get {
+        return _ContentsMenu;
+      }
+      set {
+        if(_ContentsMenu != value) {
+          _ContentsMenu = value;
+          RaisePropertyChanged("ContentsMenu");
+        }
+      }
+    }
+
     #region IEquatable<IndexItem> Members
 
     /// <summary>

@@ -12,6 +12,10 @@ namespace alveTra.ViewModels.Collections {
     public string Section { get; set; }
     public string SectionID { get; set; }
     /// <summary>
+    /// The section's number: its ID, e.g. "04".
+    /// </summary>
+    public string SectionNo { get { return SectionID; } }
+    /// <summary>
     /// Shows "ID - name" when an ID is set, e.g. "04 - Brakes", and just the name when the ID is
     /// empty. A null ID is not empty, so it gives " - Brakes".
     /// </summary>

@@ -1,0 +1,11 @@
+namespace alveTra
+{
+    /// <summary>
+    /// Where a page is chosen from: the section menu or the index.
+    /// </summary>
+    public enum PageType
+    {
+        Section,
+        Index
+    }
+}
