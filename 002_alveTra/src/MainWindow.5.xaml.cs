@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Deployment.Application;
 using System.ServiceModel;
 using System.Threading.Tasks;
 using System.Windows;

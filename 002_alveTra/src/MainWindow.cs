@@ -354,7 +354,7 @@ namespace alveTra
                                 {
                                     // Navigator adjustment is skipped for the Document service and
                                     // when the navigator is empty.
-                                    if (HomeTabPricebookViewModel.ActiveContent.eService != Services.Document && HomeTabPageSelectorViewModel.PageNavigator.Count > 0)
+                                    if (HomeTabPricebookViewModel.ActiveContent.eService != Service.Document && HomeTabPageSelectorViewModel.PageNavigator.Count > 0)
                                     {
                                         PageNavigator navigator = HomeTabPageSelectorViewModel.PageNavigator;
 

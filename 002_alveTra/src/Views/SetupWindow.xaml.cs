@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using obdaLor.Model;
 using obdaLor.Model.Common;
 using obdaLor.Model.Common.Enums;
+using obdaLor.Model.Contracts;
 using obdaLor.Model.HostService;
 using obdaLor.Model.welderiaWCFService;
 using obdaLor.Model.welderiaWCFService.Client;

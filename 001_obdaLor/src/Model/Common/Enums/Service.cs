@@ -34,6 +34,8 @@ namespace obdaLor.Model.Common.Enums
         [Description("EL Green Book")]
         ELGreenBook,
         [Description("EL Water Book")]
-        ELWaterBook
+        ELWaterBook,
+        [Description("Document")]
+        Document
     }
 }
