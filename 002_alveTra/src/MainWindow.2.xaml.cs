@@ -97,6 +97,9 @@ namespace alveTra
                 HomeTabPageSelectorViewModel.PageNavigator.OnPageViewUnloaded += OnPageNavigatorItemUnloaded;
                 HomeTabPageSelectorViewModel.PageNavigator.OnPageViewerCountChanged += OnPageViewerCountChanged;
                 HomeTabPageSelectorViewModel.PageNavigator.OnPageViewerClosed += OnPageViewerClosed;
+                HomeTabPageSelectorViewModel.PageNavigator.OnSectionLoaded += e => OnHomeTabPageSelectorViewModelSectionLoaded(HomeTabPageSelectorViewModel.PageNavigator, e);
+                HomeTabPricebookViewModel.PropertyChanged += (s, e) => { if (e.PropertyName == "ActiveContent") OnHomeTabPricebookViewModelActiveContent(s, e); };
+                ConnectMachineButton.PopupService.PopupWindow = new ConnectionPopupControl();
                 LeftDocumentViewer.PageViewsChanged += OnLeftDocumentViewerPageViewsChanged;
                 RightDocumentViewer.PageViewsChanged += OnRightDocumentViewerPageViewsChanged;
 

@@ -716,7 +716,9 @@ namespace alveTra
             if (HomeTabSourceViewModel.ActiveEndpoint == null)
                 return;
 
-            var ds = new NetworkContentDataSource(HomeTabSourceViewModel.ActiveEndpoint);
+            var ds = HomeTabPricebookViewModel.ActiveContent;
+            if (ds == null)
+                return;
             
             // Builds a quoted SQL LIKE pattern: single quotes are doubled and the text is wrapped
             // in '% and %'. For example, O'Neil becomes '%O''Neil%'.

@@ -550,6 +550,8 @@ namespace alveTra
 
       // The scrubbed list replaces the item's menu, so later openings start from the filtered
       // entries.
+      if (indexItem.ContentsMenu.Count == 0)
+        indexItem.ContentsMenu = IndexContentsMenu(indexItem);
       var filteredContents = await ScrubRibbonIndexItems(indexItem.ContentsMenu);
       indexItem.ContentsMenu = filteredContents;
 
@@ -694,6 +696,9 @@ namespace alveTra
 
       // History
       ArchiveTabPricebookViewModel.ActiveContent = HomeTabPricebookViewModel.ActiveContent;
+      ArchiveContainerViewModel.ActiveContent = HomeTabPricebookViewModel.ActiveContent;
+      HomeTabSearchViewModel.ArchiveSearchDataView.ContentDataSource = HomeTabPricebookViewModel.ActiveContent;
+      HomeTabSourceViewModel.ActiveEndpoint.CurrentSubscription = sub;
 
       ArchiveTabMailingViewModel.Mailings = new MailingsCollection(ArchiveTabPricebookViewModel.ActiveContent.eService, ArchiveTabPricebookViewModel.ActiveContent.ePriceRegion, ArchiveTabPricebookViewModel.ActiveContent.MailingList());
 

@@ -363,7 +363,7 @@ namespace alveTra
                                             navigator.MoveToPreviousPageViewerItem();
                                         }
 
-                                        if (navigator.ViewerPageNavigatorItem(Viewer.Right) == null)
+                                        if (navigator.ViewerPageNavigatorItem(Viewer.Right) != null)
                                         {
                                             PageNumber pageNumber = new PageNumber(HomeTabPricebookViewModel.ActiveContent.eService, navigator.ViewerPageNavigatorItem(Viewer.Right).Page);
 

@@ -175,16 +175,6 @@ namespace alveTra.ViewModels
             _userMachineName = NetworkBrowser.FullComputerName();
             _userUserName = Environment.UserName;
         }
-
-        /// <summary>
-        /// The source of the subscription open on the endpoint (order 0 while none is), on the
-        /// endpoint's machine. Like the constructor above, it holds no seat until LoginUser.
-        /// </summary>
-        public NetworkContentDataSource(obdaLor.Models.welderiaEndpoint endpoint)
-            : this(endpoint.eService, endpoint.ePriceRegion, (endpoint.CurrentSubscription == null) ? 0 : endpoint.CurrentSubscription.OrderNumber, endpoint.MachineName)
-        {
-            Endpoint = endpoint;
-        }
         #endregion
 
         #region myConnections 

@@ -133,6 +133,7 @@ namespace alveTra.Tests.HostService
             var result = Assert.Single(results);
             Assert.Equal("2", result.Page);
             Assert.Equal("Calipers", result.Title);
+            Assert.Equal("2", Assert.Single(Client().Find(7, "'%caliper REBUILD%'")).Page);
         }
 
         [Fact]

@@ -219,10 +219,13 @@ namespace obdaLor.Model.HostService
         }
 
         /// <summary>
-        /// The pages with a keyword that holds the text, whatever its case.
+        /// The pages with a keyword that holds the text, whatever its case. The text may also come
+        /// as the LIKE pattern the typed search builds: '%O''Neil%' finds O'Neil.
         /// </summary>
         public ExObservableCollection<KeywordSearchResult> Find(int orderNum, string keyword)
         {
+            if (keyword.Length > 1 && keyword.StartsWith("'") && keyword.EndsWith("'"))
+                keyword = keyword.Substring(1, keyword.Length - 2).Replace("''", "'").Trim('%');
             return Answer(orderNum, d =>
             {
                 List<string> pages = d.Database.KeywordPages(keyword);
