@@ -136,7 +136,7 @@ namespace obdaLor.Model.DataAccess.SqlCeData.Database
         public List<DocumentItem> Pages()
         {
             List<DocumentItem> pages = DocumentItems(PagesTable);
-            pages.Sort((a, b) => string.CompareOrdinal(a.Number.Trim().ToUpperInvariant().PadLeft(8, '0'), b.Number.Trim().ToUpperInvariant().PadLeft(8, '0')));
+            pages.Sort((a, b) => SyncLog.SyncLogItem.ComparePageNumbers(a.Number, b.Number));
             return pages;
         }
 

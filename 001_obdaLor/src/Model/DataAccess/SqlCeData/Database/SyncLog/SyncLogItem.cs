@@ -85,14 +85,28 @@ namespace obdaLor.Model.DataAccess.SqlCeData.Database.SyncLog
         /// </summary>
         public int CompareTo(SyncLogItem other)
         {
-            return string.CompareOrdinal(Key.PadLeft(8, '0'), other.Key.PadLeft(8, '0'));
+            return ComparePageNumbers(PageNumber, other.PageNumber);
+        }
+
+        /// <summary>
+        /// The page order of two page numbers, as the price update runs them and the pricebook
+        /// lists them.
+        /// </summary>
+        public static int ComparePageNumbers(string a, string b)
+        {
+            return string.CompareOrdinal(PageKey(a).PadLeft(8, '0'), PageKey(b).PadLeft(8, '0'));
         }
 
         #endregion
 
         private string Key
         {
-            get { return (PageNumber ?? string.Empty).Trim().ToUpperInvariant(); }
+            get { return PageKey(PageNumber); }
+        }
+
+        private static string PageKey(string pageNumber)
+        {
+            return (pageNumber ?? string.Empty).Trim().ToUpperInvariant();
         }
     }
 }
