@@ -96,11 +96,13 @@ namespace obdaLor.Model.Sync
 
         private void OnCheckListLoaded()
         {
-            // Without a connection the checklist result is neither logged nor compared, and no
-            // pending-update event is raised.
+            // Without a connection the checklist result is neither logged nor compared, and the
+            // pending-update event tells it as the error.
             if (!InternetCS.IsConnectedToInternet())
             {
-                SyncEventLog.WriteUpdateInfo(_dataCore.eService, _dataCore.ePriceRegion, string.Format("Price update checklist did not load because {0} is not connected to the internet.", NetworkBrowser.FullComputerName()));
+                LastError = new WebException(string.Format("Price update checklist did not load because {0} is not connected to the internet.", NetworkBrowser.FullComputerName()));
+                SyncEventLog.WriteUpdateInfo(_dataCore.eService, _dataCore.ePriceRegion, LastError.Message);
+                RaiseOnPendingUpdateLoaded();
                 return;
             }
 
@@ -437,7 +439,7 @@ namespace obdaLor.Model.Sync
             SyncEventLog.WriteUpdateInfo(_dataCore.eService, _dataCore.ePriceRegion, msg);
             // The final event reports Counter equal to Count so listeners can show 100 percent.
             RaiseOnProgressRunUpdate(new UpdateProgressEventArgs() { Count = _progressCount, Counter = _progressCount });
-            this.RunExit();
+            this.RunExit(msg);
             
         }
         public delegate void RunNextPageDelegate();
@@ -523,10 +525,13 @@ namespace obdaLor.Model.Sync
             }
         }
 
-        void RunExit()
+        /// <summary>
+        /// Restores the culture and tells the end with the run's message.
+        /// </summary>
+        void RunExit(string message)
         {
             Thread.CurrentThread.CurrentCulture = ci;
-            RaiseOnEndRunUpdate(new UpdateEventArgs());
+            RaiseOnEndRunUpdate(new UpdateEventArgs() { Result = message });
         }
 
         public bool RunPage(byte[] docData)

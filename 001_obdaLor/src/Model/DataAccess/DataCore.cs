@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Xml.Serialization;
 using obdaLor.Model.Common;
 using obdaLor.Model.Common.Enums;
 using obdaLor.Model.DataAccess.SqlCeData.Database;
 using obdaLor.Model.DataAccess.SqlCeData.Database.Documents;
+using obdaLor.Model.welderiaWCFService;
 
 namespace obdaLor.Model.DataAccess
 {
@@ -17,6 +19,7 @@ namespace obdaLor.Model.DataAccess
         public const string DataBaseFileName = "data.gdb";
 
         private readonly List<PageCacheItem> _pagesCache = new List<PageCacheItem>();
+        private static readonly XmlSerializer _orderSerializer = new XmlSerializer(typeof(ServiceOrder));
 
         /// <summary>
         /// Opens the data core in the folder; a folder without a database starts an empty one.
@@ -73,6 +76,41 @@ namespace obdaLor.Model.DataAccess
         {
             get { return (DateTime)Database.GetCoreValue("LastUpdate"); }
             set { Database.SetCoreValue("LastUpdate", value); }
+        }
+
+        /// <summary>
+        /// The ID of the machine the order was registered to with the vendor; null until it is.
+        /// </summary>
+        public string MachineID
+        {
+            get { return Database.GetCoreValue("MachineID") as string; }
+            set { Database.SetCoreValue("MachineID", (object)value ?? DBNull.Value); }
+        }
+
+        /// <summary>
+        /// The order as the vendor's web service last returned it; where it never returned one,
+        /// the order's known fields: number, service, region and machine ID.
+        /// </summary>
+        public ServiceOrder ServiceOrder
+        {
+            get
+            {
+                string order = Database.GetCoreValue("ServiceOrder") as string;
+                if (string.IsNullOrEmpty(order))
+                    return new ServiceOrder() { iNumber = OrderNum, iService = (int)eService, iPriceRegion = (int)ePriceRegion, sMachineID = MachineID };
+                using (StringReader reader = new StringReader(order))
+                {
+                    return (ServiceOrder)_orderSerializer.Deserialize(reader);
+                }
+            }
+            set
+            {
+                using (StringWriter writer = new StringWriter())
+                {
+                    _orderSerializer.Serialize(writer, value);
+                    Database.SetCoreValue("ServiceOrder", writer.ToString());
+                }
+            }
         }
 
         #endregion

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 using obdaLor.Model.Common;
@@ -139,11 +140,18 @@ namespace obdaLor.Model.HostService
         #region Data cores
 
         /// <summary>
-        /// The folders of ApplicationPaths.DataCoreFolder that hold a data core database.
+        /// The folders of ApplicationPaths.DataCoreFolder, and of the welderia folder of each
+        /// drive a data core can be installed on (see InstallWindow), that hold a data core
+        /// database.
         /// </summary>
         private static List<string> LocalDataCoreFolders()
         {
-            return DataCoreFolders(ApplicationPaths.DataCoreFolder);
+            List<string> folders = DataCoreFolders(ApplicationPaths.DataCoreFolder);
+            foreach (DriveInfoContract drive in new DocumentServices().LocalDrives())
+            {
+                folders.AddRange(DataCoreFolders(drive.Name + "welderia").FindAll(f => !folders.Contains(f, StringComparer.OrdinalIgnoreCase)));
+            }
+            return folders;
         }
 
         /// <summary>
@@ -175,7 +183,7 @@ namespace obdaLor.Model.HostService
                 eLanguage = dataCore.eLanguage,
                 RootPath = dataCore.DataCoreFolder,
                 DriveLetter = DriveLetterOf(dataCore.DataCoreFolder),
-                DeviceID = DocumentServices.MachineID
+                DeviceID = dataCore.MachineID
             };
         }
 
@@ -241,12 +249,12 @@ namespace obdaLor.Model.HostService
                     {
                         _dataCores.Add(dataCore);
                     }
-                    DocumentServices.RaiseOnDataCoreLoaded(SourceOf(dataCore), null);
+                    DocumentServices.RaiseOnDataCoreLoaded(SourceOf(dataCore), dataCore.ServiceOrder, null);
                 }
                 catch (Exception ex)
                 {
                     RaiseOnDataException(null, ex);
-                    DocumentServices.RaiseOnDataCoreLoaded(new DataCoreSource() { RootPath = folder }, ex);
+                    DocumentServices.RaiseOnDataCoreLoaded(new DataCoreSource() { RootPath = folder }, null, ex);
                 }
             }
         }
@@ -327,8 +335,8 @@ namespace obdaLor.Model.HostService
 
         /// <summary>
         /// Downloads the order's data-core archive from the content server, unpacks its database
-        /// into ApplicationPaths.DataCoreFolder\{order} and opens it. The outcome is told through
-        /// DocumentServices.OnDataCoreInstalled.
+        /// into rootPath\{order} and opens it, keeping the order and its machine ID. The outcome
+        /// is told through DocumentServices.OnDataCoreInstalled.
         /// </summary>
         public static void InstallDataCore(string rootPath, ServiceOrder serviceOrder)
         {
@@ -337,12 +345,12 @@ namespace obdaLor.Model.HostService
             PriceRegion priceRegion = (PriceRegion)serviceOrder.iPriceRegion;
             try
             {
-                string folder = Path.Combine(ApplicationPaths.DataCoreFolder, orderNum.ToString());
+                string folder = Path.Combine(rootPath, orderNum.ToString());
                 string archive = Path.Combine(folder, DataCore.DataBaseFileName + ".zip");
                 Directory.CreateDirectory(folder);
                 try
                 {
-                    using (WebClient webClient = new WebClient())
+                    using (WebClient webClient = new WebClient() { Proxy = Core.Proxy })
                     {
                         webClient.DownloadFile(new RemoteFileManager(service, priceRegion).DataCoreUri(orderNum), archive);
                     }
@@ -359,7 +367,7 @@ namespace obdaLor.Model.HostService
                 }
                 File.Delete(archive);
 
-                DataCore dataCore = new DataCore(folder) { OrderNum = orderNum, eService = service, ePriceRegion = priceRegion };
+                DataCore dataCore = new DataCore(folder) { OrderNum = orderNum, eService = service, ePriceRegion = priceRegion, MachineID = serviceOrder.sMachineID, ServiceOrder = serviceOrder };
                 lock (_lock)
                 {
                     _dataCores.RemoveAll(d => d.OrderNum == orderNum);
@@ -375,39 +383,41 @@ namespace obdaLor.Model.HostService
 
         /// <summary>
         /// Reads the order of the data core of that service and region anew from the vendor's
-        /// web service, as registered to machineID, and tells it through OnServiceOrderRefreshed.
+        /// web service, as registered to machineID, keeps it in the data core and tells it
+        /// through OnServiceOrderRefreshed.
         /// A refusal, or a service out of reach, is told through OnInternetException.
         /// </summary>
         public static void RefreshServiceOrderUsingWebService(string license, Service service, PriceRegion priceRegion, string machineID)
         {
             DataCore dataCore = GetDataCore(service, priceRegion);
             if (dataCore != null)
-                RefreshServiceOrder(license, dataCore.OrderNum, machineID);
+                RefreshServiceOrder(license, dataCore, machineID);
         }
 
         /// <summary>
-        /// Refreshes the order of every open data core, as registered to this machine.
+        /// Refreshes the order of every open data core, as registered to the machine ID it keeps.
         /// </summary>
         public static void RefreshServiceOrderUsingWebService(string license)
         {
             foreach (DataCore dataCore in DataCores)
             {
-                RefreshServiceOrder(license, dataCore.OrderNum, DocumentServices.MachineID);
+                RefreshServiceOrder(license, dataCore, dataCore.MachineID);
             }
         }
 
-        private static void RefreshServiceOrder(string license, int orderNum, string machineID)
+        private static void RefreshServiceOrder(string license, DataCore dataCore, string machineID)
         {
             ServiceOrder serviceOrder;
             try
             {
-                serviceOrder = welderiaWCFServiceClient.RefreshOrder(license, orderNum, machineID);
+                serviceOrder = welderiaWCFServiceClient.RefreshOrder(license, dataCore.OrderNum, machineID);
             }
             catch (Exception ex)
             {
                 RaiseOnInternetException(ex);
                 return;
             }
+            dataCore.ServiceOrder = serviceOrder;
             ServiceOrderRefreshedEventHandler handler = OnServiceOrderRefreshed;
             if (handler != null)
             {

@@ -109,7 +109,7 @@ namespace obdaLor.Model.HostService
         public delegate void RemoteConnectionsTestCompletedEventHandler(RemoteConnectionsTestCompletedEventArgs e);
         public static event RemoteConnectionsTestCompletedEventHandler OnRemoteConnectionsTestCompleted;
 
-        internal static void RaiseOnDataCoreLoaded(DataCoreSource source, Exception error)
+        internal static void RaiseOnDataCoreLoaded(DataCoreSource source, ServiceOrder serviceOrder, Exception error)
         {
             DataCoreLoadedEventHandler handler = OnDataCoreLoaded;
             if (handler != null)
@@ -125,7 +125,7 @@ namespace obdaLor.Model.HostService
                     eService = source.eService,
                     ePriceRegion = source.ePriceRegion,
                     eLanguage = source.eLanguage,
-                    ServiceOrder = (error == null) ? new ServiceOrder() { iNumber = source.OrderNum, iService = (int)source.eService, iPriceRegion = (int)source.ePriceRegion, sMachineID = source.DeviceID } : null,
+                    ServiceOrder = serviceOrder,
                     Result = (error == null),
                     Error = error
                 });
@@ -161,9 +161,13 @@ namespace obdaLor.Model.HostService
         #endregion
 
         /// <summary>
-        /// The ID this machine is registered under with the vendor; null until it is registered.
+        /// The ID this machine is registered under with the vendor, as its data cores keep it
+        /// (DataCore.MachineID); null until one is registered.
         /// </summary>
-        public static string MachineID { get; set; }
+        public static string MachineID
+        {
+            get { return DocumentDataCores.DataCores.Select(d => d.MachineID).FirstOrDefault(id => !string.IsNullOrEmpty(id)); }
+        }
 
         /// <summary>
         /// Answers from the order's data core, or gives none when the order is not hosted here. A
@@ -210,7 +214,7 @@ namespace obdaLor.Model.HostService
                 eService = d.eService,
                 eRegion = d.ePriceRegion,
                 DriveLetter = DocumentDataCores.DriveLetterOf(d.DataCoreFolder),
-                ServiceOrder = new ServiceOrder() { iNumber = d.OrderNum, iService = (int)d.eService, iPriceRegion = (int)d.ePriceRegion, sMachineID = MachineID },
+                ServiceOrder = d.ServiceOrder,
                 RootPath = d.DataCoreFolder,
                 PageCount = d.PagesCache.Count,
                 LastUpdate = d.LastUpdate,
@@ -439,7 +443,18 @@ namespace obdaLor.Model.HostService
                 {
                     EndPriceUpdate(orderNum);
                     bool aborted = sync.UpdateBackgroundWorker.CancellationPending;
+                    if (end.Error == null)
+                        end.Message = e.Result as string;
                     RaisePriceUpdateEvent(aborted ? OnPriceUpdateAborted : OnPriceUpdateCompleted, end);
+                };
+                // A run stopped by an exception, e.g. a listener's, ends with it as its error.
+                sync.UpdateBackgroundWorker.RunWorkerCompleted += (s, e) =>
+                {
+                    if (e.Error == null || !EndPriceUpdate(orderNum, sync))
+                        return;
+                    end.Error = e.Error;
+                    end.Message = e.Error.Message;
+                    RaisePriceUpdateEvent(OnPriceUpdateCompleted, end);
                 };
                 if (sync.SyncLogItems.Count == 0)
                 {
@@ -463,6 +478,18 @@ namespace obdaLor.Model.HostService
             lock (_runningUpdates)
             {
                 _runningUpdates.Remove(orderNum);
+            }
+        }
+
+        /// <summary>
+        /// Frees the order from that run; false when the run holds it no longer.
+        /// </summary>
+        private static bool EndPriceUpdate(int orderNum, Synchronize sync)
+        {
+            lock (_runningUpdates)
+            {
+                Synchronize running;
+                return _runningUpdates.TryGetValue(orderNum, out running) && running == sync && _runningUpdates.Remove(orderNum);
             }
         }
 
@@ -502,7 +529,7 @@ namespace obdaLor.Model.HostService
             DataCore dataCore = DocumentDataCores.GetDataCore(orderNum);
             if (dataCore == null)
                 return false;
-            Synchronize sync = new Synchronize(dataCore);
+            Synchronize sync = new Synchronize(dataCore, Core.Proxy as WebProxy);
             sync.OnPendingUpdateLoaded += () =>
             {
                 lock (_pendingChecks)
@@ -561,7 +588,7 @@ namespace obdaLor.Model.HostService
             DataCore dataCore = DocumentDataCores.GetDataCore(orderNum);
             if (dataCore == null)
                 return new byte[0];
-            using (WebClient webClient = new WebClient())
+            using (WebClient webClient = new WebClient() { Proxy = Core.Proxy })
             {
                 return webClient.DownloadData(new RemoteFileManager(dataCore.eService, dataCore.ePriceRegion).PageUri(page, section));
             }
@@ -569,8 +596,8 @@ namespace obdaLor.Model.HostService
 
         /// <summary>
         /// Makes this machine serve the data cores installed under ApplicationPaths.DataCoreFolder
-        /// (made when missing): each one not open yet is opened, and with refreshDataCores those
-        /// open already are read again.
+        /// (made when missing) or a drive's welderia folder: each one not open yet is opened, and
+        /// with refreshDataCores those open already are read again.
         /// </summary>
         public void InstallEndpoint(bool refreshDataCores)
         {
@@ -602,7 +629,7 @@ namespace obdaLor.Model.HostService
             try
             {
                 order = welderiaWCFServiceClient.RegisterMachineID(license, orderNum, machineID);
-                MachineID = machineID;
+                order.sMachineID = machineID;
             }
             catch (Exception ex)
             {
@@ -670,7 +697,7 @@ namespace obdaLor.Model.HostService
                 RemoteConnectionsTestCompletedEventArgs args = new RemoteConnectionsTestCompletedEventArgs() { Test = machineName + ": " + checkListUri };
                 try
                 {
-                    using (WebClient webClient = new WebClient())
+                    using (WebClient webClient = new WebClient() { Proxy = Core.Proxy })
                     {
                         webClient.DownloadData(checkListUri);
                     }

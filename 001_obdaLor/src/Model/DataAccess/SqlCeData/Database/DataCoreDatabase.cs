@@ -62,6 +62,8 @@ namespace obdaLor.Model.DataAccess.SqlCeData.Database
             // The login record: who last opened the order, from which machine and program, and when.
             AddColumns(core, typeof(string), "MachineID", "UserID", "UserAgent");
             AddColumns(core, typeof(DateTime), "LastAccessed");
+            // The order as the vendor's web service last returned it, as XML.
+            AddColumns(core, typeof(string), "ServiceOrder");
 
             foreach (string name in new[] { PagesTable, ArchivePagesTable })
             {
