@@ -387,8 +387,9 @@ namespace alveTra
         HomeTabSourceViewModel.ActiveEndpoint.IsConnected = false;
       }
 
-      HomeTabSourceViewModel.ActiveEndpoint = Endpoints.GetEndpoint(connectionMachine.MachineName, connectionMachine.MachineIp, connectionMachine.ServicePort);
-      await LoadSettingsAsync(HomeTabSourceViewModel.ActiveEndpoint);
+      // LoadEndpoint__ connects the machine at its saved address and port and loads it: settings,
+      // subscriptions, their notices and the purchased orders.
+      await LoadEndpoint__(connectionMachine);
       connectionMachine.IsConnected = true;
     }
 
@@ -397,25 +398,20 @@ namespace alveTra
       if (endPoint == null)
         return false;
 
-      // A failed load clears ActiveEndpoint, so callers see no active endpoint afterwards.
-      if (await endPoint.LoadSettingsAsync())
-      {
-        // The Services and Purchased buttons appear only when the endpoint reports at least one
-        // entry.
-        HomeTabSourceViewModel.IsServicesButtonVisible = endPoint.InstalledSubscriptions.Count > 0;
-        HomeTabSourceViewModel.IsPurchasedButtonVisible = endPoint.PurchasedServiceOrders.Count > 0;
-        LocationsButton.IsDropDownOpen = false;
+      // The telroLor settings are read where that service runs. A failed read (none runs while
+      // the Reader hosts the services itself) leaves the endpoint's values and is not a failed
+      // connection: the endpoint stays, and only the result tells of it.
+      bool loaded = await endPoint.LoadSettingsAsync();
 
-        await LoadAlerts(HomeTabSourceViewModel.ActiveEndpoint);
+      // The Services and Purchased buttons appear only when the endpoint reports at least one
+      // entry.
+      HomeTabSourceViewModel.IsServicesButtonVisible = endPoint.InstalledSubscriptions.Count > 0;
+      HomeTabSourceViewModel.IsPurchasedButtonVisible = endPoint.PurchasedServiceOrders.Count > 0;
+      LocationsButton.IsDropDownOpen = false;
 
-        return true;
-      }
-      else
-      {
-        HomeTabSourceViewModel.ActiveEndpoint.IsConnected = false;
-        HomeTabSourceViewModel.ActiveEndpoint = null;
-        return false;
-      }
+      await LoadAlerts(endPoint);
+
+      return loaded;
     }
 
     private void OnAlertsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)

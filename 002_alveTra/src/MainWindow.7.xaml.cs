@@ -189,14 +189,20 @@ namespace alveTra
                 _serviceNotificationsClient.Unsubscribe();
             }
 
-            // This window is the callback target, through the subscriber contract it implements.
-            _serviceNotificationsClient = new TcpNotificationClient(new InstanceContext(this), connectionMachine.MachineName);
+            // The machine at its saved address and port, its subscriptions listed.
+            var endPoint = Endpoints.GetEndpoint(connectionMachine.MachineName, connectionMachine.MachineIp, connectionMachine.ServicePort);
 
-            _serviceNotificationsClient.Open();
+            // While this window hosts the machine's services (Local), their notices come through
+            // _serviceNotificationsSelf already; a machine that did not answer has none to send.
+            if (endPoint.IsConnected && endPoint.eHostType != welderiaEndpoint.HostType.Local)
+            {
+                // This window is the callback target, through the subscriber contract it implements.
+                _serviceNotificationsClient = new TcpNotificationClient(new InstanceContext(this), endPoint.MachineName);
 
-            _serviceNotificationsClient.Subscribe();
+                _serviceNotificationsClient.Open();
 
-            var endPoint = new welderiaEndpoint(connectionMachine.MachineName);
+                _serviceNotificationsClient.Subscribe();
+            }
 
             // The result is ignored; on failure the endpoint keeps its current settings values.
             await LoadSettingsAsync(endPoint);
@@ -262,7 +268,7 @@ namespace alveTra
 
                 Utils.ExpandExceptionMsg(ref errors, endPoint.LastException);
 
-                string e = Utils.GetResourceString(462) + Environment.NewLine + Environment.NewLine;
+                string e = string.Format(Utils.GetResourceString(462), endPoint.MachineName) + Environment.NewLine + Environment.NewLine;
 
                 e = e + Utils.GetResourceString(476) + Environment.NewLine;
                 
@@ -274,7 +280,9 @@ namespace alveTra
                 MessageBox.Show(e, Utils.GetResourceString(8), MessageBoxButton.OK, MessageBoxImage.Error);
             }
 
-            if (endPoint.eHostType == welderiaEndpoint.HostType.weldeRiaWcf)
+            // The orders are the vendor's web service's answer for this Reader's licence, asked
+            // for any machine that answered (InstallWindow installs them there).
+            if (endPoint.IsConnected)
             {
                 if (string.IsNullOrEmpty(Settings.General.Default.License))
                 {
@@ -308,6 +316,10 @@ namespace alveTra
                     else
                     {
                         HomeTabSourceViewModel.IsPurchasedButtonVisible = false;
+
+                        // The web service's refusal, or why it could not be reached, is shown.
+                        if (endPoint.LastException != null)
+                            ShowNotification(string.Format(Utils.GetResourceString(327), 0, endPoint.License), endPoint.LastException);
                     }
                 }
                 else
