@@ -95,7 +95,6 @@ namespace alveTra
             _serviceNotificationsSelf = new TcpNotificationClient(new InstanceContext(this), Helpers.NetworkBrowser.FullComputerName());
             _serviceNotificationsSelf.Open();
             _serviceNotificationsSelf.Subscribe();
-            _documentServicesNotificationService = new DocumentServicesNotificationsService();
           }
           catch (Exception exception)
           {

@@ -58,9 +58,10 @@ namespace alveTra
         public Timer FireAlertsNotificationsTimer;
 
         /// <summary>
-        /// This may be null; the connection ping tick checks for that before publishing.
+        /// The publisher of this machine's notices, made with the window: whether the Reader or
+        /// the telroLor service hosts the notifications service, it is reached on this machine.
         /// </summary>
-        private DocumentServicesNotificationsService _documentServicesNotificationService ;
+        private DocumentServicesNotificationsService _documentServicesNotificationService = new DocumentServicesNotificationsService();
 
         private DevicesStateChangedDectection _devicesChangedDetection;
 
@@ -463,8 +464,7 @@ namespace alveTra
         private void OnConnectionPingTimerTick(object sender, EventArgs e)
         {
             
-            // Pings are skipped while the notification service field is still null. Each ping
-            // carries the full computer name and the local, not UTC, time.
+            // Each ping carries the full computer name and the local, not UTC, time.
             if(_documentServicesNotificationService != null)
                 _documentServicesNotificationService.PublishConnectionPing(
                     obdaLor.Model.Common.Helpers.NetworkBrowser.FullComputerName(), DateTime.Now);
