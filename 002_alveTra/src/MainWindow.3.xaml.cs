@@ -636,7 +636,7 @@ namespace alveTra
 
         private void OnImportArchiveButtonClick(object sender, RoutedEventArgs e)
         {
-            var dialog = new DataToolsWindow();
+            var dialog = new DataToolsWindow(DocumentDataCores.GetDataCore(HomeTabPricebookViewModel.ActiveContent.OrderNum)) { Owner = this };
             dialog.ShowDialog();
         }
 
