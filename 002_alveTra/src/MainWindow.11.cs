@@ -11,7 +11,7 @@ using alveTra.Settings;
 using alveTra.ViewModels;
 using alveTra.ViewModels.Collections;
 using alveTra.Views;
-using RibbonDropDown = System.Windows.Controls.Ribbon.RibbonMenuButton;
+using RibbonDropDown = Microsoft.Windows.Controls.Ribbon.RibbonMenuButton;
 
 namespace alveTra
 {
@@ -161,8 +161,8 @@ namespace alveTra
     }
 
     /// <summary>
-    /// Shows the page chosen in the index pages gallery, with its section loaded first, and closes
-    /// the page selector's drop-down.
+    /// Shows the index page chosen in the index pages gallery, a gallery category: its first
+    /// page, with its section loaded first; and closes the gallery's drop-down.
     /// </summary>
     private async Task SetSelectedPageWithResultsAsync(SelectionChangedEventArgs e)
     {
@@ -172,11 +172,11 @@ namespace alveTra
       if (e.AddedItems.Count != 1)
         return;
 
-      var pageItem = e.AddedItems[0] as PricebookPageItem;
-      if (pageItem == null)
+      var galleryItem = e.AddedItems[0] as PageNavigatorGalleryItem;
+      if (galleryItem == null)
         return;
 
-      await LoadSectionPageAsync(PageSelectorIndexButton, pageItem.Section, pageItem.PageNumber, null);
+      await LoadSectionPageAsync(IndexPagesButton, galleryItem.Section, galleryItem.GalleryCategoryItemSource[0].PageNumber, null);
     }
 
     /// <summary>

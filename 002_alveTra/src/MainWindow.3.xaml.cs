@@ -725,11 +725,11 @@ namespace alveTra
             ExObservableCollection<KeywordSearchResult> results = await GetSearchResults(ds, string.Format("'%{0}%'", Keyword.Text.Replace("'", "''")));
 
             // A null result means the data access failed. It is reported like an empty search, and
-            // earlier results are cleared so they are not shown for the new keyword.
+            // earlier results give way to an empty list so they are not shown for the new keyword.
             if (results == null || results.Count == 0)
             {
                 ShowNotification(Properties.Resources.KEYWORD_SEARCH_NORESULTS);
-                HomeTabSearchViewModel.SearchResults = null;
+                HomeTabSearchViewModel.SearchResults = new KeywordSearchCollection();
                 return;
             }
 

@@ -687,6 +687,10 @@ namespace alveTra
             {
                 ArchiveDocumentViewer.Document = HomeTabPricebookViewModel.ActiveContent.xpsArchiveDocumentPaginatorSource(Page, item.MailingNumber);
             }
+
+            // The page history group lists the page's versions, one for each mailing that brought it.
+            ArchiveTabPageHistoryViewModel.PageMailingItems = new ExObservableCollection<MailingItem>(HomeTabPricebookViewModel.ActiveContent.PageMailingItems(Page));
+            ArchiveTabPageHistoryViewModel.IsVisible = true;
         }
 
         #endregion
@@ -827,7 +831,8 @@ namespace alveTra
 
         /// <summary>
         /// The navigator, index gallery and archive viewers are updated in that order. The finally
-        /// block hides both viewers and the container on every path.
+        /// block lays the viewers out for the page shown, as a section load does, and hides both
+        /// viewers and the container when no page is shown.
         /// </summary>
         private async void SetPageViewerLayout()
         {
@@ -844,7 +849,11 @@ namespace alveTra
             }
             finally
             {
-                OnPageViewerClosed(EventArgs.Empty);
+                PageNavigator navigator = HomeTabPageSelectorViewModel.PageNavigator;
+                if (navigator.PrimaryPageItem != null)
+                    OnPageViewSectionLoaded(new SectionLoadedEventArgs() { Section = navigator.Section, PageNavigatorItem = navigator.PrimaryPageItem });
+                else
+                    OnPageViewerClosed(EventArgs.Empty);
             }
         }
 

@@ -5,8 +5,8 @@ using obdaLor.Model.Common;
 namespace alveTra.ViewModels
 {
     /// <summary>
-    /// View model for the archive page history ribbon group. It only tracks visibility and reports
-    /// the interface language.
+    /// View model for the archive page history ribbon group. It tracks visibility, reports the
+    /// interface language and holds the history of the page shown in the archive.
     /// </summary>
     public class ArchivePageHistoryRibbonGroupViewModel : INotifyPropertyChanged
     {
@@ -44,6 +44,23 @@ namespace alveTra.ViewModels
                 {
                     this._IsVisible = value;
                     this.RaisePropertyChanged("IsVisible");
+                }
+            }
+        }
+
+        private ExObservableCollection<obdaLor.Model.DataContract.MailingItem> _PageMailingItems;
+        /// <summary>
+        /// The history of the page shown in the archive: its version of each mailing that brought it.
+        /// </summary>
+        public ExObservableCollection<obdaLor.Model.DataContract.MailingItem> PageMailingItems
+        {
+            get { return _PageMailingItems; }
+            set
+            {
+                if (_PageMailingItems != value)
+                {
+                    this._PageMailingItems = value;
+                    this.RaisePropertyChanged("PageMailingItems");
                 }
             }
         }

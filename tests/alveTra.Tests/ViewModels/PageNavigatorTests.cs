@@ -108,5 +108,20 @@ namespace alveTra.Tests.ViewModels
             Assert.True(await PageNavigator.SearchPageNumberAsync(PageNavigator.LeftPageNo += 2));
             Assert.Equal("Wheels 4,5", Shown(navigator));
         }
+
+        [Fact]
+        public async Task TheSpreadStepsFromThePageShownWhenAMenuOrTheIndexGalleryShowedIt()
+        {
+            PageNavigator navigator = await OpenAsync(2);
+            Assert.Equal(1, PageNavigator.LeftPageNo);
+
+            // As the index pages gallery opens its entry: the section, then the entry's first page.
+            await navigator.LoadAsync("Wheels");
+            await navigator.LoadGalleryAsync();
+            await navigator.GotoPageViewAsync(navigator.PageGalleryItems[0].GalleryCategoryItemSource[0].PageNumber);
+            Assert.Equal("Wheels 4,5", Shown(navigator));
+            Assert.True(await PageNavigator.SearchPageNumberAsync(PageNavigator.LeftPageNo -= 2));
+            Assert.Equal("Brakes 2,3", Shown(navigator));
+        }
     }
 }

@@ -718,6 +718,14 @@ namespace alveTra.ViewModels.Collections
                 }
             });
 
+            // The page selector follows the pages shown, however they were reached.
+            int number;
+            if (this == _current && int.TryParse(PrimaryPageNumber, out number))
+            {
+                LeftPageNo = number;
+                RightPageNo = int.TryParse(SecondaryPageNumber, out number) ? number : LeftPageNo;
+            }
+
             // A missing page is sent as a null item and an empty number, replacing the non-null
             // default item the args constructor creates.
             if (PrimaryPageItem == null)
@@ -1071,7 +1079,8 @@ namespace alveTra.ViewModels.Collections
         private List<KeyValuePair<int, string>> _numberedPages;
 
         /// <summary>
-        /// Gets or sets the page number the page selector shows on the left.
+        /// Gets or sets the page number the page selector shows on the left: the left page shown,
+        /// set by each page view of the open subscription's navigator.
         /// </summary>
         public static int LeftPageNo { get; set; }
 
@@ -1200,10 +1209,6 @@ namespace alveTra.ViewModels.Collections
             if (navigator.Section != pages[i].Value)
                 await navigator.LoadAsync(pages[i].Value);
             await navigator.GotoPageViewAsync(pageNo.ToString());
-
-            int number;
-            LeftPageNo = int.TryParse(navigator.PrimaryPageNumber, out number) ? number : pageNo;
-            RightPageNo = int.TryParse(navigator.SecondaryPageNumber, out number) ? number : LeftPageNo;
             return true;
         }
 
