@@ -52,7 +52,7 @@ namespace obdaLor.Model.HostService
         /// </summary>
         internal static bool IsChannelGone(Exception ex)
         {
-            return ex is CommunicationException || ex is TimeoutException || ex is ObjectDisposedException;
+            return ex is CommunicationException || ex is System.IO.IOException || ex is TimeoutException || ex is ObjectDisposedException;
         }
 
         /// <summary>
