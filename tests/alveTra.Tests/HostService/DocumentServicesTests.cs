@@ -27,6 +27,7 @@ namespace alveTra.Tests.HostService
     {
         private readonly ContentServer _server = new ContentServer();
         private readonly List<IDocumentServicesContract> _clients = new List<IDocumentServicesContract>();
+        private readonly byte[] _wheels;
 
         public DocumentServicesTests()
         {
@@ -45,7 +46,7 @@ namespace alveTra.Tests.HostService
             wheels.Title = "Alloy wheels";
             _server.Store(brakes, "brake pad set");
             _server.Store(calipers, "caliper rebuild kit");
-            _server.Store(wheels, "alloy rim");
+            _wheels = _server.Store(wheels, "alloy rim");
             ApplicationPaths.DataCoreFolder = Path.Combine(_server.Root, "cores");
             DocumentDataCores.CloseDataCores();
             DocumentDataCores.OpenDataCores();
@@ -91,15 +92,16 @@ namespace alveTra.Tests.HostService
         public void ASeatNoLongerPingedIsFreedWhileAPingedOneStays()
         {
             TimeSpan before = DocumentDataCores.SeatTimeout;
-            DocumentDataCores.SeatTimeout = TimeSpan.FromSeconds(1.5);
+            DocumentDataCores.SeatTimeout = TimeSpan.FromMinutes(1);
             try
             {
                 var client = Client();
                 string ann = client.LoginUser(7, "ann", "pc1");
                 string bob = client.LoginUser(7, "bob", "pc2");
-                Thread.Sleep(900);
+                Thread.Sleep(1500);
                 Assert.True(client.PingUser("pc2", "bob", 7, bob));
-                Thread.Sleep(900);
+                // Ann's seat is unpinged for 1.5 s at least, Bob's for no longer than the calls take.
+                DocumentDataCores.SeatTimeout = TimeSpan.FromSeconds(1);
 
                 Assert.Equal(1, client.UserCount(7));
                 Assert.False(client.PingUser("pc1", "ann", 7, ann));
@@ -118,7 +120,7 @@ namespace alveTra.Tests.HostService
 
             Assert.Equal(new[] { "Brakes", "Wheels" }, client.Sections(7));
             Assert.Equal(new Dictionary<string, string> { { "1", "Brake pads" }, { "2", "Calipers" } }, client.SectionPages(7, "Brakes"));
-            Assert.Equal(_server.Core.DocumentBytes("3"), client.PackageRawBytes(7, "3"));
+            Assert.Equal(_wheels, client.PackageRawBytes(7, "3"));
             Assert.Equal(new[] { "A", "B", "C" }, client.Index(7));
             Assert.Equal(new[] { "Brake pads" }, client.IndexSubjectList(7, "b"));
             Assert.Equal(new[] { "Wheels" }, client.SubjectSectionList(7, "Alloy wheels"));
@@ -176,6 +178,29 @@ namespace alveTra.Tests.HostService
             {
                 welderiaEndpoint.WindowsServiceDocumentServicesPort = before;
             }
+        }
+
+        [Fact]
+        public void ConnectionTestPassesWhereTheContentServerAnswersAndFailsWhereItDoesNot()
+        {
+            _server.Publish(ContentServer.Page("1", 1));
+            var results = new List<DocumentServices.RemoteConnectionsTestCompletedEventArgs>();
+            DocumentServices.RemoteConnectionsTestCompletedEventHandler handler = e => results.Add(e);
+            DocumentServices.OnRemoteConnectionsTestCompleted += handler;
+            try
+            {
+                new DocumentServices().RequestCheckRemoteConnections("PC1");
+                obdaLor.Properties.Settings.Default.ContentServerAddress = "http://localhost:" + ClosedPort() + "/";
+                new DocumentServices().RequestCheckRemoteConnections("PC1");
+            }
+            finally
+            {
+                DocumentServices.OnRemoteConnectionsTestCompleted -= handler;
+            }
+
+            Assert.Equal(new[] { true, false }, results.Select(r => r.Passed));
+            Assert.Null(results[0].Error);
+            Assert.IsType<WebException>(results[1].Error);
         }
 
         private static int ClosedPort()
@@ -285,40 +310,14 @@ namespace alveTra.Tests.HostService
         }
 
         [Fact]
-        public void PriceUpdateIsCheckedThenRunOnceAtATimeAndItsPagesComeInPageOrder()
+        public void EachPageOfARunIsToldWithItsCounterCountAndNumber()
         {
-            DocumentDataCores.GetDataCore(7).Database.InsertPageItem(ContentServer.Page("20", 1), XpsPages.Page("part 20"));
-            _server.Publish(ContentServer.Page("20", 1));
             PublishStoredPagesAnd("10", "5");
-            var checkedCounts = new List<int>();
-            var checkedOnce = new ManualResetEventSlim();
-            DocumentServices.CheckedPriceUpdateAvailableEventHandler onChecked = e => { checkedCounts.Add(e.DocumentCount); checkedOnce.Set(); };
-            DocumentServices.OnCheckedPriceUpdateAvailable += onChecked;
-            try
-            {
-                Client().CheckPriceUpdateAvailable(7, "pc1");
-                Assert.True(checkedOnce.Wait(TimeSpan.FromSeconds(30)));
-                var ends = RunPriceUpdate(e => new DocumentServices().RunPriceUpdate(7, "pc1"));
-                Assert.Null(Assert.Single(ends).Error);
-            }
-            finally
-            {
-                DocumentServices.OnCheckedPriceUpdateAvailable -= onChecked;
-            }
+            var told = new List<string>();
 
-            Assert.Equal(new[] { 2 }, checkedCounts);
-            Assert.Equal(new[] { "1", "2", "5", "10", "20" }, Client().SectionPageList(7, "Brakes"));
-            Assert.Equal(new[] { "5" }, Client().Find(7, "part 5").Select(r => r.Page));
-        }
+            RunPriceUpdate(e => told.Add(e.Counter + "/" + e.Count + " " + e.PageNumber));
 
-        [Fact]
-        public void AnAbortedPriceUpdateIsToldOnce()
-        {
-            PublishStoredPagesAnd("4", "5", "6", "7");
-            var ends = RunPriceUpdate(e => new DocumentServices().CancelPriceUpdate(7));
-
-            Assert.Single(ends);
-            Assert.Equal(new[] { "1", "2", "4" }, Client().SectionPageList(7, "Brakes"));
+            Assert.Equal(new[] { "1/2 5", "2/2 10" }, told);
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -24,13 +25,14 @@ namespace alveTra.Tests.HostService
     {
         private readonly ContentServer _server = new ContentServer();
         private readonly welderiaEndpoint _endpoint = new welderiaEndpoint("localhost");
+        private readonly byte[] _brakes, _calipers;
 
         public EndpointTests()
         {
             HostServiceFactory.TcpServiceHostPort = welderiaEndpoint.WindowsServiceDocumentServicesPort = FreePort();
             Assert.True(HostServiceFactory.StartHost());
-            _server.Store(ContentServer.Page("1", 1), "brake pad set");
-            _server.Store(ContentServer.Page("2", 1), "caliper rebuild kit");
+            _brakes = _server.Store(ContentServer.Page("1", 1), "brake pad set");
+            _calipers = _server.Store(ContentServer.Page("2", 1), "caliper rebuild kit");
             _server.Publish(ContentServer.Page("1", 1));
             _server.Publish(ContentServer.Page("2", 1));
             ApplicationPaths.DataCoreFolder = Path.Combine(_server.Root, "cores");
@@ -54,13 +56,14 @@ namespace alveTra.Tests.HostService
         }
 
         /// <summary>
-        /// Runs the order's price update through the endpoint and waits for the machine to tell
-        /// its end.
+        /// Runs the order's price update through the endpoint and returns the ends the machine
+        /// told, completed or aborted, a second after the first.
         /// </summary>
-        private async Task RunUpdate(DocumentServices.PriceUpdateProgressEventHandler onProgress = null)
+        private async Task<List<DocumentServices.PriceUpdateProgressEventArgs>> RunUpdate(DocumentServices.PriceUpdateProgressEventHandler onProgress = null)
         {
+            var ends = new List<DocumentServices.PriceUpdateProgressEventArgs>();
             var ended = new ManualResetEventSlim();
-            DocumentServices.PriceUpdateProgressEventHandler onEnd = e => ended.Set();
+            DocumentServices.PriceUpdateProgressEventHandler onEnd = e => { lock (ends) ends.Add(e); ended.Set(); };
             DocumentServices.OnPriceUpdateProgress += onProgress;
             DocumentServices.OnPriceUpdateCompleted += onEnd;
             DocumentServices.OnPriceUpdateAborted += onEnd;
@@ -68,6 +71,7 @@ namespace alveTra.Tests.HostService
             {
                 await _endpoint.RunPriceUpdate(7);
                 Assert.True(ended.Wait(TimeSpan.FromSeconds(60)));
+                Thread.Sleep(1000);
             }
             finally
             {
@@ -75,6 +79,7 @@ namespace alveTra.Tests.HostService
                 DocumentServices.OnPriceUpdateCompleted -= onEnd;
                 DocumentServices.OnPriceUpdateAborted -= onEnd;
             }
+            return ends;
         }
 
         [Fact]
@@ -90,11 +95,15 @@ namespace alveTra.Tests.HostService
         }
 
         [Fact]
-        public async Task CheckedUpdateListsItsPagesAndItsRunStoresThem()
+        public async Task CheckedUpdateListsItsPagesAndItsOneRunAtATimeStoresThemInPageOrder()
         {
-            _server.Publish(ContentServer.Page("5", 1), "hub");
+            DocumentDataCores.GetDataCore(7).Database.InsertPageItem(ContentServer.Page("20", 1), XpsPages.Page("part 20"));
+            _server.Publish(ContentServer.Page("20", 1));
+            _server.Publish(ContentServer.Page("10", 1), "part 10");
+            _server.Publish(ContentServer.Page("5", 1), "part 5");
+            var checkedCounts = new List<int>();
             var checkedUpdate = new ManualResetEventSlim();
-            DocumentServices.CheckedPriceUpdateAvailableEventHandler onChecked = e => checkedUpdate.Set();
+            DocumentServices.CheckedPriceUpdateAvailableEventHandler onChecked = e => { checkedCounts.Add(e.DocumentCount); checkedUpdate.Set(); };
             DocumentServices.OnCheckedPriceUpdateAvailable += onChecked;
             try
             {
@@ -105,22 +114,25 @@ namespace alveTra.Tests.HostService
             {
                 DocumentServices.OnCheckedPriceUpdateAvailable -= onChecked;
             }
-            Assert.Equal(new[] { "5" }, _endpoint.PriceUpdatePendingPages(7).Select(p => p.Number));
+            Assert.Equal(new[] { 2 }, checkedCounts);
+            Assert.Equal(new[] { "5", "10" }, _endpoint.PriceUpdatePendingPages(7).Select(p => p.Number));
 
-            await RunUpdate();
+            Assert.Null(Assert.Single(await RunUpdate(e => _endpoint.RunPriceUpdate(7).Wait())).Error);
 
             welderiaSubscription subscription = _endpoint.GetSubscription(7);
-            Assert.Equal(3, subscription.PageCount);
+            Assert.Equal(5, subscription.PageCount);
             Assert.NotEqual(DateTime.MinValue, subscription.LastUpdateCheck);
+            Assert.Equal(new[] { "1", "2", "5", "10", "20" }, new DocumentServices().SectionPageList(7, "Brakes"));
+            Assert.Equal(new[] { "5" }, new DocumentServices().Find(7, "part 5").Select(r => r.Page));
         }
 
         [Fact]
-        public async Task CancelStopsARunningUpdateAfterThePageItIsOn()
+        public async Task CancelStopsARunningUpdateAfterThePageItIsOnAndItsEndIsToldOnce()
         {
             foreach (string page in new[] { "5", "6", "7" })
                 _server.Publish(ContentServer.Page(page, 1), "page " + page);
 
-            await RunUpdate(e => _endpoint.CancelPriceUpdate(7).Wait());
+            Assert.Single(await RunUpdate(e => _endpoint.CancelPriceUpdate(7).Wait()));
 
             Assert.Equal(3, _endpoint.GetSubscription(7).PageCount);
         }
@@ -132,8 +144,8 @@ namespace alveTra.Tests.HostService
             _endpoint.CurrentSubscription = new welderiaSubscription() { OrderNumber = 7 };
 
             Assert.Equal(File.ReadAllBytes(Path.Combine(_server.Root, "content", "eRSR", "ECA", "Brakes", "5.xps")), _endpoint.GetUpdatePageStreamBytes(7, "Brakes", "5"));
-            Assert.Equal(_server.Core.DocumentBytes("2"), _endpoint.GetSearchPageStreamBytes(0, 7, "caliper", "2"));
-            Assert.Equal(_server.Core.DocumentBytes("1"), _endpoint.GetPageStreamBytes("Brakes", "1"));
+            Assert.Equal(_calipers, _endpoint.GetSearchPageStreamBytes(0, 7, "caliper", "2"));
+            Assert.Equal(_brakes, _endpoint.GetPageStreamBytes("Brakes", "1"));
         }
 
         [Fact]

@@ -40,13 +40,16 @@ namespace alveTra.Tests.Support
         }
 
         /// <summary>
-        /// Stores the page in the data core with its keywords, as an update would.
+        /// Stores the page in the data core with its keywords, as an update would, and returns
+        /// the package stored.
         /// </summary>
-        public void Store(PageItem page, params string[] lines)
+        public byte[] Store(PageItem page, params string[] lines)
         {
-            Core.Database.InsertPageItem(page, lines.Length == 0 ? new byte[0] : XpsPages.Page(lines));
+            byte[] package = lines.Length == 0 ? new byte[0] : XpsPages.Page(lines);
+            Core.Database.InsertPageItem(page, package);
             foreach (string line in lines)
                 Core.Database.InsertKeyword(page.Page, line);
+            return package;
         }
 
         /// <summary>

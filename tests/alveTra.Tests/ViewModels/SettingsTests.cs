@@ -1,7 +1,7 @@
-using System.Linq;
 using alveTra.Settings;
-using alveTra.ViewModels;
+using alveTra.ViewModels.Collections;
 using obdaLor.Model.Common.Enums;
+using obdaLor.Model.HostService;
 using Xunit;
 
 namespace alveTra.Tests.ViewModels
@@ -9,32 +9,34 @@ namespace alveTra.Tests.ViewModels
     public class SettingsTests
     {
         /// <summary>
-        /// The program settings window's reset: every settings class reset, then saved, and the
-        /// window's rows shown anew.
+        /// The saved content machines: AddEndpointWindow adds the machine to the locations list
+        /// and merges its data cores into the discovered sources, MainWindow.DeleteEndpoint takes
+        /// it out of the list; each is read back from the saved settings.
         /// </summary>
         [Fact]
-        public void ResetBringsChangedSettingsBackToTheirDefaults()
+        public void AMachineAddedWithItsDataCoresAndThenDeletedIsReadBackSo()
         {
-            General.Default.DocumentViewerCount = 2;
-            General.Default.Language = Language.French;
-            Pricebooks.Default.Machine = "OTHER-PC";
-            Pricebooks.Default.Service = Service.eRSR;
-            General.Default.Save();
-            Pricebooks.Default.Save();
-
-            General.Default.Reset();
             Pricebooks.Default.Reset();
-            Search.Default.Reset();
-            General.Default.Save();
+            var source = new DataCoreSource { MachineName = "OTHER-PC", OrderNum = 3, eService = Service.eRSR, ePriceRegion = PriceRegion.ECA, RootPath = @"D:\welderia" };
+            var sources = new DataCoreSources(Pricebooks.Default.DiscoveredDataCoreSources);
+            sources.Add(source);
+            Pricebooks.Default.ConnectionMachines.Add(new ConnectionMachineCollectionItem() { MachineName = "OTHER-PC" });
+            Pricebooks.Default.DiscoveredDataCoreSources = sources.Serialize();
             Pricebooks.Default.Save();
-            Search.Default.Save();
+            Pricebooks.Default.Reload();
 
-            var rows = new ProgramSettingsWindowViewModel().ProgramSettings;
-            Assert.Equal(1, rows.Single(r => r.Description == "DocumentViewerCount").Value);
-            Assert.Equal(1, General.Default.DocumentViewerCount);
-            Assert.Equal(Language.NotSet, General.Default.Language);
-            Assert.Equal(string.Empty, Pricebooks.Default.Machine);
-            Assert.Equal(Service.none, Pricebooks.Default.Service);
+            DataCoreSource saved = Assert.Single(new DataCoreSources(Pricebooks.Default.DiscoveredDataCoreSources));
+            Assert.Equal(source, saved);
+            Assert.Equal(@"D:\welderia", saved.RootPath);
+            ConnectionMachineCollection machines = Pricebooks.Default.ConnectionMachines;
+            Assert.Equal("OTHER-PC", Assert.Single(machines).MachineName);
+
+            machines.Remove(machines[0]);
+            Pricebooks.Default.ConnectionMachines = machines;
+            Pricebooks.Default.Save();
+            Pricebooks.Default.Reload();
+
+            Assert.Empty(Pricebooks.Default.ConnectionMachines);
         }
     }
 }

@@ -66,13 +66,11 @@ namespace alveTra.Tests.welderiaWCFService
         [Fact]
         public async Task TheOrdersOfALicenceAreRefusedAndNoneIsListedAsPurchased()
         {
-            var refusal = Assert.Throws<FaultException<string>>(() => welderiaWCFServiceClient.AllOrders(License));
-
             var endpoint = new welderiaEndpoint("localhost") { License = License };
             await endpoint.LoadPurchasedPriceGuidesAsync();
 
             Assert.Empty(endpoint.PurchasedServiceOrders);
-            Assert.Equal(refusal.Message, endpoint.LastException.Message);
+            Assert.Equal("AllOrders", Assert.IsType<FaultException<string>>(endpoint.LastException).Detail);
         }
 
         [Fact]
