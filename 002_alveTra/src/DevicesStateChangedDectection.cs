@@ -8,11 +8,6 @@ namespace alveTra
     /// </summary>
     public class DevicesStateChangedDectection
     {
-        public DevicesStateChangedDectection()
-        {
-            USBManagementEventWatcher = new ManagementEventWatcher(new WqlEventQuery("SELECT * FROM Win32_DeviceChangeEvent"));
-        }
-
         public ManagementEventWatcher USBManagementEventWatcher { get; private set; }
     }
 }

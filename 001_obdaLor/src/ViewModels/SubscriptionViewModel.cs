@@ -8,11 +8,6 @@ namespace obdaLor.ViewModels
     /// </summary>
     public class SubscriptionViewModel : NotificationEntity
     {
-        public SubscriptionViewModel(SubscriptionModel model)
-        {
-            Model = model;
-        }
-
         public SubscriptionModel Model { get; private set; }
     }
 }

@@ -27,11 +27,6 @@ namespace Microsoft.Windows.Controls.Primitives
             set { _popup.Child = (UIElement)value; }
         }
 
-        public bool IsOpen
-        {
-            get { return _popup.IsOpen; }
-        }
-
         public void Show()
         {
             _popup.IsOpen = true;

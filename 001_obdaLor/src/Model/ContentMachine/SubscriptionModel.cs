@@ -1,6 +1,5 @@
 using System;
 using obdaLor.Model.Common.Enums;
-using obdaLor.Model.HostService;
 using obdaLor.Model.welderiaWCFService;
 
 namespace obdaLor.Model.ContentMachine
@@ -24,16 +23,6 @@ namespace obdaLor.Model.ContentMachine
         public event OnEndActivationEventHandler OnEndActivation;
 
         #endregion
-
-        public SubscriptionModel(welderiaSubscription subscription)
-        {
-            GuidID = Guid.NewGuid();
-            OrderNumber = subscription.OrderNumber;
-            eService = subscription.eService;
-            ePriceRegion = subscription.eRegion;
-            ServiceOrder = subscription.ServiceOrder;
-            RootPath = subscription.DatabasePath;
-        }
 
         public Guid GuidID { get; private set; }
         public int OrderNumber { get; private set; }
