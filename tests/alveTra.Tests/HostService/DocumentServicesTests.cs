@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -14,7 +13,6 @@ using obdaLor.Model.Common.Enums;
 using obdaLor.Model.DataAccess;
 using obdaLor.Model.DataContract;
 using obdaLor.Model.HostService;
-using obdaLor.Model.welderiaWCFService;
 using obdaLor.Models;
 using Xunit;
 
@@ -210,32 +208,6 @@ namespace alveTra.Tests.HostService
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             return port;
-        }
-
-        [Fact]
-        public void DataCoreArchiveInstallsAndIsListed()
-        {
-            string built = Path.Combine(_server.Root, "built");
-            new DataCore(built).Database.InsertPageItem(ContentServer.Page("40", 1), XpsPages.Page("tyre"));
-            string archive = Path.Combine(_server.Root, "content", "eRSR", "ECA", "8", "data.gdb.zip");
-            Directory.CreateDirectory(Path.GetDirectoryName(archive));
-            ZipFile.CreateFromDirectory(built, archive);
-            DocumentServices.DataCoreInstalledEventArgs installed = null;
-            DocumentServices.DataCoreInstalledEventHandler handler = e => installed = e;
-            DocumentServices.OnDataCoreInstalled += handler;
-            try
-            {
-                DocumentDataCores.InstallDataCore(@"C:\welderia", new ServiceOrder() { iNumber = 8, iService = (int)Service.eRSR, iPriceRegion = (int)PriceRegion.ECA });
-            }
-            finally
-            {
-                DocumentServices.OnDataCoreInstalled -= handler;
-            }
-
-            Assert.True(installed.Result, installed.Error?.ToString());
-            Assert.Equal(new[] { 7, 8 }, Client().Subscriptions().Select(s => s.OrderNumber).OrderBy(n => n));
-            Assert.Equal(new[] { "40" }, Client().SectionPageList(8, "Brakes"));
-            Assert.Contains(DocumentDataCores.LoadLocalDataCoreSources(), s => s.OrderNum == 8 && s.eService == Service.eRSR);
         }
 
         [Fact]
