@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Concurrent;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.ServiceModel;
+using alveTra.Tests.Support;
 using obdaLor.Model.Common;
 using obdaLor.Model.HostService;
 using Xunit;
@@ -80,7 +82,7 @@ namespace alveTra.Tests.HostService
             public void ConnectionPing(string machineName, DateTime time) { }
             public void AttachedDevicesChanged() { }
             public void EndpointShutdown(string endpointName, Uri endpointUri) { Note("shutdown", endpointName, endpointUri == null); }
-            public void RemoteConnectionsTestCompleted(string machineName, bool passed, string message) { }
+            public void RemoteConnectionsTestCompleted(string machineName, bool passed, string message) { Note("connections", machineName, passed, message); }
             public void WindowsServiceUpgradeAvailable(string machineName, string version, string path) { }
             public void UserLogin(int iService, int iPriceRegion, int orderNumber, string userName, string machineName, DateTime time) { }
             public void UserLogout(int iService, int iPriceRegion, int orderNumber, string userName, string machineName, DateTime time) { }
@@ -138,6 +140,48 @@ namespace alveTra.Tests.HostService
             Assert.Equal("completed|HOST|7|1|2|first", staying.Next());
             Assert.Equal("completed|HOST|7|2|2|second", staying.Next());
             Assert.Null(gone.Next(300));
+        }
+
+        [Fact]
+        public void NoticesWhileTheServiceIsGoneAreLostAndTheNextOneReachesItBack()
+        {
+            _publisher.PublishPriceUpdateCompleted("HOST", "7", 1, 3, "first");
+            HostServiceCallbackFactory.Host.Abort();
+            _publisher.PublishPriceUpdateCompleted("HOST", "7", 2, 3, "lost");
+            _publisher.PublishPriceUpdateCompleted("HOST", "7", 2, 3, "lost");
+            HostServiceCallbackFactory.StartHost();
+            var window = new Window();
+            window.Subscribe();
+
+            _publisher.PublishPriceUpdateCompleted("HOST", "7", 3, 3, "back");
+
+            Assert.Equal("completed|HOST|7|3|3|back", window.Next());
+        }
+
+        [Fact]
+        public void TheTelroLorServiceTellsTheSubscribersItsConnectionTest()
+        {
+            var server = new ContentServer();
+            server.Store(ContentServer.Page("1", 1));
+            server.Publish(ContentServer.Page("1", 1));
+            ApplicationPaths.DataCoreFolder = Path.Combine(server.Root, "cores");
+            DocumentDataCores.CloseDataCores();
+            DocumentDataCores.OpenDataCores();
+            telroLorService.Program.PublishNotices(_publisher);
+            var window = new Window();
+            window.Subscribe();
+            try
+            {
+                new DocumentServices().RequestCheckRemoteConnections("PC1");
+            }
+            finally
+            {
+                DocumentDataCores.CloseDataCores();
+            }
+
+            string notice = window.Next();
+            Assert.StartsWith("connections|" + Helpers.NetworkBrowser.FullComputerName() + "|True|", notice);
+            Assert.Contains("PC1: file://", notice);
         }
 
         [Fact]

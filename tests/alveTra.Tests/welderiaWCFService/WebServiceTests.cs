@@ -105,7 +105,7 @@ namespace alveTra.Tests.welderiaWCFService
             HostServiceFactory.StartHost();
             HostServiceCallbackFactory.TcpServiceHostPort = EndpointTests.FreePort();
             HostServiceCallbackFactory.StartHost();
-            telroLorService.Program.PublishInstallNotices(new DocumentServicesNotificationsService());
+            telroLorService.Program.PublishNotices(new DocumentServicesNotificationsService());
             var window = new NotificationsTests.Window();
             window.Subscribe();
             DocumentServices.MachineIDRegisteredEventArgs told = null;

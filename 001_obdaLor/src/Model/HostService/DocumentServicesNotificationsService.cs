@@ -11,31 +11,38 @@ namespace obdaLor.Model.HostService
     /// </summary>
     public class DocumentServicesNotificationsService
     {
-        private readonly ChannelFactory<IDocumentServicesNotificationsPublisherContract> _channelFactory;
+        private readonly object _sending = new object();
+        private readonly string _address;
+        private ChannelFactory<IDocumentServicesNotificationsPublisherContract> _channelFactory;
         private IDocumentServicesNotificationsPublisherContract _channel;
 
         public DocumentServicesNotificationsService()
         {
-            _channelFactory = new ChannelFactory<IDocumentServicesNotificationsPublisherContract>(
-                HostServiceCallbackFactory.NetTcpServiceBinding, HostServiceCallbackFactory.NetTcpServiceAddress("localhost"));
+            _address = HostServiceCallbackFactory.NetTcpServiceAddress("localhost");
         }
 
         /// <summary>
-        /// Sends the notice on the open channel, or on a new one when it has gone.
+        /// Sends the notice on the open channel, or on a new one when it has gone. Each channel
+        /// has a factory of its own: Mono makes no channel again from a factory whose channel was
+        /// aborted.
         /// </summary>
         private void Publish(Action<IDocumentServicesNotificationsPublisherContract> notice)
         {
-            lock (_channelFactory)
+            lock (_sending)
             {
-                if (_channel == null)
-                    _channel = _channelFactory.CreateChannel();
                 try
                 {
+                    // Made inside the try: Mono's factory already connects.
+                    if (_channel == null)
+                    {
+                        _channelFactory = new ChannelFactory<IDocumentServicesNotificationsPublisherContract>(HostServiceCallbackFactory.NetTcpServiceBinding, _address);
+                        _channel = _channelFactory.CreateChannel();
+                    }
                     notice(_channel);
                 }
                 catch (Exception ex) when (HostServiceCallbackFactory.IsChannelGone(ex))
                 {
-                    ((ICommunicationObject)_channel).Abort();
+                    _channelFactory.Abort();
                     _channel = null;
                 }
             }
@@ -122,6 +129,15 @@ namespace obdaLor.Model.HostService
         public void PublishEndpointShutdown(string endpointName, Uri endpointUri)
         {
             Publish(c => c.EndpointShutdown(endpointName, endpointUri));
+        }
+
+        /// <summary>
+        /// The outcome of one connection test the machine ran (see
+        /// DocumentServices.RequestCheckRemoteConnections), with the message its subscribers show.
+        /// </summary>
+        public void PublishRemoteConnectionsTestCompleted(string machineName, bool passed, string message)
+        {
+            Publish(c => c.RemoteConnectionsTestCompleted(machineName, passed, message));
         }
 
         #endregion

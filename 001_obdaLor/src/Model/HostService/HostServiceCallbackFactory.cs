@@ -48,11 +48,12 @@ namespace obdaLor.Model.HostService
         }
 
         /// <summary>
-        /// True for the errors of a channel whose other end has gone.
+        /// True for the errors of a channel whose other end has gone (Mono tells a socket shut down
+        /// or refused under a channel as the socket's own error).
         /// </summary>
         internal static bool IsChannelGone(Exception ex)
         {
-            return ex is CommunicationException || ex is TimeoutException || ex is ObjectDisposedException;
+            return ex is CommunicationException || ex is TimeoutException || ex is ObjectDisposedException || ex is System.IO.IOException || ex is System.Net.Sockets.SocketException;
         }
 
         /// <summary>
