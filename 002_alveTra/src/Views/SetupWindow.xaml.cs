@@ -99,6 +99,7 @@ namespace alveTra.Views
         /// <param name="e"></param>
         private void OnClosing(object sender, CancelEventArgs e)
         {
+            DocumentServices.OnRemoteConnectionsTestCompleted -= OnLocalConnectionsTestCompleted;
         }
 
         #region Events
@@ -164,6 +165,13 @@ namespace alveTra.Views
                 }
                 else
                 {
+                    // A Reader hosting the services itself runs the test in this process and tells
+                    // each result on a service thread, once to this window.
+                    if (this.MainWindow.HomeTabSourceViewModel.ActiveEndpoint.eHostType == welderiaEndpoint.HostType.Local)
+                    {
+                        DocumentServices.OnRemoteConnectionsTestCompleted -= OnLocalConnectionsTestCompleted;
+                        DocumentServices.OnRemoteConnectionsTestCompleted += OnLocalConnectionsTestCompleted;
+                    }
                     this.MainWindow.HomeTabSourceViewModel.ActiveEndpoint.CheckServiceConnections();
                 }
             }
@@ -173,6 +181,14 @@ namespace alveTra.Views
         {
             ViewModel.ProxySettingsMessage = string.Empty;
             ViewModel.IsProxySettingsMessageVisible = false;
+        }
+
+        /// <summary>
+        /// A result of this machine's own document services, shown on this window's thread.
+        /// </summary>
+        private void OnLocalConnectionsTestCompleted(DocumentServices.RemoteConnectionsTestCompletedEventArgs e)
+        {
+            Dispatcher.BeginInvoke(new Action(() => DocumentServices_OnRemoteConnectionsTestCompleted(e)));
         }
 
         /// <summary>
