@@ -9,6 +9,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using alveTra.Tests.Support;
 using obdaLor.Model.Common;
+using obdaLor.Model.Common.Enums;
 using obdaLor.Model.HostService;
 using obdaLor.Models;
 using telroLor;
@@ -80,6 +81,25 @@ namespace alveTra.Tests.HostService
                 DocumentServices.OnPriceUpdateAborted -= onEnd;
             }
             return ends;
+        }
+
+        /// <summary>
+        /// Connecting the main window to this machine while the Reader hosts the services itself,
+        /// with no telroLor service: the model calls of MainWindow.LoadEndpoint__.
+        /// </summary>
+        [Fact]
+        public async Task FailedSettingsReadKeepsTheEndpointAndItsSavedSubscription()
+        {
+            welderiaEndpoint.WindowsServiceSettingsServicesPort = FreePort();
+
+            welderiaEndpoint endpoint = Endpoints.GetEndpoint("localhost", null, HostServiceFactory.TcpServiceHostPort);
+            Assert.False(await endpoint.LoadSettingsAsync());
+            await endpoint.LoadPriceGuidesAsync();
+
+            Assert.True(endpoint.IsConnected);
+            Assert.Null(endpoint.LastException);
+            Assert.Equal(welderiaEndpoint.HostType.Local, endpoint.eHostType);
+            Assert.Equal(7, endpoint.InstalledSubscriptions.FindSubscription(Service.eRSR, PriceRegion.ECA).OrderNumber);
         }
 
         [Fact]
