@@ -161,8 +161,8 @@ namespace alveTra
     }
 
     /// <summary>
-    /// Shows the index page chosen in the index pages gallery, a gallery category: its first
-    /// page, with its section loaded first; and closes the gallery's drop-down.
+    /// Shows the page chosen in the index pages gallery, with its section loaded first, and closes
+    /// the gallery's drop-down.
     /// </summary>
     private async Task SetSelectedPageWithResultsAsync(SelectionChangedEventArgs e)
     {
@@ -172,11 +172,11 @@ namespace alveTra
       if (e.AddedItems.Count != 1)
         return;
 
-      var galleryItem = e.AddedItems[0] as PageNavigatorGalleryItem;
-      if (galleryItem == null)
+      var pageItem = e.AddedItems[0] as PricebookPageItem;
+      if (pageItem == null)
         return;
 
-      await LoadSectionPageAsync(IndexPagesButton, galleryItem.Section, galleryItem.GalleryCategoryItemSource[0].PageNumber, null);
+      await LoadSectionPageAsync(IndexPagesButton, pageItem.Section, pageItem.PageNumber, null);
     }
 
     /// <summary>

@@ -115,7 +115,7 @@ namespace alveTra.Tests.ViewModels
             PageNavigator navigator = await OpenAsync(2);
             Assert.Equal(1, PageNavigator.LeftPageNo);
 
-            // As the index pages gallery opens its entry: the section, then the entry's first page.
+            // As the index pages gallery opens a page of it: its section, then the page.
             await navigator.LoadAsync("Wheels");
             await navigator.LoadGalleryAsync();
             await navigator.GotoPageViewAsync(navigator.PageGalleryItems[0].GalleryCategoryItemSource[0].PageNumber);

@@ -16,7 +16,8 @@ namespace alveTra.Tests.ViewModels
         [Fact]
         public void AMachineAddedWithItsDataCoresAndThenDeletedIsReadBackSo()
         {
-            Pricebooks.Default.Reset();
+            Pricebooks.Default.DiscoveredDataCoreSources = new DataCoreSources().Serialize();
+            Pricebooks.Default.ConnectionMachines = new ConnectionMachineCollection();
             var source = new DataCoreSource { MachineName = "OTHER-PC", OrderNum = 3, eService = Service.eRSR, ePriceRegion = PriceRegion.ECA, RootPath = @"D:\welderia" };
             var sources = new DataCoreSources(Pricebooks.Default.DiscoveredDataCoreSources);
             sources.Add(source);
