@@ -168,7 +168,7 @@ namespace alveTra.Tests.HostService
                 Assert.True(endpoint.PingMachine().Result);
                 Assert.Null(endpoint.LastException);
 
-                welderiaEndpoint.WindowsServiceDocumentServicesPort = ClosedPort();
+                welderiaEndpoint.WindowsServiceDocumentServicesPort = EndpointTests.FreePort();
                 Assert.False(endpoint.PingMachine().Result);
                 Assert.NotNull(endpoint.LastException);
             }
@@ -188,7 +188,7 @@ namespace alveTra.Tests.HostService
             try
             {
                 new DocumentServices().RequestCheckRemoteConnections("PC1");
-                obdaLor.Properties.Settings.Default.ContentServerAddress = "http://localhost:" + ClosedPort() + "/";
+                obdaLor.Properties.Settings.Default.ContentServerAddress = "http://localhost:" + EndpointTests.FreePort() + "/";
                 new DocumentServices().RequestCheckRemoteConnections("PC1");
             }
             finally
@@ -199,15 +199,6 @@ namespace alveTra.Tests.HostService
             Assert.Equal(new[] { true, false }, results.Select(r => r.Passed));
             Assert.Null(results[0].Error);
             Assert.IsType<WebException>(results[1].Error);
-        }
-
-        private static int ClosedPort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         [Fact]
@@ -242,34 +233,6 @@ namespace alveTra.Tests.HostService
             Assert.Empty(Client().Subscriptions());
         }
 
-        /// <summary>
-        /// Runs the order's price update through the service and returns the ends it told,
-        /// completed or aborted, once the first has come.
-        /// </summary>
-        private List<DocumentServices.PriceUpdateProgressEventArgs> RunPriceUpdate(Action<DocumentServices.PriceUpdateProgressEventArgs> onProgress = null)
-        {
-            var ends = new List<DocumentServices.PriceUpdateProgressEventArgs>();
-            var ended = new ManualResetEventSlim();
-            DocumentServices.PriceUpdateProgressEventHandler onEnd = e => { lock (ends) ends.Add(e); ended.Set(); };
-            DocumentServices.PriceUpdateProgressEventHandler progress = e => onProgress?.Invoke(e);
-            DocumentServices.OnPriceUpdateCompleted += onEnd;
-            DocumentServices.OnPriceUpdateAborted += onEnd;
-            DocumentServices.OnPriceUpdateProgress += progress;
-            try
-            {
-                Client().RunPriceUpdate(7, "pc1");
-                Assert.True(ended.Wait(TimeSpan.FromSeconds(60)));
-                Thread.Sleep(1000);
-            }
-            finally
-            {
-                DocumentServices.OnPriceUpdateCompleted -= onEnd;
-                DocumentServices.OnPriceUpdateAborted -= onEnd;
-                DocumentServices.OnPriceUpdateProgress -= progress;
-            }
-            return ends;
-        }
-
         private void PublishStoredPagesAnd(params string[] newPages)
         {
             PageItem wheels = ContentServer.Page("3", 1);
@@ -287,7 +250,7 @@ namespace alveTra.Tests.HostService
             PublishStoredPagesAnd("10", "5");
             var told = new List<string>();
 
-            RunPriceUpdate(e => told.Add(e.Counter + "/" + e.Count + " " + e.PageNumber));
+            PriceUpdateRun.Ends(() => Client().RunPriceUpdate(7, "pc1"), e => told.Add(e.Counter + "/" + e.Count + " " + e.PageNumber));
 
             Assert.Equal(new[] { "1/2 5", "2/2 10" }, told);
         }
@@ -295,9 +258,9 @@ namespace alveTra.Tests.HostService
         [Fact]
         public void APriceUpdateThatCannotReachTheContentServerEndsWithItsError()
         {
-            obdaLor.Properties.Settings.Default.ContentServerAddress = "http://localhost:" + ClosedPort() + "/";
+            obdaLor.Properties.Settings.Default.ContentServerAddress = "http://localhost:" + EndpointTests.FreePort() + "/";
 
-            var end = Assert.Single(RunPriceUpdate());
+            var end = Assert.Single(PriceUpdateRun.Ends(() => Client().RunPriceUpdate(7, "pc1")));
 
             Assert.NotNull(end.Error);
             Assert.Equal(end.Error.Message, end.Message);

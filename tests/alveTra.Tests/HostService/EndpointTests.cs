@@ -57,33 +57,6 @@ namespace alveTra.Tests.HostService
         }
 
         /// <summary>
-        /// Runs the order's price update through the endpoint and returns the ends the machine
-        /// told, completed or aborted, a second after the first.
-        /// </summary>
-        private async Task<List<DocumentServices.PriceUpdateProgressEventArgs>> RunUpdate(DocumentServices.PriceUpdateProgressEventHandler onProgress = null)
-        {
-            var ends = new List<DocumentServices.PriceUpdateProgressEventArgs>();
-            var ended = new ManualResetEventSlim();
-            DocumentServices.PriceUpdateProgressEventHandler onEnd = e => { lock (ends) ends.Add(e); ended.Set(); };
-            DocumentServices.OnPriceUpdateProgress += onProgress;
-            DocumentServices.OnPriceUpdateCompleted += onEnd;
-            DocumentServices.OnPriceUpdateAborted += onEnd;
-            try
-            {
-                await _endpoint.RunPriceUpdate(7);
-                Assert.True(ended.Wait(TimeSpan.FromSeconds(60)));
-                Thread.Sleep(1000);
-            }
-            finally
-            {
-                DocumentServices.OnPriceUpdateProgress -= onProgress;
-                DocumentServices.OnPriceUpdateCompleted -= onEnd;
-                DocumentServices.OnPriceUpdateAborted -= onEnd;
-            }
-            return ends;
-        }
-
-        /// <summary>
         /// Connecting the main window to this machine while the Reader hosts the services itself,
         /// with no telroLor service: the model calls of MainWindow.LoadEndpoint__.
         /// </summary>
@@ -137,7 +110,7 @@ namespace alveTra.Tests.HostService
             Assert.Equal(new[] { 2 }, checkedCounts);
             Assert.Equal(new[] { "5", "10" }, _endpoint.PriceUpdatePendingPages(7).Select(p => p.Number));
 
-            Assert.Null(Assert.Single(await RunUpdate(e => _endpoint.RunPriceUpdate(7).Wait())).Error);
+            Assert.Null(Assert.Single(PriceUpdateRun.Ends(() => _endpoint.RunPriceUpdate(7).Wait(), e => _endpoint.RunPriceUpdate(7).Wait())).Error);
 
             welderiaSubscription subscription = _endpoint.GetSubscription(7);
             Assert.Equal(5, subscription.PageCount);
@@ -152,7 +125,7 @@ namespace alveTra.Tests.HostService
             foreach (string page in new[] { "5", "6", "7" })
                 _server.Publish(ContentServer.Page(page, 1), "page " + page);
 
-            Assert.Single(await RunUpdate(e => _endpoint.CancelPriceUpdate(7).Wait()));
+            Assert.Single(PriceUpdateRun.Ends(() => _endpoint.RunPriceUpdate(7).Wait(), e => _endpoint.CancelPriceUpdate(7).Wait()));
 
             Assert.Equal(3, _endpoint.GetSubscription(7).PageCount);
         }

@@ -38,45 +38,16 @@ namespace alveTra.Tests.HostService
             DocumentDataCores.CloseDataCores();
         }
 
-        private static DocumentServices.PriceUpdateProgressEventArgs RunPriceUpdate()
-        {
-            DocumentServices.PriceUpdateProgressEventArgs end = null;
-            var ended = new ManualResetEventSlim();
-            DocumentServices.PriceUpdateProgressEventHandler onEnd = e => { end = e; ended.Set(); };
-            DocumentServices.OnPriceUpdateCompleted += onEnd;
-            DocumentServices.OnPriceUpdateAborted += onEnd;
-            try
-            {
-                new DocumentServices().RunPriceUpdate(7, "pc1");
-                Assert.True(ended.Wait(TimeSpan.FromSeconds(30)), "no end was told");
-            }
-            finally
-            {
-                DocumentServices.OnPriceUpdateCompleted -= onEnd;
-                DocumentServices.OnPriceUpdateAborted -= onEnd;
-            }
-            return end;
-        }
-
         [Fact]
         public void ARunStoppedByAListenerEndsWithItsErrorAndFreesItsOrderWhoseNextRunTellsItsMessage()
         {
             _server.Publish(ContentServer.Page("4", 1), "part 4");
             _server.Publish(ContentServer.Page("5", 1), "part 5");
-            DocumentServices.PriceUpdateProgressEventHandler failing = e => { throw new InvalidOperationException("listener failed"); };
-            DocumentServices.OnPriceUpdateProgress += failing;
-            DocumentServices.PriceUpdateProgressEventArgs stopped;
-            try
-            {
-                stopped = RunPriceUpdate();
-            }
-            finally
-            {
-                DocumentServices.OnPriceUpdateProgress -= failing;
-            }
+            Action run = () => new DocumentServices().RunPriceUpdate(7, "pc1");
+            DocumentServices.PriceUpdateProgressEventArgs stopped = Assert.Single(PriceUpdateRun.Ends(run, e => { throw new InvalidOperationException("listener failed"); }));
 
             Assert.Equal("listener failed", stopped.Error.Message);
-            DocumentServices.PriceUpdateProgressEventArgs completed = RunPriceUpdate();
+            DocumentServices.PriceUpdateProgressEventArgs completed = Assert.Single(PriceUpdateRun.Ends(run));
             Assert.Null(completed.Error);
             Assert.StartsWith("Price update completed.", completed.Message);
             Assert.Equal(new[] { "4", "5" }, new DocumentServices().SectionPageList(7, "Brakes"));
