@@ -356,8 +356,7 @@ namespace alveTra
 
 		private void AppNotifyIconInitializeMenu()
 		{
-			// This WPF menu is not attached to the Windows Forms icon here, so it appears only if
-			// opened from code.
+			// The Windows Forms icon opens this WPF menu at the pointer on a right click.
 			this.AppNotifyIconMenu = new System.Windows.Controls.ContextMenu();
 			System.Windows.Controls.MenuItem exit = new System.Windows.Controls.MenuItem
 			{
@@ -367,6 +366,11 @@ namespace alveTra
 			this.AppNotifyIconMenu.Items.Add(exit);
 
 			this.AppNotifyIcon.MouseDoubleClick += new System.Windows.Forms.MouseEventHandler(this.OnAppNotifyIconMouseDoubleClick);
+			this.AppNotifyIcon.MouseUp += (sender, e) =>
+			{
+				if (e.Button == System.Windows.Forms.MouseButtons.Right)
+					this.AppNotifyIconMenu.IsOpen = true;
+			};
 		}
 
     /***********************************

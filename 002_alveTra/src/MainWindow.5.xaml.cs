@@ -107,7 +107,15 @@ namespace alveTra
             // Handlers are linked before the cores are opened, so events raised while the cores
             // open already have a subscriber.
             InitLocalDataCoreEventHandlers();
-            DocumentServices.OnDataCoreLoaded += e => OnDataCoreLoaded(this, e);
+            // A core is loaded on a service thread, often before any endpoint is connected: the
+            // handler writes the order through the active endpoint, so it runs on the window's
+            // thread once that endpoint lists the order.
+            DocumentServices.OnDataCoreLoaded += e => Dispatcher.BeginInvoke((Action)(() =>
+            {
+              var endpoint = HomeTabSourceViewModel.ActiveEndpoint;
+              if (endpoint != null && endpoint.InstalledSubscriptions.FindSubscription(e.eService, e.ePriceRegion) != null)
+                OnDataCoreLoaded(this, e);
+            }));
           }
           catch (Exception exception)
           {

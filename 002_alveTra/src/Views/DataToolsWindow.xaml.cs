@@ -408,12 +408,13 @@ namespace alveTra.Views
 			ViewModel.ArchiveProgressCount = files.Length;
 			ViewModel.ArchiveProgressCounter = 0;
 
+			// This requires parentWindow; it is null unless the window is owned by a
+			// MainWindow. The open pricebook is read here, on the window's thread.
+			var activeContent = parentWindow.HomeTabPricebookViewModel.ActiveContent;
+
 			//raise to background thread
 			await TaskEx.Run(() =>
 			{
-				// This requires parentWindow; it is null unless the window is owned by a
-				// MainWindow.
-				var activeContent = parentWindow.HomeTabPricebookViewModel.ActiveContent;
 				foreach (var file in files)
 				{
 					var fi = new FileInfo(file);

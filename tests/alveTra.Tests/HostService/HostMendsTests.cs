@@ -54,6 +54,23 @@ namespace alveTra.Tests.HostService
         }
 
         [Fact]
+        public void ARunWhoseProxySettingIsNoAddressEndsWithThatErrorAndFreesItsOrder()
+        {
+            _server.Publish(ContentServer.Page("4", 1), "part 4");
+            Action run = () => new DocumentServices().RunPriceUpdate(7, "pc1");
+            obdaLor.Properties.Settings.Default.GlobalProxyAddress = "no address";
+            try
+            {
+                Assert.IsType<UriFormatException>(Assert.Single(PriceUpdateRun.Ends(run)).Error);
+            }
+            finally
+            {
+                obdaLor.Properties.Settings.Default.GlobalProxyAddress = string.Empty;
+            }
+            Assert.Null(Assert.Single(PriceUpdateRun.Ends(run)).Error);
+        }
+
+        [Fact]
         public void AnOrderInstalledOnAChosenDriveIsOpenedThereAtTheNextStartWithTheOrderAndMachineIDItKeeps()
         {
             const int orderNum = 90817;

@@ -418,7 +418,7 @@ namespace obdaLor.Model.HostService
                     return;
                 _runningUpdates[orderNum] = null;
             }
-            if (!LoadPendingUpdate(orderNum, machineName, false, sync =>
+            Action<Synchronize> run = sync =>
             {
                 Exception error = sync.LastError ?? sync.UpdateChecklist.LastError;
                 PriceUpdateProgressEventArgs end = new PriceUpdateProgressEventArgs() { MachineName = machineName, OrderNumber = orderNum.ToString(), Error = error, Message = (error == null) ? null : error.Message };
@@ -467,9 +467,18 @@ namespace obdaLor.Model.HostService
                     _runningUpdates[orderNum] = sync;
                 }
                 sync.UpdateBackgroundWorker.RunWorkerAsync();
-            }))
+            };
+            try
             {
+                if (!LoadPendingUpdate(orderNum, machineName, false, run))
+                    EndPriceUpdate(orderNum);
+            }
+            catch (Exception ex)
+            {
+                // E.g. a proxy setting that is no address: the run ends before it reaches the
+                // content server, and is told so as a run that could not reach it.
                 EndPriceUpdate(orderNum);
+                RaisePriceUpdateEvent(OnPriceUpdateCompleted, new PriceUpdateProgressEventArgs() { MachineName = machineName, OrderNumber = orderNum.ToString(), Error = ex, Message = ex.Message });
             }
         }
 
