@@ -108,6 +108,9 @@ namespace alveTra
                 
                 LoadLanguageResources();
                 InitCommandBindings();
+                InitTouchGestures();
+                // The viewers open at the zoom saved when the Reader last closed.
+                LeftDocumentViewer.Zoom = RightDocumentViewer.Zoom = Settings.General.Default.DocumentViewerZoomLevel;
                 AppNotifyIconInitialize();
                 WindowState = WindowState.Maximized;
             }

@@ -118,7 +118,7 @@ namespace alveTra
         }
         else if (PageNavigator.LeftPageNo > PageNavigator.PageNumber1 && PageNavigator.LeftPageNo > 1)
         {
-          var previousPageNo = PageNavigator.PageNumber1 - 1;
+          var previousPageNo = PageNavigator.PageNumber1;
           await PageNavigator.SearchPageNumberAsync(previousPageNo);
           await SynchronizeSelectedPageSectionAsync(previousPageNo);
         }

@@ -126,12 +126,9 @@ namespace alveTra
         {
             return await System.Threading.Tasks.TaskEx.Run(() =>
             {
-                // Section IDs are loaded only once, on the pool thread, from the first data source
-                // searched.
-                if (this.SectionsIDs.Count == 0)
-                {
-                    this.SectionsIDs = ds.SectionIDs;
-                }
+                // Section IDs are loaded on the pool thread from the data source searched, as each
+                // pricebook has its own sections.
+                this.SectionsIDs = ds.SectionIDs;
 
                 KeywordSearchCollection collection = new KeywordSearchCollection();
                 foreach (KeywordSearchResult result in results)

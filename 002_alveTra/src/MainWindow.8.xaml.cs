@@ -157,9 +157,10 @@ namespace alveTra
 					var loadedItem = await LoadIndexMenuItem(HomeTabPricebookViewModel.ActiveContent, indexItem, sectionIDs);
 					index[i] = loadedItem;
 				}
+				// SetCurrentValue keeps the binding to Index, so the next pricebook's index shows.
 				if (index != null)
 				{
-					IndexSearchButtonItemsControl.ItemsSource = index;
+					IndexSearchButtonItemsControl.SetCurrentValue(ItemsControl.ItemsSourceProperty, index);
 				}
 				// Raised so that bindings to Index pick up the replaced items.
 				HomeTabSearchViewModel.RaisePropertyChanged("Index");

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -90,6 +91,11 @@ namespace alveTra.Tests.ViewModels
             PageNavigator navigator = await OpenAsync(2);
             Assert.True(await PageNavigator.SearchPageNumberAsync(3));
             Assert.Equal("Brakes 2,3", Shown(navigator));
+            // Previous from a spread that starts on the page after the first shows the first.
+            Assert.False(PageNavigator.EnablePageMovePrevious());
+            Assert.True(await PageNavigator.SearchPageNumberAsync(PageNavigator.PageNumber1));
+            Assert.Equal("Brakes 1,2", Shown(navigator));
+            Assert.True(await PageNavigator.SearchPageNumberAsync(3));
 
             Assert.True(PageNavigator.EnablePageMoveNext());
             Assert.True(await PageNavigator.SearchPageNumberAsync(PageNavigator.LeftPageNo += 2));
@@ -107,6 +113,23 @@ namespace alveTra.Tests.ViewModels
             Assert.True(await PageNavigator.GetNextPageSection());
             Assert.True(await PageNavigator.SearchPageNumberAsync(PageNavigator.LeftPageNo += 2));
             Assert.Equal("Wheels 4,5", Shown(navigator));
+        }
+
+        [Fact]
+        public async Task AOnePageSectionInTwoPageViewShowsItsPageAndTheNumbersShownAreTold()
+        {
+            PageItem hood = ContentServer.Page("6", 1);
+            hood.Section = "Hood";
+            DocumentDataCores.GetDataCore(7).Database.InsertPageItem(hood, new byte[0]);
+            PageNavigator navigator = await OpenAsync(2);
+            await navigator.LoadAsync("Hood");
+            var told = new List<string>();
+            navigator.PropertyChanged += (sender, e) => { lock (told) told.Add(e.PropertyName); };
+
+            await navigator.GotoPageViewAsync("6");
+            Assert.Equal("Hood 6,", Shown(navigator));
+            Assert.Contains("PrimaryPageNumber", told);
+            Assert.Contains("SecondaryPageNumber", told);
         }
 
         [Fact]

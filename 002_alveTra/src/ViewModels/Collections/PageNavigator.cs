@@ -348,6 +348,7 @@ namespace alveTra.ViewModels.Collections
                 {
                     _primaryPageItem = value;
                     RaisePropertyChanged("PrimaryPageItem");
+                    RaisePropertyChanged("PrimaryPageNumber");
                 }
             }
         }
@@ -423,6 +424,7 @@ namespace alveTra.ViewModels.Collections
                 {
                     _secondaryPageItem = value;
                     RaisePropertyChanged("SecondaryPageItem");
+                    RaisePropertyChanged("SecondaryPageNumber");
                 }
             }
         }
@@ -691,10 +693,17 @@ namespace alveTra.ViewModels.Collections
                         case 2:
                             int pageNumberIndex = PageToIndex(pageNumber);
                             if (pageNumberIndex == -1) pageNumberIndex = 0;
-                            // The last page is shown as the right half, with its predecessor on
-                            // the left, so a spread always holds two pages. Example: with 10
-                            // pages, a request for index 9 shows 8 and 9.
-                            if (pageNumberIndex == PageNavigatorItems.Count - 1)
+                            // A section of one page shows it alone. Otherwise the last page is
+                            // shown as the right half, with its predecessor on the left, so a
+                            // spread always holds two pages. Example: with 10 pages, a request for
+                            // index 9 shows 8 and 9.
+                            if (PageNavigatorItems.Count == 1)
+                            {
+                                PageNavigatorItems[0].IsVisible = true;
+                                this.PrimaryPageItem = PageNavigatorItems[0];
+                                this.SecondaryPageItem = null;
+                            }
+                            else if (pageNumberIndex == PageNavigatorItems.Count - 1)
                             {
                                 PageNavigatorItems[pageNumberIndex - 1].IsVisible = true;
                                 PageNavigatorItems[pageNumberIndex].IsVisible = true;
