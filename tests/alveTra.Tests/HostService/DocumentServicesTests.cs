@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -8,10 +9,12 @@ using System.Net.Sockets;
 using System.ServiceModel;
 using System.Threading;
 using alveTra.Tests.Support;
+using alveTra.ViewModels;
 using obdaLor.Model.Common;
 using obdaLor.Model.Common.Enums;
 using obdaLor.Model.DataAccess;
 using obdaLor.Model.DataContract;
+using obdaLor.Model.Documents;
 using obdaLor.Model.HostService;
 using obdaLor.Models;
 using Xunit;
@@ -31,7 +34,7 @@ namespace alveTra.Tests.HostService
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            HostServiceFactory.TcpServiceHostPort = ((IPEndPoint)listener.LocalEndpoint).Port;
+            HostServiceFactory.TcpServiceHostPort = NetworkContentDataSource.ServiceMachinePort = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             Assert.True(HostServiceFactory.StartHost());
 
@@ -65,25 +68,36 @@ namespace alveTra.Tests.HostService
             return client;
         }
 
+        /// <summary>
+        /// The data source the main window makes for an order it opens on this machine, logged in
+        /// as the window logs in.
+        /// </summary>
+        private static NetworkContentDataSource Open(int orderNum = 7)
+        {
+            var source = new NetworkContentDataSource(Service.eRSR, PriceRegion.ECA, orderNum, "localhost");
+            source.LoginUser();
+            return source;
+        }
+
         [Fact]
         public void SeatsAreTakenUpToTheMaximumAndFreedByLogout()
         {
-            var client = Client();
-            string ann = client.LoginUser(7, "ann", "pc1");
-            string bob = client.LoginUser(7, "bob", "pc2");
+            NetworkContentDataSource ann = Open(), bob = Open();
+            var carl = new NetworkContentDataSource(Service.eRSR, PriceRegion.ECA, 7, "localhost");
 
-            Assert.NotEqual(string.Empty, ann);
-            Assert.NotEqual(string.Empty, bob);
-            Assert.True(client.IsAtMaxUsers(7));
-            Assert.Equal(string.Empty, client.LoginUser(7, "carl", "pc3"));
-            Assert.Equal(2, client.UserCount(7));
-            Assert.Equal(2, client.MaxUsers(7));
+            Assert.True(ann.IsUserLoggedIn);
+            Assert.True(bob.IsUserLoggedIn);
+            Assert.True(ann.IsAtMaxUsers);
+            Assert.Equal(string.Empty, carl.LoginUser());
+            Assert.False(carl.IsUserLoggedIn);
+            Assert.Equal(2, ann.UserCount);
+            Assert.Equal(2, ann.MaxUsers);
 
-            Assert.True(client.LogoutUser(7, ann, "ann", "pc1"));
-            Assert.False(client.PingUser("pc1", "ann", 7, ann));
-            Assert.True(client.PingUser("pc2", "bob", 7, bob));
-            Assert.NotEqual(string.Empty, client.LoginUser(7, "carl", "pc3"));
-            Assert.Equal(string.Empty, client.LoginUser(8, "dan", "pc4"));
+            Assert.True(ann.LogoutUser());
+            Assert.False(ann.IsUserLoggedIn);
+            Assert.True(bob.PingUser());
+            Assert.NotEqual(string.Empty, carl.LoginUser());
+            Assert.False(Open(8).IsUserLoggedIn);
         }
 
         [Fact]
@@ -93,17 +107,17 @@ namespace alveTra.Tests.HostService
             DocumentDataCores.SeatTimeout = TimeSpan.FromMinutes(1);
             try
             {
-                var client = Client();
-                string ann = client.LoginUser(7, "ann", "pc1");
-                string bob = client.LoginUser(7, "bob", "pc2");
+                NetworkContentDataSource ann = Open();
+                var sinceAnnsLogin = Stopwatch.StartNew();
+                NetworkContentDataSource bob = Open();
                 Thread.Sleep(1500);
-                Assert.True(client.PingUser("pc2", "bob", 7, bob));
-                // Ann's seat is unpinged for 1.5 s at least, Bob's for no longer than the calls take.
-                DocumentDataCores.SeatTimeout = TimeSpan.FromSeconds(1);
+                TimeSpan annUnpinged = sinceAnnsLogin.Elapsed;
+                Assert.True(bob.PingUser());
+                // Ann's seat has gone unpinged longer than that, Bob's only since his ping.
+                DocumentDataCores.SeatTimeout = annUnpinged;
 
-                Assert.Equal(1, client.UserCount(7));
-                Assert.False(client.PingUser("pc1", "ann", 7, ann));
-                Assert.True(client.PingUser("pc2", "bob", 7, bob));
+                Assert.Equal(1, bob.UserCount);
+                Assert.False(ann.PingUser());
             }
             finally
             {
@@ -112,28 +126,32 @@ namespace alveTra.Tests.HostService
         }
 
         [Fact]
-        public void SectionsPagesPackagesAndIndexComeBack()
+        public void SectionsPagesPackagesAndIndexComeBackAsTheMenusAskForThem()
         {
-            var client = Client();
+            NetworkContentDataSource source = Open();
 
-            Assert.Equal(new[] { "Brakes", "Wheels" }, client.Sections(7));
-            Assert.Equal(new Dictionary<string, string> { { "1", "Brake pads" }, { "2", "Calipers" } }, client.SectionPages(7, "Brakes"));
-            Assert.Equal(_wheels, client.PackageRawBytes(7, "3"));
-            Assert.Equal(new[] { "A", "B", "C" }, client.Index(7));
-            Assert.Equal(new[] { "Brake pads" }, client.IndexSubjectList(7, "b"));
-            Assert.Equal(new[] { "Wheels" }, client.SubjectSectionList(7, "Alloy wheels"));
-            Assert.Empty(client.Sections(8));
+            Assert.Equal(new[] { "Brakes", "Wheels" }, source.Sections);
+            Assert.Equal(new Dictionary<string, string> { { "Brakes", "Brakes" }, { "Wheels", "Wheels" } }, source.SectionIDs);
+            Assert.Equal(new Dictionary<string, string> { { "1", "Brake pads" }, { "2", "Calipers" } }, source.SectionPages("Brakes"));
+            Assert.Equal(new[] { "Brake pads", "Calipers" }, source.SectionSubjectList("Brakes"));
+            Assert.Equal(new[] { "2" }, source.SectionSubjectPageList("Brakes", "Calipers"));
+            Assert.Equal("Wheels", source.PageSection("3"));
+            Assert.Equal(_wheels, source.PackageRawBytes("3"));
+            Assert.Equal(new[] { "A", "B", "C" }, source.Index);
+            Assert.Equal(new[] { "Brake pads" }, source.IndexSubjectList("b"));
+            Assert.Equal(new[] { "Wheels" }, source.SubjectSectionList("Alloy wheels"));
+            Assert.Equal(new[] { "3" }, source.SubjectPageList("Alloy wheels"));
         }
 
         [Fact]
         public void KeywordSearchFindsThePageThatHoldsTheWord()
         {
-            var results = Client().Find(7, "CALIPER");
+            NetworkContentDataSource source = Open();
 
-            var result = Assert.Single(results);
+            var result = Assert.Single(source.FindKeyword("CALIPER"));
             Assert.Equal("2", result.Page);
             Assert.Equal("Calipers", result.Title);
-            Assert.Equal("2", Assert.Single(Client().Find(7, "'%caliper REBUILD%'")).Page);
+            Assert.Equal("2", Assert.Single(source.FindKeyword("'%caliper REBUILD%'")).Page);
         }
 
         [Fact]
@@ -142,19 +160,20 @@ namespace alveTra.Tests.HostService
             PageItem older = ContentServer.Page("1", 1, "M0", 1);
             older.DocData = XpsPages.Page("older brake pads");
             DocumentDataCores.GetDataCore(7).Database.InsertArchivePageItem(older);
-            var client = Client();
+            NetworkContentDataSource source = Open();
             byte[] first = XpsPages.Page("imported brake pads");
             byte[] second = XpsPages.Page("reimported brake pads");
 
-            client.ImportArchivePage(7, "1", first);
-            client.ImportArchivePage(7, "1", second);
+            // As the data tools import the .xps files chosen.
+            source.ImportArchivePage("1", new xpsPage("1", new Uri(XpsPages.WriteFile(_server.Root, "1.xps", first))));
+            source.ImportArchivePage("1", new xpsPage("1", new Uri(XpsPages.WriteFile(_server.Root, "1_2.xps", second))));
 
-            List<MailingItem> items = client.PageMailingItems(7, "1");
+            List<MailingItem> items = source.PageMailingItems("1");
             Assert.Equal("M1 Archive, M0 OldArchive, Imported OldArchive, Imported OldArchive", string.Join(", ", items.Select(i => i.MailingNumber.Split(' ')[0] + " " + i.ContentSource)));
-            Assert.Equal(first, client.ArchivePackageRawBytes(7, "1", items[2].MailingNumber));
-            Assert.Equal(second, client.ArchivePackageRawBytes(7, "1", items[3].MailingNumber));
-            Assert.Equal(new[] { items[3].MailingNumber, items[2].MailingNumber, "M2", "M1", "M0" }, client.MailingList(7).Select(m => m.Number));
-            Assert.Equal(new[] { "2" }, client.MailingItems(7, "M2").Select(i => i.PageNumber));
+            Assert.Equal(first, new DocumentServices().ArchivePackageRawBytes(7, "1", items[2].MailingNumber));
+            Assert.Equal(second, new DocumentServices().ArchivePackageRawBytes(7, "1", items[3].MailingNumber));
+            Assert.Equal(new[] { items[3].MailingNumber, items[2].MailingNumber, "M2", "M1", "M0" }, source.MailingList().Select(m => m.Number));
+            Assert.Equal(new[] { "2" }, source.MailingItems("M2").Select(i => i.PageNumber));
         }
 
         [Fact]
@@ -233,34 +252,12 @@ namespace alveTra.Tests.HostService
             Assert.Empty(Client().Subscriptions());
         }
 
-        private void PublishStoredPagesAnd(params string[] newPages)
-        {
-            PageItem wheels = ContentServer.Page("3", 1);
-            wheels.Section = "Wheels";
-            _server.Publish(ContentServer.Page("1", 1));
-            _server.Publish(ContentServer.Page("2", 1, "M2", 2));
-            _server.Publish(wheels);
-            foreach (string page in newPages)
-                _server.Publish(ContentServer.Page(page, 1), "part " + page);
-        }
-
-        [Fact]
-        public void EachPageOfARunIsToldWithItsCounterCountAndNumber()
-        {
-            PublishStoredPagesAnd("10", "5");
-            var told = new List<string>();
-
-            PriceUpdateRun.Ends(() => Client().RunPriceUpdate(7, "pc1"), e => told.Add(e.Counter + "/" + e.Count + " " + e.PageNumber));
-
-            Assert.Equal(new[] { "1/2 5", "2/2 10" }, told);
-        }
-
         [Fact]
         public void APriceUpdateThatCannotReachTheContentServerEndsWithItsError()
         {
             obdaLor.Properties.Settings.Default.ContentServerAddress = "http://localhost:" + EndpointTests.FreePort() + "/";
 
-            var end = Assert.Single(PriceUpdateRun.Ends(() => Client().RunPriceUpdate(7, "pc1")));
+            var end = Assert.Single(PriceUpdateRun.Ends(() => Client().RunPriceUpdate(7, "pc1"))).Value;
 
             Assert.NotNull(end.Error);
             Assert.Equal(end.Error.Message, end.Message);

@@ -72,23 +72,12 @@ namespace alveTra.Tests.HostService
             Assert.True(endpoint.IsConnected);
             Assert.Null(endpoint.LastException);
             Assert.Equal(welderiaEndpoint.HostType.Local, endpoint.eHostType);
+            Assert.Equal(2, Assert.Single(endpoint.InstalledSubscriptions).PageCount);
             Assert.Equal(7, endpoint.InstalledSubscriptions.FindSubscription(Service.eRSR, PriceRegion.ECA).OrderNumber);
         }
 
         [Fact]
-        public async Task ConnectingListsTheInstalledSubscriptionWithItsPageCount()
-        {
-            await _endpoint.LoadPriceGuidesAsync();
-
-            Assert.True(_endpoint.IsConnected);
-            welderiaSubscription subscription = Assert.Single(_endpoint.InstalledSubscriptions);
-            Assert.Equal(7, subscription.OrderNumber);
-            Assert.Equal(2, subscription.PageCount);
-            Assert.Equal(welderiaEndpoint.HostType.Local, _endpoint.eHostType);
-        }
-
-        [Fact]
-        public async Task CheckedUpdateListsItsPagesAndItsOneRunAtATimeStoresThemInPageOrder()
+        public async Task CheckedUpdateListsItsPagesAndItsOneRunAtATimeStoresAndTellsThemInPageOrder()
         {
             DocumentDataCores.GetDataCore(7).Database.InsertPageItem(ContentServer.Page("20", 1), XpsPages.Page("part 20"));
             _server.Publish(ContentServer.Page("20", 1));
@@ -110,7 +99,13 @@ namespace alveTra.Tests.HostService
             Assert.Equal(new[] { 2 }, checkedCounts);
             Assert.Equal(new[] { "5", "10" }, _endpoint.PriceUpdatePendingPages(7).Select(p => p.Number));
 
-            Assert.Null(Assert.Single(PriceUpdateRun.Ends(() => _endpoint.RunPriceUpdate(7).Wait(), e => _endpoint.RunPriceUpdate(7).Wait())).Error);
+            var told = new List<string>();
+            Assert.Null(Assert.Single(PriceUpdateRun.Ends(() => _endpoint.RunPriceUpdate(7).Wait(), e =>
+            {
+                told.Add(e.Counter + "/" + e.Count + " " + e.PageNumber);
+                _endpoint.RunPriceUpdate(7).Wait();
+            })).Value.Error);
+            Assert.Equal(new[] { "1/2 5", "2/2 10" }, told);
 
             welderiaSubscription subscription = _endpoint.GetSubscription(7);
             Assert.Equal(5, subscription.PageCount);
@@ -125,7 +120,7 @@ namespace alveTra.Tests.HostService
             foreach (string page in new[] { "5", "6", "7" })
                 _server.Publish(ContentServer.Page(page, 1), "page " + page);
 
-            Assert.Single(PriceUpdateRun.Ends(() => _endpoint.RunPriceUpdate(7).Wait(), e => _endpoint.CancelPriceUpdate(7).Wait()));
+            Assert.Equal("aborted", Assert.Single(PriceUpdateRun.Ends(() => _endpoint.RunPriceUpdate(7).Wait(), e => _endpoint.CancelPriceUpdate(7).Wait())).Key);
 
             Assert.Equal(3, _endpoint.GetSubscription(7).PageCount);
         }
@@ -164,12 +159,12 @@ namespace alveTra.Tests.HostService
             {
                 IServicesSettingsContract client = ServiceSettingsHostCore.TcpClient("localhost", ServiceSettingsHostCore.TcpServiceHostPort);
                 client.SetRemoteClientsCanRunUpdates(true);
-                client.SetRemoteClientsNotifiedOfUpdates(true);
+                client.SetRemoteClientsNotifiedOfUpdates(false);
                 welderiaEndpoint.DisconnectClient(client);
 
                 Assert.True(await _endpoint.LoadSettingsAsync());
                 Assert.True(_endpoint.RemoteClientsCanRunUpdate);
-                Assert.True(_endpoint.RemoteClientsNotifiedOfUpdates);
+                Assert.False(_endpoint.RemoteClientsNotifiedOfUpdates);
             }
             finally
             {

@@ -44,10 +44,10 @@ namespace alveTra.Tests.HostService
             _server.Publish(ContentServer.Page("4", 1), "part 4");
             _server.Publish(ContentServer.Page("5", 1), "part 5");
             Action run = () => new DocumentServices().RunPriceUpdate(7, "pc1");
-            DocumentServices.PriceUpdateProgressEventArgs stopped = Assert.Single(PriceUpdateRun.Ends(run, e => { throw new InvalidOperationException("listener failed"); }));
+            DocumentServices.PriceUpdateProgressEventArgs stopped = Assert.Single(PriceUpdateRun.Ends(run, e => { throw new InvalidOperationException("listener failed"); })).Value;
 
             Assert.Equal("listener failed", stopped.Error.Message);
-            DocumentServices.PriceUpdateProgressEventArgs completed = Assert.Single(PriceUpdateRun.Ends(run));
+            DocumentServices.PriceUpdateProgressEventArgs completed = Assert.Single(PriceUpdateRun.Ends(run)).Value;
             Assert.Null(completed.Error);
             Assert.StartsWith("Price update completed.", completed.Message);
             Assert.Equal(new[] { "4", "5" }, new DocumentServices().SectionPageList(7, "Brakes"));
@@ -61,13 +61,13 @@ namespace alveTra.Tests.HostService
             obdaLor.Properties.Settings.Default.GlobalProxyAddress = "no address";
             try
             {
-                Assert.IsType<UriFormatException>(Assert.Single(PriceUpdateRun.Ends(run)).Error);
+                Assert.IsType<UriFormatException>(Assert.Single(PriceUpdateRun.Ends(run)).Value.Error);
             }
             finally
             {
                 obdaLor.Properties.Settings.Default.GlobalProxyAddress = string.Empty;
             }
-            Assert.Null(Assert.Single(PriceUpdateRun.Ends(run)).Error);
+            Assert.Null(Assert.Single(PriceUpdateRun.Ends(run)).Value.Error);
         }
 
         [Fact]

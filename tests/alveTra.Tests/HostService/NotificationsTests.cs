@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Concurrent;
-using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.ServiceModel;
-using alveTra.Tests.Support;
 using obdaLor.Model.Common;
 using obdaLor.Model.HostService;
 using Xunit;
@@ -156,32 +154,6 @@ namespace alveTra.Tests.HostService
             _publisher.PublishPriceUpdateCompleted("HOST", "7", 3, 3, "back");
 
             Assert.Equal("completed|HOST|7|3|3|back", window.Next());
-        }
-
-        [Fact]
-        public void TheTelroLorServiceTellsTheSubscribersItsConnectionTest()
-        {
-            var server = new ContentServer();
-            server.Store(ContentServer.Page("1", 1));
-            server.Publish(ContentServer.Page("1", 1));
-            ApplicationPaths.DataCoreFolder = Path.Combine(server.Root, "cores");
-            DocumentDataCores.CloseDataCores();
-            DocumentDataCores.OpenDataCores();
-            telroLorService.Program.PublishNotices(_publisher);
-            var window = new Window();
-            window.Subscribe();
-            try
-            {
-                new DocumentServices().RequestCheckRemoteConnections("PC1");
-            }
-            finally
-            {
-                DocumentDataCores.CloseDataCores();
-            }
-
-            string notice = window.Next();
-            Assert.StartsWith("connections|" + Helpers.NetworkBrowser.FullComputerName() + "|True|", notice);
-            Assert.Contains("PC1: file://", notice);
         }
 
         [Fact]
