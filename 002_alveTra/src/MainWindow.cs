@@ -1054,6 +1054,9 @@ namespace alveTra
                     else
                     {
                         PageSelectorRightPageNumberBorder.Visibility = Visibility.Collapsed;
+                        // A page shown alone leaves the right viewer empty, not on the last page
+                        // shown there; the next two-page spread fills it again.
+                        DocumentViewersContainerViewModel.RightDocumentViewerSource = null;
                     }
                 }
 

@@ -28,6 +28,7 @@ namespace alveTra.Tests.HostService
     {
         private readonly ContentServer _server = new ContentServer();
         private readonly List<IDocumentServicesContract> _clients = new List<IDocumentServicesContract>();
+        private readonly List<NetworkContentDataSource> _sources = new List<NetworkContentDataSource>();
         private readonly byte[] _wheels;
 
         public DocumentServicesTests()
@@ -55,6 +56,9 @@ namespace alveTra.Tests.HostService
 
         public void Dispose()
         {
+            // Closing a data core leaves its seats, so each source logs out as the window closes it.
+            foreach (var source in _sources)
+                source.Close();
             foreach (var client in _clients)
                 ((ICommunicationObject)client).Abort();
             HostServiceFactory.Host.Close();
@@ -72,10 +76,12 @@ namespace alveTra.Tests.HostService
         /// The data source the main window makes for an order it opens on this machine, logged in
         /// as the window logs in.
         /// </summary>
-        private static NetworkContentDataSource Open(int orderNum = 7)
+        private NetworkContentDataSource Open(int orderNum = 7, bool login = true)
         {
             var source = new NetworkContentDataSource(Service.eRSR, PriceRegion.ECA, orderNum, "localhost");
-            source.LoginUser();
+            _sources.Add(source);
+            if (login)
+                source.LoginUser();
             return source;
         }
 
@@ -83,7 +89,7 @@ namespace alveTra.Tests.HostService
         public void SeatsAreTakenUpToTheMaximumAndFreedByLogout()
         {
             NetworkContentDataSource ann = Open(), bob = Open();
-            var carl = new NetworkContentDataSource(Service.eRSR, PriceRegion.ECA, 7, "localhost");
+            NetworkContentDataSource carl = Open(login: false);
 
             Assert.True(ann.IsUserLoggedIn);
             Assert.True(bob.IsUserLoggedIn);
@@ -245,9 +251,12 @@ namespace alveTra.Tests.HostService
                 DocumentDataCores.OnContentSourcesInitialized -= onInitialized;
             }
 
-            Client().LoginUser(7, "ann", "pc1");
-            Assert.Single(DocumentDataCores.DataCoresUsers());
+            // Closing the data cores leaves the seats of users still logged in, for the window to
+            // count before it closes; they are freed by logout.
+            string ann = Client().LoginUser(7, "ann", "pc1");
             DocumentDataCores.CloseDataCores();
+            Assert.Equal("ann on pc1", Assert.Single(DocumentDataCores.DataCoresUsers()));
+            Assert.True(Client().LogoutUser(7, ann, "ann", "pc1"));
             Assert.Empty(DocumentDataCores.DataCoresUsers());
             Assert.Empty(Client().Subscriptions());
         }

@@ -157,14 +157,18 @@ namespace alveTra.Tests.HostService
             ServiceHost host = ServicesSettings.Open(Path.Combine(_server.Root, "telroLorService.settings"));
             try
             {
-                IServicesSettingsContract client = ServiceSettingsHostCore.TcpClient("localhost", ServiceSettingsHostCore.TcpServiceHostPort);
-                client.SetRemoteClientsCanRunUpdates(true);
-                client.SetRemoteClientsNotifiedOfUpdates(false);
-                welderiaEndpoint.DisconnectClient(client);
+                // Both default to false; each is read back true once, beside the other false.
+                foreach (bool canRun in new[] { true, false })
+                {
+                    IServicesSettingsContract client = ServiceSettingsHostCore.TcpClient("localhost", ServiceSettingsHostCore.TcpServiceHostPort);
+                    client.SetRemoteClientsCanRunUpdates(canRun);
+                    client.SetRemoteClientsNotifiedOfUpdates(!canRun);
+                    welderiaEndpoint.DisconnectClient(client);
 
-                Assert.True(await _endpoint.LoadSettingsAsync());
-                Assert.True(_endpoint.RemoteClientsCanRunUpdate);
-                Assert.False(_endpoint.RemoteClientsNotifiedOfUpdates);
+                    Assert.True(await _endpoint.LoadSettingsAsync());
+                    Assert.Equal(canRun, _endpoint.RemoteClientsCanRunUpdate);
+                    Assert.Equal(!canRun, _endpoint.RemoteClientsNotifiedOfUpdates);
+                }
             }
             finally
             {

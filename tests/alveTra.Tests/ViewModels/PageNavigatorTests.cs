@@ -22,6 +22,7 @@ namespace alveTra.Tests.ViewModels
     public class PageNavigatorTests : IDisposable
     {
         private readonly ContentServer _server = new ContentServer();
+        private readonly List<NetworkContentDataSource> _sources = new List<NetworkContentDataSource>();
 
         public PageNavigatorTests()
         {
@@ -44,13 +45,16 @@ namespace alveTra.Tests.ViewModels
 
         public void Dispose()
         {
+            foreach (var source in _sources)
+                source.Close();
             HostServiceFactory.Host.Close();
             DocumentDataCores.CloseDataCores();
         }
 
-        private static async Task<PageNavigator> OpenAsync(int viewerCount)
+        private async Task<PageNavigator> OpenAsync(int viewerCount)
         {
             var source = new NetworkContentDataSource(Service.eRSR, PriceRegion.ECA, 7, "localhost");
+            _sources.Add(source);
             Assert.NotEqual(string.Empty, source.LoginUser());
             var navigator = new PageNavigator() { ViewerCount = viewerCount, ContentDataSource = source };
             await navigator.LoadAsync("Brakes");

@@ -298,14 +298,13 @@ namespace obdaLor.Model.HostService
         }
 
         /// <summary>
-        /// Closes the data cores; their users lose their seats.
+        /// Closes the data cores; the seats of users still logged in remain to be counted.
         /// </summary>
         public static void CloseDataCores()
         {
             lock (_lock)
             {
                 _dataCores.Clear();
-                _seats.Clear();
             }
         }
 
