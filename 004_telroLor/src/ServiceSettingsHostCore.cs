@@ -39,7 +39,7 @@ namespace telroLor
         public static string NetHttpServiceAddress(string machineName)
         {
             string serviceAddress = String.Format
-              ("http://{0}/{1}", machineName, serviceEndpointName);
+              ("https://{0}/{1}", machineName, serviceEndpointName);
             return serviceAddress;
         }
 
@@ -59,7 +59,7 @@ namespace telroLor
                 return NetHttpServiceAddress(machineName);
 
             string serviceAddress = String.Format
-              ("http://{0}:{1}/{2}", machineName, port, serviceEndpointName);
+              ("https://{0}:{1}/{2}", machineName, port, serviceEndpointName);
             return serviceAddress;
         }
 
@@ -69,7 +69,7 @@ namespace telroLor
             {
                 NetTcpBinding netTcpBinding = new NetTcpBinding();
                 netTcpBinding.PortSharingEnabled = false;
-                netTcpBinding.Security.Mode = SecurityMode.None;
+                netTcpBinding.Security.Mode = SecurityMode.Transport;
                 netTcpBinding.TransferMode = TransferMode.Buffered;
                 netTcpBinding.CloseTimeout = ServiceSettingsHostCore.DefaultTimeout;
                 netTcpBinding.OpenTimeout = ServiceSettingsHostCore.DefaultTimeout;
@@ -87,7 +87,8 @@ namespace telroLor
             get
             {
                 BasicHttpBinding netHttpBinding = new BasicHttpBinding();
-                netHttpBinding.Security.Mode = BasicHttpSecurityMode.None;
+                netHttpBinding.Security.Mode = BasicHttpSecurityMode.Transport;
+                netHttpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Windows;
                 netHttpBinding.TransferMode = TransferMode.Buffered;
                 netHttpBinding.CloseTimeout = ServiceSettingsHostCore.DefaultTimeout;
                 netHttpBinding.OpenTimeout = ServiceSettingsHostCore.DefaultTimeout;
