@@ -109,13 +109,13 @@ namespace obdaLor
         {
             get
             {
-                // Get all Version attributes on this assembly
-                object[] attributes = Assembly.GetEntryAssembly().GetCustomAttributes(typeof(AssemblyVersionAttribute), false);
-                // If there aren't any Version attributes, return an empty string
-                if (attributes.Length == 0)
+                // The compiler keeps the assembly version in the assembly's name, not as a custom attribute
+                Version version = Assembly.GetEntryAssembly().GetName().Version;
+                // If there isn't any version, return an empty string
+                if (version == null)
                     return string.Empty;
-                // If there is a Version attribute, return its value
-                return ((AssemblyVersionAttribute)attributes[0]).Version;
+                // If there is a version, return its value
+                return version.ToString();
             }
         }
 
