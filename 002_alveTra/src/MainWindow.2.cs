@@ -342,7 +342,6 @@ namespace alveTra
 
             if ( error != null )
                 {
-                sub.UpdateErrorCount += 1;
                 sub.IsUpdateMessageVisible = true;
                 sub.UpdateMessage = error.Message;
 

@@ -161,13 +161,15 @@ namespace alveTra
                 bool AllComponentsInstalled = (await obdaLor.Model.Common.Helpers.DataAccessFileManager.ConfigDatabaseExists() == false);
 
                 // Task.Run keeps the database work off the UI thread. A failure in the checks, the
-                // install or the upgrade is swallowed by the empty catch below.
+                // install or the upgrade is shown and logged below.
                 var result = AllComponentsInstalled
                     ? await Task.Run(() => obdaLor.Model.Common.Helpers.DataAccessFileManager.InstallLocalDatabaseFromDataDirectory())
                     : await Task.Run(() => obdaLor.Model.Common.Helpers.DataAccessFileManager.UpgradeLocalDatabaseFromDataDirectory());
             }
-            catch
+            catch (Exception error)
             {
+                System.Windows.MessageBox.Show(error.Message, Title + " Local Database Error");
+                App.SystemEventLog.WriteReaderError("Local database install or upgrade error.", error);
             }
         }
         

@@ -117,7 +117,8 @@ namespace alveTra
             var titleItem = (TitleItem) expandedMenuItem.Header;
             var targetTitle = string.Empty;
             // With no sub-items, the jump goes ahead only when the subject lies in exactly one
-            // section. Zero or several sections leave the menu open and do nothing.
+            // section. Zero or several sections leave the menu open and do nothing; a subject with
+            // sub-items lies in several, and its section is chosen from them.
             if (titleItem.Sections.Count == 0)
             {
                 var titles = HomeTabPricebookViewModel.ActiveContent.SubjectSectionList(titleItem.PageTitle);
@@ -126,6 +127,8 @@ namespace alveTra
                 else
                     return;
             }
+            else
+                return;
             var matchedTitle = titleItem.PageTitle;
             Mouse.OverrideCursor = Cursors.Wait;
             // Closes the drop-down and yields before loading, so the menu disappears and the wait

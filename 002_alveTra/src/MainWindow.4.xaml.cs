@@ -392,9 +392,10 @@ namespace alveTra
       }
 
       // LoadEndpoint__ connects the machine at its saved address and port and loads it: settings,
-      // subscriptions, their notices and the purchased orders.
+      // subscriptions, their notices and the purchased orders. The machine is marked connected
+      // only when it answered.
       await LoadEndpoint__(connectionMachine);
-      connectionMachine.IsConnected = true;
+      connectionMachine.IsConnected = HomeTabSourceViewModel.ActiveEndpoint.IsConnected;
     }
 
     private async Task<bool> LoadSettingsAsync(welderiaEndpoint endPoint)
@@ -926,7 +927,7 @@ namespace alveTra
       // added.
       endpointWindow.ShowDialog();
 
-      // Any exception from the refresh is ignored, and the locations drop-down then stays closed.
+      // An exception from the refresh is shown, and the locations drop-down then stays closed.
       try
       {
         HomeTabSourceViewModel.UpdateMachinesDataContext();
@@ -936,8 +937,9 @@ namespace alveTra
 
         LocationsButton.IsDropDownOpen = true;
       }
-      catch
+      catch (Exception exception)
       {
+        ShowNotification(Utils.GetResourceString(Resx.resfeErrorDescription), exception);
       }
 
     }

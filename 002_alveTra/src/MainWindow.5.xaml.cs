@@ -207,9 +207,9 @@ namespace alveTra
             }
           }
         }
-        catch
+        catch (Exception exception)
         {
-
+          ShowNotification(Utils.GetResourceString(Resx.resfeErrorDescription), exception);
         }
 
         // ClickOnce network-deployed copies are skipped here, so this check runs only for other

@@ -165,8 +165,9 @@ namespace alveTra
 				// Raised so that bindings to Index pick up the replaced items.
 				HomeTabSearchViewModel.RaisePropertyChanged("Index");
 			}
-			catch
+			catch (Exception exception)
 			{
+				ShowNotification(Utils.GetResourceString(Resx.resfeErrorDescription), exception);
 			}
 		}
 

@@ -43,8 +43,8 @@ namespace alveTra
 
             Visual v = await this.GetPendingUpdatePageVisualAsync(pcp.Section, pcp.Number, pcp.OrderNum, this.HomeTabSourceViewModel.ActiveEndpoint);
 
-            // The button and message are restored only when a visual was produced; otherwise the
-            // message stays up.
+            // The page is printed only when a visual was produced; the button and message are
+            // restored either way, so the print can be tried again.
             if (v != null)
             {
                 // The dialog is created once and reused, so its queue is the default queue at the
@@ -56,14 +56,14 @@ namespace alveTra
                 }
                 // In WPF units of 1/96 inch, a thickness of 50 is about 0.52 inch per side.
                 Utils.PrintVisual(v, "", new System.Windows.Thickness(50), this._printDlg);
-
-                pcp.IsPrintButtonVisible = true;
-                pcp.IsMessageVisible = false;
-                pcp.Message = "";
-                src.DataContext = pcp;
-
-                await TaskEx.Yield();
             }
+
+            pcp.IsPrintButtonVisible = true;
+            pcp.IsMessageVisible = false;
+            pcp.Message = "";
+            src.DataContext = pcp;
+
+            await TaskEx.Yield();
         }
 
         /// <summary>

@@ -60,6 +60,7 @@ namespace alveTra
 
         private async void OnInstallMachineButtonClick(object sender, RoutedEventArgs e)
         {
+            bool refused = false;
             try
             {
                 // A warning is shown only when the cache root is not the default content root and
@@ -76,6 +77,7 @@ namespace alveTra
 
                         if (result == MessageBoxResult.No)
                         {
+                            refused = true;
                             return;
                         }
                     }
@@ -85,9 +87,10 @@ namespace alveTra
             {
                 string machineName = ClientName;
 
-                HostClientProxy proxy = HostClientProxy.GetConfiguredClientProxy(machineName);
+                HostClientProxy proxy = refused ? null : HostClientProxy.GetConfiguredClientProxy(machineName);
 
-                // No proxy is configured for this client name, so nothing is installed.
+                // The user refused, or no proxy is configured for this client name, so nothing is
+                // installed.
                 if (proxy != null)
                 {
                     try
@@ -1069,8 +1072,11 @@ namespace alveTra
 
                 RenderDocumentViewer(viewer, pageNavigatorItem);
             }
-            catch
+            catch (Exception exception)
             {
+                // The viewers leave their loading state, and the error is shown.
+                OnDocumentViewersLoaded();
+                ShowNotification(Utils.GetResourceString(Resx.resfeErrorDescription), exception);
             }
         }
 

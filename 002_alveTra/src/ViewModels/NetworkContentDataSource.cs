@@ -213,11 +213,13 @@ namespace alveTra.ViewModels
                     ICommunicationObject contractObject = _contentService as ICommunicationObject;
                     if (contractObject != null)
                     {
-                        // Only an open channel is closed. A faulted or already closed one is left
-                        // alone, and any error while closing is ignored so that cleanup never
-                        // hides the result of the request.
+                        // An open channel is closed and a faulted one aborted; an already closed
+                        // one is left alone, and any error while closing is ignored so that
+                        // cleanup never hides the result of the request.
                         if (contractObject.State == System.ServiceModel.CommunicationState.Opened)
                             contractObject.Close();
+                        else if (contractObject.State == System.ServiceModel.CommunicationState.Faulted)
+                            contractObject.Abort();
                     }
                 }
             }
@@ -263,6 +265,8 @@ namespace alveTra.ViewModels
                 {
                     if (contractObject.State == System.ServiceModel.CommunicationState.Opened)
                         contractObject.Close();
+                    else if (contractObject.State == System.ServiceModel.CommunicationState.Faulted)
+                        contractObject.Abort();
                 }
             }
         }
@@ -298,6 +302,8 @@ namespace alveTra.ViewModels
                 {
                     if (contractObject.State == System.ServiceModel.CommunicationState.Opened)
                         contractObject.Close();
+                    else if (contractObject.State == System.ServiceModel.CommunicationState.Faulted)
+                        contractObject.Abort();
                 }
             }
         }
@@ -321,14 +327,15 @@ namespace alveTra.ViewModels
             return true;
         }
         /// <summary>
-        /// Connects and then disconnects right away. A failure is reported mainly through the
-        /// connection events raised by Connect.
+        /// Connects and then disconnects right away. Connect tells a failure through its
+        /// connection events and does not throw, so the host is pinged once more for the result.
         /// </summary>
         public bool PingHost()
         {
             try
             {
                 Connect();
+                _contentService.PingHost();
                 return true;
             }
             catch (Exception e)

@@ -180,10 +180,10 @@ namespace alveTra.ViewModels
                 foreach (DataCoreSource oSource in e.OldItems)
                 {
                     ConnectionMachineCollectionItem oItem = new ConnectionMachineCollectionItem(oSource.MachineName);
-                    // There is only one entry per machine name, so removing any source on a
-                    // machine drops that entry, even if another source on the same machine
-                    // remains.
-                    this.Machines.Remove(oItem);
+                    // There is only one entry per machine name; it is dropped once no source on
+                    // that machine remains.
+                    if (!this.DataCoreSources.Any(s => string.Equals(s.MachineName, oSource.MachineName, StringComparison.CurrentCultureIgnoreCase)))
+                        this.Machines.Remove(oItem);
 
                     // The button is hidden only when the last machine is gone.
                     if (this.Machines.Count == 0)

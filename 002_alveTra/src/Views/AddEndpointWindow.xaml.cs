@@ -220,10 +220,12 @@ namespace alveTra.Views
             if (this.WorkgroupName.Text.Length > 0)
             {
                 _viewModel.RunWorkgroupSearchEnabled = true;
+                FindWorkgroupMachinesButton.IsEnabled = true;
             }
             else
             {
                 _viewModel.RunWorkgroupSearchEnabled = false;
+                FindWorkgroupMachinesButton.IsEnabled = false;
             }
         }
 

@@ -379,6 +379,7 @@ namespace alveTra.Views
 				}
 				counter++;
 			}
+			wc.Dispose();
 		}
 
 		private async void ArchiveImportButton_Click(object sender, RoutedEventArgs e)
@@ -408,32 +409,41 @@ namespace alveTra.Views
 			ViewModel.ArchiveProgressCount = files.Length;
 			ViewModel.ArchiveProgressCounter = 0;
 
-			// This requires parentWindow; it is null unless the window is owned by a
-			// MainWindow. The open pricebook is read here, on the window's thread.
-			var activeContent = parentWindow.HomeTabPricebookViewModel.ActiveContent;
-
-			//raise to background thread
-			await TaskEx.Run(() =>
+			try
 			{
-				foreach (var file in files)
+				// This requires parentWindow; it is null unless the window is owned by a
+				// MainWindow. The open pricebook is read here, on the window's thread.
+				var activeContent = parentWindow.HomeTabPricebookViewModel.ActiveContent;
+
+				//raise to background thread
+				await TaskEx.Run(() =>
 				{
-					var fi = new FileInfo(file);
-					// For example, "12345_2.xps" becomes "12345_2" and then "12345". Everything
-					// from the first underscore on is dropped.
-					var pageNumber = fi.Name.Replace(fi.Extension, "");
-					if (pageNumber.Contains("_"))
+					foreach (var file in files)
 					{
-						var ar = pageNumber.Split('_');
-						pageNumber = ar[0];
+						var fi = new FileInfo(file);
+						// For example, "12345_2.xps" becomes "12345_2" and then "12345". Everything
+						// from the first underscore on is dropped.
+						var pageNumber = Path.GetFileNameWithoutExtension(fi.Name);
+						if (pageNumber.Contains("_"))
+						{
+							var ar = pageNumber.Split('_');
+							pageNumber = ar[0];
+						}
+						ViewModel.ArchiveProgressMessage = pageNumber;
+
+						var page = new xpsPage(pageNumber, new Uri(file));
+						activeContent.ImportArchivePage(pageNumber, page);
+
+						ViewModel.ArchiveProgressCounter++;
 					}
-					ViewModel.ArchiveProgressMessage = pageNumber;
-
-					var page = new xpsPage(pageNumber, new Uri(file));
-					activeContent.ImportArchivePage(pageNumber, page);
-
-					ViewModel.ArchiveProgressCounter++;
-				}
-			});
+				});
+			}
+			catch (Exception ex)
+			{
+				// A file that is no page, or no main window, ends the import with its error shown;
+				// the bar and the button are then reset as after an import.
+				MessageBox.Show(ex.Message, Title, MessageBoxButton.OK, MessageBoxImage.Warning);
+			}
 
 			ViewModel.IsArchiveImportRunning = false;
 			// This resets the bar to an empty range of 0 of 100 for the next import.

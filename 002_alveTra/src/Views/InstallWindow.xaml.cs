@@ -363,7 +363,9 @@ namespace alveTra.Views
 
       // Order matters here. The data core is added, price guides are loaded, and then the update
       // check runs. Its result comes back in CheckedPriceUpdateAvailable, which starts the page
-      // download.
+      // download. Without the ribbon group's view model there is no endpoint to add it to.
+      if (SourceRibbonGroupViewModel == null)
+        return;
       SourceRibbonGroupViewModel.ActiveEndpoint.AddSubscriptionDataCore(dataCore, ViewModel.Order);
       await SourceRibbonGroupViewModel.ActiveEndpoint.LoadPriceGuidesAsync();
       SourceRibbonGroupViewModel.ActiveEndpoint.CheckPriceUpdateAvailable(dataCore.OrderNum);
@@ -556,7 +558,7 @@ namespace alveTra.Views
           sb.PageCount=SourceRibbonGroupViewModel.ActiveEndpoint.GetSubscription(order).PageCount;
 
           sb.IsCheckUpdateButtonVisible = true;
-          sb.PriceUpdateState = welderiaSubscription.ePriceUpdateState.UpdateAvailable;
+          sb.PriceUpdateState = welderiaSubscription.ePriceUpdateState.eUpdateIsReady;
 
           SourceRibbonGroupViewModel.ActiveEndpoint.InstalledSubscriptions[subsIdx] = sb;
           SourceRibbonGroupViewModel.ActiveEndpoint.RaisePropertyChanged("InstalledSubscriptions");

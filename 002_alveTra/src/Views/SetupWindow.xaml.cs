@@ -82,11 +82,11 @@ namespace alveTra.Views
                 // to test against.
                 ConnectionsTabItem.Visibility = Visibility.Collapsed;
             }
-            else if (this.MainWindow.HomeTabSourceViewModel.ActiveEndpoint == null)
+            else if (this.MainWindow.HomeTabSourceViewModel == null)
             {
                 ConnectionsTabItem.Visibility = Visibility.Collapsed;
             }
-            else if (this.MainWindow.HomeTabSourceViewModel == null)
+            else if (this.MainWindow.HomeTabSourceViewModel.ActiveEndpoint == null)
             {
                 ConnectionsTabItem.Visibility = Visibility.Collapsed;
             }
@@ -100,6 +100,7 @@ namespace alveTra.Views
         private void OnClosing(object sender, CancelEventArgs e)
         {
             DocumentServices.OnRemoteConnectionsTestCompleted -= OnLocalConnectionsTestCompleted;
+            DocumentServices.OnRemoteConnectionsTestCompleted -= DocumentServices_OnRemoteConnectionsTestCompleted;
         }
 
         #region Events
@@ -127,7 +128,7 @@ namespace alveTra.Views
         /// <summary>
         /// CheckServiceConnections
         /// </summary>
-        public void CheckServiceConnections()
+        public async void CheckServiceConnections()
         {
             if (this.MainWindow.HomeTabSourceViewModel.ActiveEndpoint != null)
             {
@@ -159,7 +160,8 @@ namespace alveTra.Views
 
                     DocumentServices docSvc = new DocumentServices();
                     // OnRemoteConnectionsTestCompleted is static, so the handler is attached to
-                    // the type rather than to docSvc.
+                    // the type rather than to docSvc, once, until this window closes.
+                    DocumentServices.OnRemoteConnectionsTestCompleted -= DocumentServices_OnRemoteConnectionsTestCompleted;
                     DocumentServices.OnRemoteConnectionsTestCompleted += DocumentServices_OnRemoteConnectionsTestCompleted;
                     docSvc.RequestCheckRemoteConnections(this.MainWindow.HomeTabSourceViewModel.ActiveEndpoint.MachineName);
                 }
@@ -172,7 +174,10 @@ namespace alveTra.Views
                         DocumentServices.OnRemoteConnectionsTestCompleted -= OnLocalConnectionsTestCompleted;
                         DocumentServices.OnRemoteConnectionsTestCompleted += OnLocalConnectionsTestCompleted;
                     }
-                    this.MainWindow.HomeTabSourceViewModel.ActiveEndpoint.CheckServiceConnections();
+                    // The request answers once every test has run (none when no data core is
+                    // open), and the wait cursor goes with it.
+                    await this.MainWindow.HomeTabSourceViewModel.ActiveEndpoint.CheckServiceConnections();
+                    Mouse.OverrideCursor = null;
                 }
             }
         }

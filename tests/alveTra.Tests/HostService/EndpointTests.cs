@@ -8,6 +8,7 @@ using System.ServiceModel;
 using System.Threading;
 using System.Threading.Tasks;
 using alveTra.Tests.Support;
+using alveTra.ViewModels;
 using obdaLor.Model.Common;
 using obdaLor.Model.Common.Enums;
 using obdaLor.Model.HostService;
@@ -148,6 +149,8 @@ namespace alveTra.Tests.HostService
             Assert.Empty(_endpoint.InstalledSubscriptions);
             Assert.Null(_endpoint.GetSubscription(7));
             Assert.False(await _endpoint.LoadSettingsAsync());
+            NetworkContentDataSource.ServiceMachinePort = welderiaEndpoint.WindowsServiceDocumentServicesPort;
+            Assert.False(new NetworkContentDataSource(Service.eRSR, PriceRegion.ECA, 7, "localhost").PingHost());
         }
 
         [Fact]

@@ -196,9 +196,9 @@ namespace alveTra.ViewModels.Collections
         {
             if (this.eService != other.eService) return false;
             if (this.ePriceRegion != other.ePriceRegion) return false;
-            // ToUpper uses the current culture, so names that differ only in case are treated as
-            // the same machine.
-            if (this.MachineName.ToUpper() != other.MachineName.ToUpper()) return false;
+            // Names that differ only in case (current culture) are treated as the same machine; an
+            // alert with no machine name matches only another without one.
+            if (string.Compare(this.MachineName, other.MachineName, StringComparison.CurrentCultureIgnoreCase) != 0) return false;
             if (this.OrderNum != other.OrderNum) return false;
             if (this.Tag != null && other.Tag != null)
             {

@@ -28,7 +28,7 @@ namespace alveTra.ViewModels.Collections
 
             Service = subscription.Model.eService;
             Region = subscription.Model.ePriceRegion;
-            Subscription = subscription;
+            _subscription = subscription;
             Subscription.Model.OnEndActivation += new SubscriptionModel.OnEndActivationEventHandler(OnEndActivation);
 
             if (subscription.Model.ServiceOrder != null)
@@ -222,7 +222,7 @@ namespace alveTra.ViewModels.Collections
                 if (_isActivationRequired != value)
                 {
                     _isActivationRequired = value;
-                    RaisePropertyChanged("RequiresActivation");
+                    RaisePropertyChanged("IsActivationRequired");
                     RaisePropertyChanged("TestResultMessage");
                 }
             }
