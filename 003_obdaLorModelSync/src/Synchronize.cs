@@ -332,14 +332,14 @@ namespace obdaLor.Model.Sync
             runItemCount = items.Count;
             
 
-            // An empty queue returns before RunExit. The culture stays switched and OnEndRunUpdate
-            // is never raised.
-            if (runItemCount == 0) { return; }
+            // An empty queue ends at once: RunExit restores the culture and tells the end.
+            if (runItemCount == 0) { this.RunExit("Price update completed. No documents in queue."); return; }
 
             _progressCounter = 1;
             _progressCount = items.Count;
 
             int errorCounter = 0;
+            bool aborted = false;
             for (int i = 0; i < runItemCount; i++)
             {
                 RunEventArgs args = new RunEventArgs();
@@ -362,12 +362,14 @@ namespace obdaLor.Model.Sync
 
                     if (args.Status == Status.UserAborted)
                     {
+                        aborted = true;
                         args.Item.UpdateResult = SyncLogItem.SyncLogItemUpdateResult.Error;
                         args.Item.UpdateException = new Exception("Update aborted.");
                         UpdateBackgroundWorker.ReportProgress(ProgressPercentCompleted, args);
                         // call our progress event
                         RaiseOnProgressRunUpdate(new UpdateProgressEventArgs() { Count = args.Count, Counter = args.Counter, Item = args.Item, Result = false });
-                        // The end is told once, by RunExit after the loop.
+                        // The item's progress is told here, not again in finally, and the end is told
+                        // once, by RunExit after the loop.
                         break;
                     }
 
@@ -418,8 +420,11 @@ namespace obdaLor.Model.Sync
                 }
                 finally
                 {
-                    UpdateBackgroundWorker.ReportProgress(ProgressPercentCompleted, args);
-                    RaiseOnProgressRunUpdate(new UpdateProgressEventArgs() { Count = args.Count, Counter = args.Counter, Item = args.Item });
+                    if (!aborted)
+                    {
+                        UpdateBackgroundWorker.ReportProgress(ProgressPercentCompleted, args);
+                        RaiseOnProgressRunUpdate(new UpdateProgressEventArgs() { Count = args.Count, Counter = args.Counter, Item = args.Item });
+                    }
 
                     if (args.Exception != null)
                     {
@@ -430,7 +435,7 @@ namespace obdaLor.Model.Sync
             // The page cache is cleared so later reads see the new database contents.
             _dataCore.PagesCache.Clear();
 
-            string msg = "Price update completed." + Environment.NewLine;
+            string msg = (aborted ? "Price update aborted." : "Price update completed.") + Environment.NewLine;
             msg += string.Format("Documents pending: {0}", _progressCount) + Environment.NewLine;
             // _progressCounter starts at 1 and is incremented once per item visited. For example,
             // with 10 items all visited it ends at 11, so 10 is logged.
@@ -465,9 +470,9 @@ namespace obdaLor.Model.Sync
                     // get the existing archive (and mailing number) page item
                     PageItem currentArchivePageItem = _dataCore.Database.GetArchivePageItem(runItem.PageNumber);
 
-                    // check if the existing page item is new (has a current date and mailing number) than the existing archive page item
-                    // if so, then insert db the new page item to the archive
-                    if (currentArchivePageItem != null && currentPageItem.FileDate > currentArchivePageItem.FileDate)
+                    // check if the existing page item is new (has a current date and mailing number) than the existing archive page item,
+                    // or has no archive entry yet; if so, then insert db the page item to the archive
+                    if (currentPageItem != null && (currentArchivePageItem == null || currentPageItem.FileDate > currentArchivePageItem.FileDate))
                     {
                         _dataCore.Database.InsertArchivePageItem(currentPageItem);
                     }
@@ -705,8 +710,9 @@ namespace obdaLor.Model.Sync
         private int ProgressPercentCompleted
         {
             // The ratio of items visited to total. For example, 3 of 12 gives 25 percent, assuming
-            // Utils.Percent returns a 0 to 100 value.
-            get { return (int)Utils.Percent(_progressCounter, _progressCount); }
+            // Utils.Percent returns a 0 to 100 value. _progressCounter is already one ahead of the
+            // items visited when progress is reported.
+            get { return (int)Utils.Percent(_progressCounter - 1, _progressCount); }
         }
 
         /// <summary>

@@ -121,7 +121,9 @@ namespace alveTra.Tests.HostService
             foreach (string page in new[] { "5", "6", "7" })
                 _server.Publish(ContentServer.Page(page, 1), "page " + page);
 
-            Assert.Equal("aborted", Assert.Single(PriceUpdateRun.Ends(() => _endpoint.RunPriceUpdate(7).Wait(), e => _endpoint.CancelPriceUpdate(7).Wait())).Key);
+            var told = new List<string>();
+            Assert.Equal("aborted", Assert.Single(PriceUpdateRun.Ends(() => _endpoint.RunPriceUpdate(7).Wait(), e => { told.Add(e.PageNumber); _endpoint.CancelPriceUpdate(7).Wait(); })).Key);
+            Assert.Equal(new[] { "5", "6" }, told);
 
             Assert.Equal(3, _endpoint.GetSubscription(7).PageCount);
         }

@@ -80,6 +80,7 @@ namespace alveTra.Tests.Sync
             Assert.Equal(new[] { "5" }, database.KeywordPages("caliper"));
             Assert.Null(database.GetPageItem("2"));
             Assert.Empty(database.KeywordPages("gone"));
+            Assert.Equal("gone", Extensions.FixedPagePhrases(Package.Open(new MemoryStream(database.GetArchivePageItem("2").DocData)), "2")[0].Content);
             Assert.Equal("old price", Extensions.FixedPagePhrases(Package.Open(new MemoryStream(database.GetArchivePageItem("1").DocData)), "1")[0].Content);
 
             _server.Unpublish();
@@ -90,6 +91,7 @@ namespace alveTra.Tests.Sync
             Assert.Single(database.ArchivePages(), p => p.Number == "1");
             Assert.Equal(new[] { "1" }, database.KeywordPages("newer brake pads"));
             Assert.Empty(database.KeywordPages("new brake pads"));
+            Assert.Empty(RunUpdate().SyncLogItems);
         }
     }
 }
