@@ -260,8 +260,7 @@ namespace obdaLor
         }
         public delegate void DownloadUpdateCompletedEventHandler(object sender, DownloadUpdateCompletedEventArgs e);
         /// <summary>
-        /// Nothing shown raises this event, so subscribers are never called by this class as it
-        /// stands.
+        /// Nothing raises this event, so its subscribers are never called.
         /// </summary>
         private DownloadUpdateCompletedEventHandler DownloadUpdateCompletedEvent;
         public event DownloadUpdateCompletedEventHandler OnDownloadUpdateCompleted
