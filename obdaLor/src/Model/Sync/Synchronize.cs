@@ -121,15 +121,15 @@ namespace obdaLor.Model.Sync
             LoadPendingUpdatePages(UpdateChecklist);
         }
 
-        private CultureInfo ci;
+        private CultureInfo savedCulture;
         public void LoadPendingUpdatePages(CheckList checklist)
         {
             try
             {
                 // The culture is switched to the default one for the date comparisons and
-                // formatting below, then restored in finally. ci is a field shared with Run, so
+                // formatting below, then restored in finally. savedCulture is a field shared with Run, so
                 // the two must not overlap on one instance.
-                ci = Thread.CurrentThread.CurrentCulture;
+                savedCulture = Thread.CurrentThread.CurrentCulture;
                 Thread.CurrentThread.CurrentCulture = CultureManagement.DefaultCultureInfo;
                 
                 SyncLogItems.Clear();
@@ -151,9 +151,9 @@ namespace obdaLor.Model.Sync
                 // Pages whose stored document is empty are queued first, whatever their dates. The
                 // later loops may build an equal item for the same page, and the Contains check
                 // keeps only the first one, so the LocalPageEmpty flag wins.
-                foreach (string emptyPages in EmptyPages)
+                foreach (string emptyPageNumber in EmptyPages)
                 {
-                    int localContentIndex = localContentPages.IndexOf(new DocumentItem() { Number = emptyPages });
+                    int localContentIndex = localContentPages.IndexOf(new DocumentItem() { Number = emptyPageNumber });
 
                     if (localContentIndex != -1)
                     {
@@ -297,7 +297,7 @@ namespace obdaLor.Model.Sync
             }
             finally
             {
-                Thread.CurrentThread.CurrentCulture = ci;
+                Thread.CurrentThread.CurrentCulture = savedCulture;
                 // The list is sorted and the loaded event raised even after an error or an empty
                 // checklist, so listeners always hear that loading finished.
                 SyncLogItems.Sort();
@@ -324,7 +324,7 @@ namespace obdaLor.Model.Sync
             {
                 _webClient.Proxy = Proxy;
             }
-            ci = Thread.CurrentThread.CurrentCulture;
+            savedCulture = Thread.CurrentThread.CurrentCulture;
             Thread.CurrentThread.CurrentCulture = CultureManagement.DefaultCultureInfo;
             RemoteFileManager remoteFileManager = new RemoteFileManager(_dataCore.eService, _dataCore.ePriceRegion);
 
@@ -535,7 +535,7 @@ namespace obdaLor.Model.Sync
         /// </summary>
         void RunExit(string message)
         {
-            Thread.CurrentThread.CurrentCulture = ci;
+            Thread.CurrentThread.CurrentCulture = savedCulture;
             RaiseOnEndRunUpdate(new UpdateEventArgs() { Result = message });
         }
 
