@@ -137,8 +137,7 @@ namespace telroLor
 
         public static IServicesSettingsContract TcpClient(string hostMachineName)
         {
-            ChannelFactory<IServicesSettingsContract> netTcpChannelFactory = NetTcpServiceChannelFactory(hostMachineName);
-            return (netTcpChannelFactory.CreateChannel());
+            return NetTcpServiceChannelFactory(hostMachineName).CreateChannel();
         }
 
         public static IServicesSettingsContract TcpClient(string hostMachineName, int port)
@@ -148,18 +147,15 @@ namespace telroLor
 
             if (port == 0)
             {
-                ChannelFactory<IServicesSettingsContract> netTcpChannelFacatory1 = NetTcpServiceChannelFactory(hostMachineName);
-                return (netTcpChannelFacatory1.CreateChannel());
+                return NetTcpServiceChannelFactory(hostMachineName).CreateChannel();
             }
 
-            ChannelFactory<IServicesSettingsContract> netTcpChannelFacatory2 = NetTcpServiceChannelFactory(hostMachineName, port);
-            return (netTcpChannelFacatory2.CreateChannel());
+            return NetTcpServiceChannelFactory(hostMachineName, port).CreateChannel();
         }
 
         public static IServicesSettingsContract HttpClient(string hostMachineName)
         {
-            ChannelFactory<IServicesSettingsContract> netHttpChannelFacatory = NetHttpServiceChannelFactory(hostMachineName);
-            return (netHttpChannelFacatory.CreateChannel());
+            return NetHttpServiceChannelFactory(hostMachineName).CreateChannel();
         }
 
         public static IServicesSettingsContract HttpClient(string hostMachineName, int port)
@@ -169,12 +165,10 @@ namespace telroLor
 
             if (port == 0)
             {
-                ChannelFactory<IServicesSettingsContract> netHttpChannelFacatory1 = NetHttpServiceChannelFactory(hostMachineName);
-                return (netHttpChannelFacatory1.CreateChannel());
+                return NetHttpServiceChannelFactory(hostMachineName).CreateChannel();
             }
 
-            ChannelFactory<IServicesSettingsContract> netHttpChannelFacatory2 = NetHttpServiceChannelFactory(hostMachineName, port);
-            return (netHttpChannelFacatory2.CreateChannel());
+            return NetHttpServiceChannelFactory(hostMachineName, port).CreateChannel();
         }
     }
 }
