@@ -136,10 +136,9 @@ namespace alveTra.Views
 
             if (btn != null)
             {
-                Button card = btn as Button;
-                if (card.DataContext is NetworkMachine)
+                if (btn.DataContext is NetworkMachine)
                 {
-                    NetworkMachine machine = (NetworkMachine)card.DataContext;
+                    NetworkMachine machine = (NetworkMachine)btn.DataContext;
                     if(machine != null)
                     {
                         machine.TestResultMessage = Utils.GetResourceString("Machine_Testing");
@@ -179,10 +178,9 @@ namespace alveTra.Views
 
             if (btn != null)
             {
-                Button card = btn as Button;
-                if (card.DataContext is NetworkMachine)
+                if (btn.DataContext is NetworkMachine)
                 {
-                    NetworkMachine machine = (NetworkMachine)card.DataContext;
+                    NetworkMachine machine = (NetworkMachine)btn.DataContext;
                     if (machine != null)
                     {
                         _viewModel.SelectedMachine = machine;

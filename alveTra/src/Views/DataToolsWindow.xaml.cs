@@ -68,11 +68,10 @@ namespace alveTra.Views
 		{
 			Title = "welderia Reader";
 
-			var debug = this.Owner as MainWindow;
-			if (debug != null)
+			var ownerWindow = this.Owner as MainWindow;
+			if (ownerWindow != null)
 			{
-				var p = (MainWindow)this.Owner;
-				parentWindow = p;
+				parentWindow = ownerWindow;
 			}
 			ViewModel = (DataToolsWindowViewModel)DataContext;
 			ViewModel.DataCore = _dataCore;
@@ -104,8 +103,8 @@ namespace alveTra.Views
 
 		private void ToolComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
-			var p = sender as ComboBox;
-			var dataTool = (DataToolsWindowViewModel.DataTool)p.SelectedItem;
+			var comboBox = sender as ComboBox;
+			var dataTool = (DataToolsWindowViewModel.DataTool)comboBox.SelectedItem;
 			ViewModel.SelectedDataTool = dataTool;
 		}
 
@@ -426,8 +425,7 @@ namespace alveTra.Views
 						var pageNumber = Path.GetFileNameWithoutExtension(fi.Name);
 						if (pageNumber.Contains("_"))
 						{
-							var ar = pageNumber.Split('_');
-							pageNumber = ar[0];
+							pageNumber = pageNumber.Split('_')[0];
 						}
 						ViewModel.ArchiveProgressMessage = pageNumber;
 

@@ -274,8 +274,8 @@ namespace alveTra.Views
         // This is a fresh instance, so IndexOf finds the purchased entry only if the item's
         // equality compares by order number. With no match, nothing is removed and the message and
         // state stay unchanged.
-        var x= new PurchasedOrdersCollectionItem(){Order=new ServiceOrder(){iNumber=order}};
-        var idx= SourceRibbonGroupViewModel.ActiveEndpoint.PurchasedServiceOrders.IndexOf(x);
+        var lookupItem= new PurchasedOrdersCollectionItem(){Order=new ServiceOrder(){iNumber=order}};
+        var idx= SourceRibbonGroupViewModel.ActiveEndpoint.PurchasedServiceOrders.IndexOf(lookupItem);
         if (idx == -1)
           return;
 
@@ -374,8 +374,8 @@ namespace alveTra.Views
       {
         // The same removal is also done in MachineIDRegistered. If the entry is already gone, idx
         // is -1 and the method returns before the message and state are set.
-        var x= new PurchasedOrdersCollectionItem(){Order=new ServiceOrder(){iNumber=order}};
-        var idx= SourceRibbonGroupViewModel.ActiveEndpoint.PurchasedServiceOrders.IndexOf(x);
+        var lookupItem= new PurchasedOrdersCollectionItem(){Order=new ServiceOrder(){iNumber=order}};
+        var idx= SourceRibbonGroupViewModel.ActiveEndpoint.PurchasedServiceOrders.IndexOf(lookupItem);
         if (idx == -1)
           return;
 
@@ -402,15 +402,15 @@ namespace alveTra.Views
 
       // The lookup matches only if welderiaSubscription equality compares by OrderNumber, since
       // this is a new instance. A missing entry only skips the timestamp refresh.
-      var tvsb = new welderiaSubscription { OrderNumber = ViewModel.Order.iNumber };
-      var subsIdx = SourceRibbonGroupViewModel.ActiveEndpoint.InstalledSubscriptions.IndexOf(tvsb);
+      var lookupSubscription = new welderiaSubscription { OrderNumber = ViewModel.Order.iNumber };
+      var subsIdx = SourceRibbonGroupViewModel.ActiveEndpoint.InstalledSubscriptions.IndexOf(lookupSubscription);
       if (subsIdx > -1)
       {
-        var sb = SourceRibbonGroupViewModel.ActiveEndpoint.GetSubscription(ViewModel.Order.iNumber);
-        if (sb != null)
+        var subscription = SourceRibbonGroupViewModel.ActiveEndpoint.GetSubscription(ViewModel.Order.iNumber);
+        if (subscription != null)
         {
-          sb.LastUpdateCheck = DateTime.Now;
-          SourceRibbonGroupViewModel.ActiveEndpoint.InstalledSubscriptions[subsIdx] = sb;
+          subscription.LastUpdateCheck = DateTime.Now;
+          SourceRibbonGroupViewModel.ActiveEndpoint.InstalledSubscriptions[subsIdx] = subscription;
           SourceRibbonGroupViewModel.ActiveEndpoint.RaisePropertyChanged("InstalledSubscriptions");
         }
       }
@@ -504,23 +504,23 @@ namespace alveTra.Views
       ViewModel.Message = obdaLor.Model.Common.Utils.GetResourceString("T_21_INSTALLWINDOW_RETRIEVING_UPDATE_ABORTED_MSG");
       Cursor = Cursors.Arrow;
 
-      var tvsb= new welderiaSubscription(){OrderNumber = order};
-      var subsIdx = SourceRibbonGroupViewModel.ActiveEndpoint.InstalledSubscriptions.IndexOf(tvsb);
+      var lookupSubscription= new welderiaSubscription(){OrderNumber = order};
+      var subsIdx = SourceRibbonGroupViewModel.ActiveEndpoint.InstalledSubscriptions.IndexOf(lookupSubscription);
       if(subsIdx > -1)
       {
-        var sb= SourceRibbonGroupViewModel.ActiveEndpoint.InstalledSubscriptions.FindSubscription(order);
-        if (sb != null)
+        var subscription= SourceRibbonGroupViewModel.ActiveEndpoint.InstalledSubscriptions.FindSubscription(order);
+        if (subscription != null)
         {
           // The list entry is refreshed from the endpoint's copy of the same subscription before
           // the list is notified.
-          sb.LastUpdateCheck=SourceRibbonGroupViewModel.ActiveEndpoint.GetSubscription(order).LastUpdateCheck;
-          sb.LastUpdate=SourceRibbonGroupViewModel.ActiveEndpoint.GetSubscription(order).LastUpdate;
-          sb.PageCount=SourceRibbonGroupViewModel.ActiveEndpoint.GetSubscription(order).PageCount;
+          subscription.LastUpdateCheck=SourceRibbonGroupViewModel.ActiveEndpoint.GetSubscription(order).LastUpdateCheck;
+          subscription.LastUpdate=SourceRibbonGroupViewModel.ActiveEndpoint.GetSubscription(order).LastUpdate;
+          subscription.PageCount=SourceRibbonGroupViewModel.ActiveEndpoint.GetSubscription(order).PageCount;
 
-          sb.IsCheckUpdateButtonVisible = true;
-          sb.PriceUpdateState = welderiaSubscription.ePriceUpdateState.UpdateAvailable;
+          subscription.IsCheckUpdateButtonVisible = true;
+          subscription.PriceUpdateState = welderiaSubscription.ePriceUpdateState.UpdateAvailable;
 
-          SourceRibbonGroupViewModel.ActiveEndpoint.InstalledSubscriptions[subsIdx] = sb;
+          SourceRibbonGroupViewModel.ActiveEndpoint.InstalledSubscriptions[subsIdx] = subscription;
           SourceRibbonGroupViewModel.ActiveEndpoint.RaisePropertyChanged("InstalledSubscriptions");
         }
       }
@@ -546,21 +546,21 @@ namespace alveTra.Views
       ViewModel.Message = obdaLor.Model.Common.Utils.GetResourceString("T_21_INSTALLWINDOW_UPDATE_COMPLETED_MSG");
       Cursor = Cursors.Arrow;
 
-      var tvsb= new welderiaSubscription(){OrderNumber = order};
-      var subsIdx= SourceRibbonGroupViewModel.ActiveEndpoint.InstalledSubscriptions.IndexOf(tvsb);
+      var lookupSubscription= new welderiaSubscription(){OrderNumber = order};
+      var subsIdx= SourceRibbonGroupViewModel.ActiveEndpoint.InstalledSubscriptions.IndexOf(lookupSubscription);
       if(subsIdx > -1)
       {
-        var sb= SourceRibbonGroupViewModel.ActiveEndpoint.InstalledSubscriptions.FindSubscription(order);
-        if (sb != null)
+        var subscription= SourceRibbonGroupViewModel.ActiveEndpoint.InstalledSubscriptions.FindSubscription(order);
+        if (subscription != null)
         {
-          sb.LastUpdateCheck=SourceRibbonGroupViewModel.ActiveEndpoint.GetSubscription(order).LastUpdateCheck;
-          sb.LastUpdate=SourceRibbonGroupViewModel.ActiveEndpoint.GetSubscription(order).LastUpdate;
-          sb.PageCount=SourceRibbonGroupViewModel.ActiveEndpoint.GetSubscription(order).PageCount;
+          subscription.LastUpdateCheck=SourceRibbonGroupViewModel.ActiveEndpoint.GetSubscription(order).LastUpdateCheck;
+          subscription.LastUpdate=SourceRibbonGroupViewModel.ActiveEndpoint.GetSubscription(order).LastUpdate;
+          subscription.PageCount=SourceRibbonGroupViewModel.ActiveEndpoint.GetSubscription(order).PageCount;
 
-          sb.IsCheckUpdateButtonVisible = true;
-          sb.PriceUpdateState = welderiaSubscription.ePriceUpdateState.eUpdateIsReady;
+          subscription.IsCheckUpdateButtonVisible = true;
+          subscription.PriceUpdateState = welderiaSubscription.ePriceUpdateState.eUpdateIsReady;
 
-          SourceRibbonGroupViewModel.ActiveEndpoint.InstalledSubscriptions[subsIdx] = sb;
+          SourceRibbonGroupViewModel.ActiveEndpoint.InstalledSubscriptions[subsIdx] = subscription;
           SourceRibbonGroupViewModel.ActiveEndpoint.RaisePropertyChanged("InstalledSubscriptions");
         }
       }
