@@ -53,7 +53,7 @@ namespace alveTra
       // waiting handler let go.
       if (navigator.PrimaryPageItem == null || content.xpsDocumentPaginatorSource(navigator.PrimaryPageItem.Page) == null)
       {
-        content.DataSoureLoaded -= OnDocumentPaginatorSourceLoaded;
+        content.DataSourceLoaded -= OnDocumentPaginatorSourceLoaded;
         content.StatusBar.SetStatus(PricebookStatus.ReadyState, string.Empty);
       }
     }
@@ -67,7 +67,7 @@ namespace alveTra
       var content = (NetworkContentDataSource)sender;
 
       // Attached anew for each hit opened, so it lets go of the source after one load.
-      content.DataSoureLoaded -= OnDocumentPaginatorSourceLoaded;
+      content.DataSourceLoaded -= OnDocumentPaginatorSourceLoaded;
 
       content.StatusBar.SetStatus(PricebookStatus.ReadyState, string.Empty);
       content.StatusBar.StatusBarElement = null;

@@ -116,9 +116,9 @@ namespace alveTra
           await PageNavigator.SearchPageNumberAsync(previousPageNo);
           await SynchronizeSelectedPageSectionAsync(previousPageNo);
         }
-        else if (PageNavigator.LeftPageNo > PageNavigator.PageNumber1 && PageNavigator.LeftPageNo > 1)
+        else if (PageNavigator.LeftPageNo > PageNavigator.FirstPageNumber && PageNavigator.LeftPageNo > 1)
         {
-          var previousPageNo = PageNavigator.PageNumber1;
+          var previousPageNo = PageNavigator.FirstPageNumber;
           await PageNavigator.SearchPageNumberAsync(previousPageNo);
           await SynchronizeSelectedPageSectionAsync(previousPageNo);
         }
@@ -181,9 +181,9 @@ namespace alveTra
         }
 
         // Moving to last page
-        else if (PageNavigator.LeftPageNo < PageNavigator.PageNumber2)
+        else if (PageNavigator.LeftPageNo < PageNavigator.LastPageNumber)
         {
-          var nextPageNo = PageNavigator.PageNumber2;
+          var nextPageNo = PageNavigator.LastPageNumber;
           await PageNavigator.SearchPageNumberAsync(nextPageNo);
           await SynchronizeSelectedPageSectionAsync(nextPageNo);
         }

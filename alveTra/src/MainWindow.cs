@@ -748,7 +748,7 @@ namespace alveTra
 
                     HomeTabPricebookViewModel.ActiveContent.StatusBar.StatusBarElement = HomeTabSearchViewModel;
 
-                    HomeTabPricebookViewModel.ActiveContent.DataSoureLoaded += OnDocumentPaginatorSourceLoaded;
+                    HomeTabPricebookViewModel.ActiveContent.DataSourceLoaded += OnDocumentPaginatorSourceLoaded;
 
                     await LoadDocumentPaginatorSource((KeywordSearchCollectionItem)button.DataContext);
 

@@ -74,8 +74,7 @@ namespace alveTra.ViewModels
                 // notifies.
                 if (IsInDesignMode)
                 {
-                    NetworkContentDataSource data = new NetworkContentDataSource(Service.Contents, PriceRegion.LondonCommon, 0, NetworkBrowser.FullComputerName());
-                    return data;
+                    return new NetworkContentDataSource(Service.Contents, PriceRegion.LondonCommon, 0, NetworkBrowser.FullComputerName());
                 }
                 return _ActiveContent;
                    

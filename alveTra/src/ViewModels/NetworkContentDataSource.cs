@@ -32,9 +32,9 @@ namespace alveTra.ViewModels
         void RaiseOnNetworkContentConnectionLost()
         {
             // The handler is copied to a local for the same reason as in RaisePropertyChanged.
-            NetworkContentConnectionEventHandler hander = OnNetworkContentConnectionLost;
-            if (hander != null)
-                hander();
+            NetworkContentConnectionEventHandler handler = OnNetworkContentConnectionLost;
+            if (handler != null)
+                handler();
         }
         public event NetworkContentConnectionEventHandler OnNetworkContentConnectionSucceeded;
         void RaiseOnNetworkContentConnectionSucceeded()
@@ -468,7 +468,7 @@ namespace alveTra.ViewModels
 
                 obdaLor.Model.Documents.xpsPage xpsPage = new obdaLor.Model.Documents.xpsPage(page, bytes);
                 Page = page;
-                RaiseDataSoureLoaded();
+                RaiseDataSourceLoaded();
                 return xpsPage.XpsDocumentPaginatorSource;
             }
             catch (Exception e)
@@ -1160,10 +1160,10 @@ namespace alveTra.ViewModels
         /// <summary>
         /// Raised when the source has loaded the document of a page.
         /// </summary>
-        public event EventHandler DataSoureLoaded;
-        void RaiseDataSoureLoaded()
+        public event EventHandler DataSourceLoaded;
+        void RaiseDataSourceLoaded()
         {
-            EventHandler handler = DataSoureLoaded;
+            EventHandler handler = DataSourceLoaded;
             if (handler != null)
                 handler(this, EventArgs.Empty);
         }

@@ -56,8 +56,7 @@ namespace alveTra.ViewModels
                 // has content. The stored value is only returned outside design mode.
                 if (App.IsInDesignMode)
                 {
-                    NetworkContentDataSource data = new NetworkContentDataSource(Service.Contents, PriceRegion.LondonCommon, 0, NetworkBrowser.FullComputerName());
-                    return data;
+                    return new NetworkContentDataSource(Service.Contents, PriceRegion.LondonCommon, 0, NetworkBrowser.FullComputerName());
                 }
                 return _ActiveContent;
 

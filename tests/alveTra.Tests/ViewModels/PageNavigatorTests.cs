@@ -97,7 +97,7 @@ namespace alveTra.Tests.ViewModels
             Assert.Equal("Brakes 2,3", Shown(navigator));
             // Previous from a spread that starts on the page after the first shows the first.
             Assert.False(PageNavigator.EnablePageMovePrevious());
-            Assert.True(await PageNavigator.SearchPageNumberAsync(PageNavigator.PageNumber1));
+            Assert.True(await PageNavigator.SearchPageNumberAsync(PageNavigator.FirstPageNumber));
             Assert.Equal("Brakes 1,2", Shown(navigator));
             Assert.True(await PageNavigator.SearchPageNumberAsync(3));
 

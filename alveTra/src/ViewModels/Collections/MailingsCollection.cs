@@ -46,13 +46,13 @@ namespace alveTra.ViewModels.Collections
                 }
                 else
                 {
-                    MailingsCollectionItem itemX = Items[itemIndex];
+                    MailingsCollectionItem yearItem = Items[itemIndex];
                     // A mailing that is already in its year group is skipped.
-                    if (!itemX.MailingExists(mailing))
+                    if (!yearItem.MailingExists(mailing))
                     {
-                        itemX.Mailings.Add(mailing);
-                        itemX.MailingsCount = itemX.Mailings.Count;
-                        Items[itemIndex] = itemX;
+                        yearItem.Mailings.Add(mailing);
+                        yearItem.MailingsCount = yearItem.Mailings.Count;
+                        Items[itemIndex] = yearItem;
                     }
                 }
             }

@@ -158,8 +158,8 @@ namespace alveTra.ViewModels.Collections
             }
         }
         /// <summary>
-        /// Read from ResourceStrings on every access, with no change notification. Collection
-        /// stamps this value onto every item it builds.
+        /// Read from ResourceStrings on every access, with no change notification.
+        /// BuildPageNavigatorItems stamps this value onto every item it builds.
         /// </summary>
         public Language eLanguage
         {
@@ -481,8 +481,8 @@ namespace alveTra.ViewModels.Collections
             {
                 if (PrimaryPageItem != null)
                 {
-                    // Index must equal the item's position in PageNavigatorItems. Collection sets
-                    // it that way. Example: with 10 pages and ViewerCount 2, index 7 gives 9 < 10,
+                    // Index must equal the item's position in PageNavigatorItems.
+                    // BuildPageNavigatorItems sets it that way. Example: with 10 pages and ViewerCount 2, index 7 gives 9 < 10,
                     // which is true. Index 8 gives 10, which is false.
                     if (PrimaryPageItem.Index + ViewerCount < PageNavigatorItems.Count)
                         return true;
@@ -785,19 +785,19 @@ namespace alveTra.ViewModels.Collections
             // while the section loads.
             this.IsIndexGalleryButtonVisible = false;
             this.PageNavigatorItems = new ExObservableCollection<PageNavigatorItem>();
-            // Set before loading because Collection reads Section. The field is used instead of
-            // the property so LastSection is not saved.
+            // Set before loading because BuildPageNavigatorItems reads Section. The field is
+            // used instead of the property so LastSection is not saved.
             this._section = section;
 
             var pageNavigatorItems = await LoadPageNavigatorItemsAsync();
 
-            var c = new ExObservableCollection<PageNavigatorItem>();
-            c.Insert(pageNavigatorItems);
+            var loadedItems = new ExObservableCollection<PageNavigatorItem>();
+            loadedItems.Insert(pageNavigatorItems);
 
             // The filled collection is assigned in one step, giving one PropertyChanged.
             // SectionLoaded is raised after that, so handlers see the new pages.
-            this.PageNavigatorItems = c;
-            RaiseOnSectionLoaded(new SectionLoadedEventArgs() { Section = Section, PageNavigatorItem = c.Count > 0 ? c[0] : new PageNavigatorItem() { Section = Section } });
+            this.PageNavigatorItems = loadedItems;
+            RaiseOnSectionLoaded(new SectionLoadedEventArgs() { Section = Section, PageNavigatorItem = loadedItems.Count > 0 ? loadedItems[0] : new PageNavigatorItem() { Section = Section } });
         }
 
         /// <summary>
@@ -811,16 +811,16 @@ namespace alveTra.ViewModels.Collections
             foreach (PageNavigatorItem item in this.PageNavigatorItems)
                 items.Add(item);
 
-            var c = await LoadGalleryItemsAsync(items);
-            var c2 = new ExObservableCollection<PageNavigatorGalleryItem>();
-            foreach (var cat in c)
-                c2.Add(cat);
+            var categories = await LoadGalleryItemsAsync(items);
+            var categoryCopy = new ExObservableCollection<PageNavigatorGalleryItem>();
+            foreach (var category in categories)
+                categoryCopy.Add(category);
 
             // A fresh collection is assigned and then filled. Each Add raises its own collection
             // change on the new instance.
             this.PageGalleryItems = new ExObservableCollection<PageNavigatorGalleryItem>();
-            foreach (var cat in c2)
-                this.PageGalleryItems.Add(cat);
+            foreach (var category in categoryCopy)
+                this.PageGalleryItems.Add(category);
         }
 
 
@@ -829,8 +829,7 @@ namespace alveTra.ViewModels.Collections
         {
             return await TaskEx.Run(() =>
             {
-                var list = Collection();
-                return list;
+                return BuildPageNavigatorItems();
             });
         }
         private async Task<List<PageNavigatorGalleryItem>> LoadGalleryItemsAsync(List<PageNavigatorItem> pageNavigatorItems)
@@ -936,8 +935,7 @@ namespace alveTra.ViewModels.Collections
             // Example: [A, B, C] inserts C, then B, then A, leaving A, B, C at the front.
             for (int i = items.Count - 1; i != -1; i--)
             {
-                PageNavigatorItem item = items[i];
-                AddHistoryItem(item);
+                AddHistoryItem(items[i]);
             }
         }
 
@@ -955,9 +953,9 @@ namespace alveTra.ViewModels.Collections
             // holds no duplicates.
             if (index > -1)
             {
-                var i = PageHistory[index];
+                var existingItem = PageHistory[index];
                 PageHistory.RemoveAt(index);
-                PageHistory.Insert(0, (i));
+                PageHistory.Insert(0, existingItem);
             }
             else
             {
@@ -976,7 +974,7 @@ namespace alveTra.ViewModels.Collections
         /// Builds the page navigator items of the current section.
         /// </summary>
         /// <returns></returns>
-        private List<PageNavigatorItem> Collection()
+        private List<PageNavigatorItem> BuildPageNavigatorItems()
         {
             List<PageNavigatorItem> items = new List<PageNavigatorItem>();
             Dictionary<string, string> pages = new Dictionary<string, string>();
@@ -1101,7 +1099,7 @@ namespace alveTra.ViewModels.Collections
         /// <summary>
         /// Gets the first page number of the open subscription; 0 without one.
         /// </summary>
-        public static int PageNumber1
+        public static int FirstPageNumber
         {
             get
             {
@@ -1113,7 +1111,7 @@ namespace alveTra.ViewModels.Collections
         /// <summary>
         /// Gets the last page number of the open subscription; 0 without one.
         /// </summary>
-        public static int PageNumber2
+        public static int LastPageNumber
         {
             get
             {
@@ -1145,7 +1143,7 @@ namespace alveTra.ViewModels.Collections
         /// </summary>
         public static bool EnablePageMovePrevious()
         {
-            return LeftPageNo - 2 >= PageNumber1;
+            return LeftPageNo - 2 >= FirstPageNumber;
         }
 
         /// <summary>
@@ -1153,7 +1151,7 @@ namespace alveTra.ViewModels.Collections
         /// </summary>
         public static bool EnablePageMoveNext()
         {
-            return LeftPageNo + 2 <= PageNumber2;
+            return LeftPageNo + 2 <= LastPageNumber;
         }
 
         /// <summary>

@@ -4,9 +4,9 @@ using obdaLor.Model.Common.Enums;
 namespace alveTra.ViewModels.Collections
 {
     /// <summary>
-    /// One page of a loaded section. Collection fills it from the section's page dictionary. Every
-    /// notifying setter raises its notification only when the value changes; HighLightPhrase and
-    /// xpsPage (PageNavigatorItem.2.cs) do not notify.
+    /// One page of a loaded section. BuildPageNavigatorItems fills it from the section's page
+    /// dictionary. Every notifying setter raises its notification only when the value changes;
+    /// HighLightPhrase and xpsPage (PageNavigatorItem.Page.cs) do not notify.
     /// </summary>
     public partial class PageNavigatorItem : NotificationEntity
     {

@@ -324,7 +324,7 @@ namespace alveTra.ViewModels.Collections
         /// </summary>
         public bool Equals(ServiceCollectionItem other)
         {
-            if ((object)other == null)
+            if (other == null)
                 return false;
             if ((_subscription == null) || (other._subscription == null))
                 return false;
