@@ -81,15 +81,6 @@ namespace alveTra
     #region Page selector
 
     /// <summary>
-    /// The view model that holds the open subscription's Sections and Index, through which the
-    /// section and index menus open pages: the search group's.
-    /// </summary>
-    public SearchRibbonGroupViewModel HomeTabTestProgramViewModel
-    {
-      get { return HomeTabSearchViewModel; }
-    }
-
-    /// <summary>
     /// Applies the page number typed in the page search box: the page is shown, its section loaded
     /// first when needed, and the page selector set to it; the box is then emptied, so a number is
     /// applied once. A number the subscription lacks changes nothing and stays selected in the box

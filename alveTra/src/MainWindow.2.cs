@@ -162,8 +162,7 @@ namespace alveTra
                             List<ChecklistPage> pages = HomeTabSourceViewModel.ActiveEndpoint.PriceUpdatePendingPages( iOrderNumber );
                             foreach ( ChecklistPage p in pages )
                                 {
-                                welderiaSubscription.PendingChecklistPage cp = new welderiaSubscription.PendingChecklistPage( p );
-                                sub.PendingPriceUpdatePages.Add( cp );
+                                sub.PendingPriceUpdatePages.Add( new welderiaSubscription.PendingChecklistPage( p ) );
                                 }
                             // Pages are sorted by their number padded to four digits, so "7"
                             // becomes "0007" and sorts before "0012"; unpadded, "12" would come
@@ -207,8 +206,7 @@ namespace alveTra
                             List<ChecklistPage> pages = HomeTabSourceViewModel.ActiveEndpoint.PriceUpdatePendingPages( iOrderNumber );
                             foreach ( ChecklistPage p in pages )
                                 {
-                                welderiaSubscription.PendingChecklistPage cp = new welderiaSubscription.PendingChecklistPage( p );
-                                sub.PendingPriceUpdatePages.Add( cp );
+                                sub.PendingPriceUpdatePages.Add( new welderiaSubscription.PendingChecklistPage( p ) );
                                 }
                             sub.PendingPriceUpdatePages.Sort( p => p.Number.PadLeft( 4, '0' ), System.ComponentModel.ListSortDirection.Ascending );
                             }
@@ -227,8 +225,7 @@ namespace alveTra
                             List<ChecklistPage> pages = HomeTabSourceViewModel.ActiveEndpoint.PriceUpdatePendingPages( iOrderNumber );
                             foreach ( ChecklistPage p in pages )
                                 {
-                                welderiaSubscription.PendingChecklistPage cp = new welderiaSubscription.PendingChecklistPage( p );
-                                sub.PendingPriceUpdatePages.Add( cp );
+                                sub.PendingPriceUpdatePages.Add( new welderiaSubscription.PendingChecklistPage( p ) );
                                 }
                             sub.PendingPriceUpdatePages.Sort( p => p.Number.PadLeft( 4, '0' ), System.ComponentModel.ListSortDirection.Ascending );
                             }
@@ -406,8 +403,8 @@ namespace alveTra
                 sub.ProgressBarMessage += System.Environment.NewLine + string.Format( Utils.GetResourceString( StringResources.Index.DataUpdateErrors ), sub.UpdateErrorCount );
 
             // A count of 0 gives the progress bar a maximum of 0.
-            sub.ProgressBarMaxValue = (double)count;
-            sub.ProgressBarValue = (double)counter;
+            sub.ProgressBarMaxValue = count;
+            sub.ProgressBarValue = counter;
             Dispatcher.BeginInvoke( (Action)( () =>
             {
                 HomeTabSourceViewModel.ActiveEndpoint.InstalledSubscriptions.RefreshSubscriptionViewModel( sub );

@@ -33,8 +33,7 @@ namespace alveTra
         {
             try
             {
-                AppDomain appDomain = AppDomain.CurrentDomain;
-                appDomain.UnhandledException += new UnhandledExceptionEventHandler(UnhandledException);
+                AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(UnhandledException);
 
                 ViewModel.PropertyChanged += OnViewModelPropertyChanged;
                 ViewModel.MainWindow = this;
@@ -154,15 +153,15 @@ namespace alveTra
         {
             try
             {
-                bool isInstalled = await WebServer.Current.IsRunning();
+                bool isWebServerRunning = await WebServer.Current.IsRunning();
 
                 // True when no config database exists yet. In that case a fresh install runs from
                 // the data directory; otherwise the existing local database is upgraded.
-                bool AllComponentsInstalled = (await obdaLor.Model.Common.Helpers.DataAccessFileManager.ConfigDatabaseExists() == false);
+                bool configDatabaseMissing = (await obdaLor.Model.Common.Helpers.DataAccessFileManager.ConfigDatabaseExists() == false);
 
                 // Task.Run keeps the database work off the UI thread. A failure in the checks, the
                 // install or the upgrade is shown and logged below.
-                var result = AllComponentsInstalled
+                var result = configDatabaseMissing
                     ? await Task.Run(() => obdaLor.Model.Common.Helpers.DataAccessFileManager.InstallLocalDatabaseFromDataDirectory())
                     : await Task.Run(() => obdaLor.Model.Common.Helpers.DataAccessFileManager.UpgradeLocalDatabaseFromDataDirectory());
             }
@@ -183,17 +182,17 @@ namespace alveTra
         {
             // The version goes into the caption and the link into the body, followed by an extra
             // line.
-            string sMessage1 = String.Format(Utils.GetResourceString("Msg.DeploymentUpdateAvailable1.Text"), e.Version);
-            string sMessage2 = String.Format(Utils.GetResourceString("Msg.DeploymentUpdateAvailable2.Text"), e.UriString);
+            string caption = String.Format(Utils.GetResourceString("Msg.DeploymentUpdateAvailable1.Text"), e.Version);
+            string message = String.Format(Utils.GetResourceString("Msg.DeploymentUpdateAvailable2.Text"), e.UriString);
 
-            sMessage2 += Environment.NewLine;
-            sMessage2 += Utils.GetResourceString("Msg.AppUpdateAvailable7.Text");
-            sMessage2 += Environment.NewLine;
+            message += Environment.NewLine;
+            message += Utils.GetResourceString("Msg.AppUpdateAvailable7.Text");
+            message += Environment.NewLine;
 	        
             MessageBoxResult result =
                 System.Windows.MessageBox.Show(
-                sMessage2,
-                sMessage1, MessageBoxButton.OK, MessageBoxImage.Information);
+                message,
+                caption, MessageBoxButton.OK, MessageBoxImage.Information);
         }
 
         private void MainWindowClosing(object sender, System.ComponentModel.CancelEventArgs e)
@@ -654,7 +653,7 @@ namespace alveTra
                             {
                                 eService = aPricebook.eService,
                                 ePriceRegion = aPricebook.ePriceRegion,
-                                OrderNum = Convert.ToInt32(orderNum),
+                                OrderNum = orderNum,
                                 Message = String.Format(Utils.GetResourceString("Message.EligiblePagesForUpdate.Text"), e.DocumentCount),
                                 Tag = new AlertNotificationItem.AlertTag() { AlertID = AlertNotificationItem.AlertTag.eAlertID.UpdateAvailable },
                                 MachineName = NetworkBrowser.FullComputerName(),

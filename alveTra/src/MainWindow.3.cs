@@ -115,15 +115,15 @@ namespace alveTra
             e.Handled = true;
             var expandedMenuItem = (RibbonSplitMenuItem) sender;
             var titleItem = (TitleItem) expandedMenuItem.Header;
-            var targetTitle = string.Empty;
+            var targetSection = string.Empty;
             // With no sub-items, the jump goes ahead only when the subject lies in exactly one
             // section. Zero or several sections leave the menu open and do nothing; a subject with
             // sub-items lies in several, and its section is chosen from them.
             if (titleItem.Sections.Count == 0)
             {
-                var titles = HomeTabPricebookViewModel.ActiveContent.SubjectSectionList(titleItem.PageTitle);
-                if (titles.Count == 1)
-                    targetTitle = titles[0];
+                var sections = HomeTabPricebookViewModel.ActiveContent.SubjectSectionList(titleItem.PageTitle);
+                if (sections.Count == 1)
+                    targetSection = sections[0];
                 else
                     return;
             }
@@ -135,7 +135,7 @@ namespace alveTra
             // cursor shows before the load starts.
             IndexSearchButton.IsDropDownOpen = false;
             await TaskEx.Yield();
-            await HomeTabPageSelectorViewModel.PageNavigator.LoadAsync(targetTitle);
+            await HomeTabPageSelectorViewModel.PageNavigator.LoadAsync(targetSection);
             // Restores the cursor once the section is loaded, before moving to the title.
             Mouse.OverrideCursor = null;
             await HomeTabPageSelectorViewModel.PageNavigator.GotoTitleAsync(matchedTitle);
@@ -144,13 +144,13 @@ namespace alveTra
         private async void IndexSubjectHyperlink_Click(object sender, RoutedEventArgs e)
         {
             e.Handled = true;
-            var component = (SectionItem) ((RibbonMenuItem) sender).Header;
-            var section = component.Section;
+            var sectionItem = (SectionItem) ((RibbonMenuItem) sender).Header;
+            var section = sectionItem.Section;
             var matchedTitle = string.Empty;
             // Acts only when the section item holds exactly one page title; otherwise the click is
             // ignored.
-            if (component.SectionPageTitles.Count == 1)
-                matchedTitle = component.SectionPageTitles[0].PageTitle;
+            if (sectionItem.SectionPageTitles.Count == 1)
+                matchedTitle = sectionItem.SectionPageTitles[0].PageTitle;
             else
                 return;
             Mouse.OverrideCursor = Cursors.Wait;
@@ -187,8 +187,8 @@ namespace alveTra
             PurchasedButton.IsDropDownOpen = false;
             // Yields so the drop-down closes before the install window is created.
             await TaskEx.Yield();
-            var rssItem = (obdaLor.Models.PurchasedOrdersCollectionItem) ((System.Windows.Controls.Button) sender).DataContext;
-            var order = rssItem.Order;
+            var purchasedOrder = (obdaLor.Models.PurchasedOrdersCollectionItem) ((System.Windows.Controls.Button) sender).DataContext;
+            var order = purchasedOrder.Order;
             var wizard = new InstallWindow
                 {
                     SourceRibbonGroupViewModel = HomeTabSourceViewModel

@@ -97,9 +97,7 @@ namespace alveTra
             alert.eLanguage = eLanguage;
             alert.MachineName = NetworkBrowser.FullComputerName();
             
-            var msg = Utils.GetResourceString(467) + Environment.NewLine + e.MessageExpanded;
-            
-            alert.Message = msg;
+            alert.Message = Utils.GetResourceString(467) + Environment.NewLine + e.MessageExpanded;
 
             AddAlert(alert);
         }
@@ -204,15 +202,14 @@ namespace alveTra
         //eg. set visibility of ribbon control items to menu, home or archive etc.
         //depending upon visual states  Launching, Launched, LoginFailed, LoginSucceeded, LogoutSucceeded etc.
         //and whether documentviewer is viewing or hidden etc.
-        public void AsyncAsyncGotoVisualStates(List<string> visualStateNames)
+        public void AsyncGotoVisualStates(List<string> visualStateNames)
         {
             Dispatcher.BeginInvoke((Action)(() =>
             {
                 foreach (var visualStateName in visualStateNames)
                 {
                     //changing visual state via code behind:
-                    var result = VisualStateManager.GoToElementState(LayoutRoot, visualStateName, true);
-                    if (result == false)
+                    if (VisualStateManager.GoToElementState(LayoutRoot, visualStateName, true) == false)
                     {
                         //failed to go to specified visual state
                         throw new Exception(string.Format("Was not able to move to \"{0}\" visual state.", visualStateName));
@@ -223,16 +220,15 @@ namespace alveTra
         }
 
         /// <summary>
-        /// Runs synchronously despite its name, so it must be called on the UI thread. A failed
-        /// state throws to the caller.
+        /// Runs synchronously, so it must be called on the UI thread. A failed state throws to the
+        /// caller.
         /// </summary>
-        public void AsyncGotoVisualStates(List<string> visualStateNames)
+        public void GotoVisualStates(List<string> visualStateNames)
         {
             foreach (var visualStateName in visualStateNames)
             {
                 //changing visual state via code behind:
-                var result = VisualStateManager.GoToElementState(LayoutRoot, visualStateName, true);
-                if (result == false)
+                if (VisualStateManager.GoToElementState(LayoutRoot, visualStateName, true) == false)
                 {
                     //failed to go to specified visual state
                     throw new Exception(string.Format("Was not able to move to \"{0}\" visual state.", visualStateName));
@@ -255,7 +251,7 @@ namespace alveTra
         public void GotoVisualState(string visualStateName)
         {
             //changing visual state via code behind:
-            var result = VisualStateManager.GoToElementState(LayoutRoot, visualStateName, true);
+            VisualStateManager.GoToElementState(LayoutRoot, visualStateName, true);
         }
 
         #region Initialise
@@ -694,15 +690,10 @@ namespace alveTra
                 e.Handled = true;
 
                 TimeSpan span = TimeSpan.FromTicks(e.Timestamp);
-                //get current time in ticks in terms of milliseconds
-                TimeSpan currentKeywordSearchKeyPressTime = span.Subtract(_lastKeywordSearchKeyPressTime);
-
                 //update last key pressed for next key press event
                 _lastKeywordSearchKeyPressTime = span;
 
                 //reset the timer's interval to that of low key press speed
-                double interval = currentKeywordSearchKeyPressTime.TotalMilliseconds;
-
                 KeywordTimer.Interval = TimeSpan.FromMilliseconds(_standardKeywordTimerInterval);
                 KeywordTimer.Start();
             }

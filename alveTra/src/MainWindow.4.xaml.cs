@@ -391,10 +391,10 @@ namespace alveTra
         HomeTabSourceViewModel.ActiveEndpoint.IsConnected = false;
       }
 
-      // LoadEndpoint__ connects the machine at its saved address and port and loads it: settings,
+      // LoadEndpointAsync connects the machine at its saved address and port and loads it: settings,
       // subscriptions, their notices and the purchased orders. The machine is marked connected
       // only when it answered.
-      await LoadEndpoint__(connectionMachine);
+      await LoadEndpointAsync(connectionMachine);
       connectionMachine.IsConnected = HomeTabSourceViewModel.ActiveEndpoint.IsConnected;
     }
 
@@ -486,7 +486,7 @@ namespace alveTra
     {
       if (HomeTabSourceViewModel.ActiveEndpoint.IsConnected)
       {
-        await LoadPageFromPageIndex(PageType.Section, HomeTabTestProgramViewModel.Sections, (sender as ucSectionMenuItem).SectionItem.SectionNo, e);
+        await LoadPageFromPageIndex(PageType.Section, HomeTabSearchViewModel.Sections, (sender as ucSectionMenuItem).SectionItem.SectionNo, e);
       }
       else
       {
@@ -498,7 +498,7 @@ namespace alveTra
     {
       if (HomeTabSourceViewModel.ActiveEndpoint.IsConnected)
       {
-        await LoadPageFromPageIndex(PageType.Section, HomeTabTestProgramViewModel.Sections, (sender as ucSectionMenuItem).SectionItem.SectionNo, e);
+        await LoadPageFromPageIndex(PageType.Section, HomeTabSearchViewModel.Sections, (sender as ucSectionMenuItem).SectionItem.SectionNo, e);
       }
       else
       {
@@ -512,9 +512,7 @@ namespace alveTra
 
     private void LoadIndex()
     {
-      var contentDataSource = HomeTabPricebookViewModel.ActiveContent;
-
-      LoadIndex(contentDataSource);
+      LoadIndex(HomeTabPricebookViewModel.ActiveContent);
     }
 
     private async void LoadIndex(NetworkContentDataSource contentDataSource)
@@ -553,8 +551,7 @@ namespace alveTra
       // entries.
       if (indexItem.ContentsMenu.Count == 0)
         indexItem.ContentsMenu = IndexContentsMenu(indexItem);
-      var filteredContents = await ScrubRibbonIndexItems(indexItem.ContentsMenu);
-      indexItem.ContentsMenu = filteredContents;
+      indexItem.ContentsMenu = await ScrubRibbonIndexItems(indexItem.ContentsMenu);
 
       // Assigning the same collection instance again would not count as a change, so ItemsSource
       // is cleared first to make the menu rebuild its items.
@@ -586,7 +583,7 @@ namespace alveTra
         // through their IndexItem's bookmarks instead.
         if ((sender as ucIndexMenuItem).SectionID != null)
         {
-          await LoadPageFromPageIndex(PageType.Index, HomeTabTestProgramViewModel.Index, HomeTabTestProgramViewModel.Index2, null, (sender as ucIndexMenuItem).Tag.ToString(), (sender as ucIndexMenuItem).SectionID, e);
+          await LoadPageFromPageIndex(PageType.Index, HomeTabSearchViewModel.Index, HomeTabSearchViewModel.Index2, null, (sender as ucIndexMenuItem).Tag.ToString(), (sender as ucIndexMenuItem).SectionID, e);
         }
         else
         {
@@ -605,7 +602,7 @@ namespace alveTra
       {
         if ((sender as ucIndexMenuItem).SectionID != null)
         {
-          await LoadPageFromPageIndex(PageType.Index, HomeTabTestProgramViewModel.Index, HomeTabTestProgramViewModel.Index2, null, (sender as ucIndexMenuItem).Tag.ToString(), (sender as ucIndexMenuItem).SectionID, e);
+          await LoadPageFromPageIndex(PageType.Index, HomeTabSearchViewModel.Index, HomeTabSearchViewModel.Index2, null, (sender as ucIndexMenuItem).Tag.ToString(), (sender as ucIndexMenuItem).SectionID, e);
         }
         else
         {

@@ -241,7 +241,7 @@ namespace alveTra
 
     private async Task<bool> StartHostServicesAsync()
     {
-      bool result = await TaskEx.Run(() =>
+      return await TaskEx.Run(() =>
         {
           var success = true;
 
@@ -285,8 +285,6 @@ namespace alveTra
             return false;
         }
       );
-
-      return result;
     }
 
     private async void OnRibbonPageChangeExecuted(object sender, ExecutedRoutedEventArgs e)

@@ -41,7 +41,7 @@ namespace alveTra
                 PageSearchTextBox.Cut();
             }
 
-            string s = PageSearchTextBox.Text.Trim();
+            string pageText = PageSearchTextBox.Text.Trim();
 
             if (HomeTabPricebookViewModel.ActiveContent == null)
             {
@@ -51,15 +51,15 @@ namespace alveTra
 
             else if (e.Key == Key.Enter)
             {
-                switch (s.Length >= 3)
+                switch (pageText.Length >= 3)
                 {
                     case true:
 
-                        string p;
+                        string section;
 
                         // An empty result means no section matches. Enter is then left unhandled
                         // and no navigation happens.
-                        if ((p = HomeTabPricebookViewModel.ActiveContent.PageSection(s)) != string.Empty)
+                        if ((section = HomeTabPricebookViewModel.ActiveContent.PageSection(pageText)) != string.Empty)
                         {
                             // Handled has to be set before the first await; once the handler
                             // yields, the event has already finished routing.
@@ -67,9 +67,9 @@ namespace alveTra
 
                             PageSearchTextBox.Cursor = Cursors.Wait;
 
-                            await HomeTabPageSelectorViewModel.PageNavigator.LoadAsync(p);
+                            await HomeTabPageSelectorViewModel.PageNavigator.LoadAsync(section);
 
-                            await HomeTabPageSelectorViewModel.PageNavigator.GotoPageViewAsync(s);
+                            await HomeTabPageSelectorViewModel.PageNavigator.GotoPageViewAsync(pageText);
 
                             PageSearchTextBox.Cursor = Cursors.Arrow;
                         }
@@ -90,7 +90,7 @@ namespace alveTra
                  e.Handled = true;   
             }
             
-            else if (s.Length == 0)
+            else if (pageText.Length == 0)
             {
                 switch (HomeTabPricebookViewModel.ActiveContent.eService)
                 {
@@ -119,7 +119,7 @@ namespace alveTra
                 }
             }
 
-            else if (s.Length < 4)
+            else if (pageText.Length < 4)
             {
                 // Characters two to four must be digits, so "B12" accepts "3" but rejects "C".
                 if (!Utils.IsNumeric(e.Key))
@@ -154,11 +154,11 @@ namespace alveTra
         {
             if (sender is Button)
             {
-                Button b = (Button)sender;
+                Button button = (Button)sender;
 
-                if (b.DataContext is PageNavigatorItem)
+                if (button.DataContext is PageNavigatorItem)
                 {
-                    PageNavigatorItem i = (PageNavigatorItem)b.DataContext;
+                    PageNavigatorItem pageItem = (PageNavigatorItem)button.DataContext;
                     
                     HistoryButton.IsDropDownOpen = false;
 
@@ -167,14 +167,14 @@ namespace alveTra
 
                     // Loads the section first and then goes to the page, the same order the search
                     // path uses.
-                    await HomeTabPageSelectorViewModel.PageNavigator.LoadAsync(i.Section);
+                    await HomeTabPageSelectorViewModel.PageNavigator.LoadAsync(pageItem.Section);
 
-                    await HomeTabPageSelectorViewModel.PageNavigator.GotoPageViewAsync(i.Page);
+                    await HomeTabPageSelectorViewModel.PageNavigator.GotoPageViewAsync(pageItem.Page);
                 }
             }
         }
 
-        private async Task LoadEndpoint__(ConnectionMachineCollectionItem connectionMachine)
+        private async Task LoadEndpointAsync(ConnectionMachineCollectionItem connectionMachine)
         {
             // Both buttons are hidden first and only shown again if the new endpoint has something
             // to list.
@@ -225,7 +225,7 @@ namespace alveTra
                 {
                     if (subscription.IsServiceOrderRefreshed)
                     {
-                        var tag = new AlertNotificationItem
+                        var alert = new AlertNotificationItem
                         {
                             eService = subscription.eService,
                             ePriceRegion = subscription.eRegion,
@@ -240,9 +240,9 @@ namespace alveTra
 
                         // Removes an existing UpdateAvailable alert for this order and machine.
                         // The match relies on how AlertNotificationItem compares.
-                        if (HomeTabProgramViewModel.Alerts.Contains(tag))
+                        if (HomeTabProgramViewModel.Alerts.Contains(alert))
                         {
-                            DeleteAlert(tag);
+                            DeleteAlert(alert);
                         }
 
                         subscription.PriceUpdateState = welderiaSubscription.ePriceUpdateState.Available;
@@ -268,16 +268,16 @@ namespace alveTra
 
                 Utils.ExpandExceptionMsg(ref errors, endPoint.LastException);
 
-                string e = string.Format(Utils.GetResourceString(462), endPoint.MachineName) + Environment.NewLine + Environment.NewLine;
+                string message = string.Format(Utils.GetResourceString(462), endPoint.MachineName) + Environment.NewLine + Environment.NewLine;
 
-                e = e + Utils.GetResourceString(476) + Environment.NewLine;
+                message = message + Utils.GetResourceString(476) + Environment.NewLine;
                 
                 foreach (string errorMsg in errors)
                 {
-                    e = e + errorMsg + Environment.NewLine;
+                    message = message + errorMsg + Environment.NewLine;
                 }
 
-                MessageBox.Show(e, Utils.GetResourceString(8), MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(message, Utils.GetResourceString(8), MessageBoxButton.OK, MessageBoxImage.Error);
             }
 
             // The orders are the vendor's web service's answer for this Reader's licence, asked

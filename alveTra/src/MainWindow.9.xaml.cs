@@ -41,11 +41,11 @@ namespace alveTra
             // downloaded.
             await TaskEx.Yield();
 
-            Visual v = await this.GetPendingUpdatePageVisualAsync(pcp.Section, pcp.Number, pcp.OrderNum, this.HomeTabSourceViewModel.ActiveEndpoint);
+            Visual visual = await this.GetPendingUpdatePageVisualAsync(pcp.Section, pcp.Number, pcp.OrderNum, this.HomeTabSourceViewModel.ActiveEndpoint);
 
             // The page is printed only when a visual was produced; the button and message are
             // restored either way, so the print can be tried again.
-            if (v != null)
+            if (visual != null)
             {
                 // The dialog is created once and reused, so its queue is the default queue at the
                 // first print.
@@ -55,7 +55,7 @@ namespace alveTra
                     this._printDlg.PrintQueue = server.DefaultPrintQueue;
                 }
                 // In WPF units of 1/96 inch, a thickness of 50 is about 0.52 inch per side.
-                Utils.PrintVisual(v, "", new System.Windows.Thickness(50), this._printDlg);
+                Utils.PrintVisual(visual, "", new System.Windows.Thickness(50), this._printDlg);
             }
 
             pcp.IsPrintButtonVisible = true;
@@ -77,7 +77,7 @@ namespace alveTra
 
             if (packageBytes != null)
             {
-                Action set_xps_page = delegate()
+                Action createPageImage = delegate()
                 {
                     pageImage = new XpsPageImage(page, packageBytes);
                 };
@@ -87,7 +87,7 @@ namespace alveTra
                     // Invoke is synchronous, so pageImage is assigned before the next line reads
                     // it. An exception from the delegate comes back through Invoke and is caught
                     // below.
-                    this.Dispatcher.Invoke(set_xps_page, DispatcherPriority.Normal, null);
+                    this.Dispatcher.Invoke(createPageImage, DispatcherPriority.Normal, null);
                     return pageImage.PageVisual;
                 }
                 catch

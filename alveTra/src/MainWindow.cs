@@ -241,9 +241,7 @@ namespace alveTra
                     // Any open subscription is closed before the new one is opened.
                     CloseSubscription();
 
-                    welderiaSubscription sub = subscription;
-
-                    OpenSubscription(sub);
+                    OpenSubscription(subscription);
                 }
             }
         }

@@ -59,7 +59,7 @@ namespace alveTra.Tests.HostService
 
         /// <summary>
         /// Connecting the main window to this machine while the Reader hosts the services itself,
-        /// with no telroLor service: the model calls of MainWindow.LoadEndpoint__.
+        /// with no telroLor service: the model calls of MainWindow.LoadEndpointAsync.
         /// </summary>
         [Fact]
         public async Task FailedSettingsReadKeepsTheEndpointAndItsSavedSubscription()
