@@ -50,7 +50,7 @@ namespace alveTra.Views
                 if (this.Owner is MainWindow)
                 {
                     this.MainWindow = (MainWindow)this.Owner;
-                    this.ViewModel.OwnerViewModel = ((MainWindow)this.Owner).ViewModel;
+                    this.ViewModel.OwnerViewModel = this.MainWindow.ViewModel;
                 }
             }
         }
