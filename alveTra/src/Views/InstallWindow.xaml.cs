@@ -260,7 +260,7 @@ namespace alveTra.Views
         obdaLor.Model.Common.Utils.ExpandExceptionMsg(ref messages, error);
         string msg= obdaLor.Model.Common.Utils.GetResourceString("T_21_INSTALLWINDOW_REGISTER_ERROR_MSG")+Environment.NewLine;
         msg= messages.Aggregate(msg,
-          (current, msgg) => current + (msgg + Environment.NewLine));
+          (current, errorLine) => current + (errorLine + Environment.NewLine));
         MessageBox.Show(msg, Title, MessageBoxButton.OK, MessageBoxImage.Stop);
         ViewModel.Message = obdaLor.Model.Common.Utils.GetResourceString("T_21_INSTALLWINDOW_REGISTER_ERROR_MSG");
         ViewModel.State = InstallWindowViewModel.InstallationState.Empty;
@@ -320,7 +320,7 @@ namespace alveTra.Views
             obdaLor.Model.Common.Utils.GetResourceString("T_21_INSTALLWINDOW_ERR_INSTALLATION_MSG")+
             Environment.NewLine;
           msg= messages.Aggregate(msg,
-            (current, msgg) => current + (msgg + Environment.NewLine));
+            (current, errorLine) => current + (errorLine + Environment.NewLine));
 
           MessageBox.Show(msg, Title, MessageBoxButton.OK, MessageBoxImage.Stop);
         }
