@@ -391,9 +391,9 @@ namespace alveTra
         HomeTabSourceViewModel.ActiveEndpoint.IsConnected = false;
       }
 
-      // LoadEndpointAsync connects the machine at its saved address and port and loads it: settings,
-      // subscriptions, their notices and the purchased orders. The machine is marked connected
-      // only when it answered.
+      // LoadEndpointAsync connects the machine at its saved address and port and loads it:
+      // settings, subscriptions, their notices and the purchased orders. The machine is marked
+      // connected only when it answered.
       await LoadEndpointAsync(connectionMachine);
       connectionMachine.IsConnected = HomeTabSourceViewModel.ActiveEndpoint.IsConnected;
     }

@@ -482,8 +482,9 @@ namespace alveTra.ViewModels.Collections
                 if (PrimaryPageItem != null)
                 {
                     // Index must equal the item's position in PageNavigatorItems.
-                    // BuildPageNavigatorItems sets it that way. Example: with 10 pages and ViewerCount 2, index 7 gives 9 < 10,
-                    // which is true. Index 8 gives 10, which is false.
+                    // BuildPageNavigatorItems sets it that way. Example: with 10 pages and
+                    // ViewerCount 2, index 7 gives 9 < 10, which is true. Index 8 gives 10, which
+                    // is false.
                     if (PrimaryPageItem.Index + ViewerCount < PageNavigatorItems.Count)
                         return true;
                     else

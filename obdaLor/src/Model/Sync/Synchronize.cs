@@ -127,8 +127,8 @@ namespace obdaLor.Model.Sync
             try
             {
                 // The culture is switched to the default one for the date comparisons and
-                // formatting below, then restored in finally. savedCulture is a field shared with Run, so
-                // the two must not overlap on one instance.
+                // formatting below, then restored in finally. savedCulture is a field shared with
+                // Run, so the two must not overlap on one instance.
                 savedCulture = Thread.CurrentThread.CurrentCulture;
                 Thread.CurrentThread.CurrentCulture = CultureManagement.DefaultCultureInfo;
                 
